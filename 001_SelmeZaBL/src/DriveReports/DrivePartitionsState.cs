@@ -1,0 +1,17 @@
+using SelmeZa.Common;
+using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Entities.HealthInfo;
+
+namespace SelmeZa.BL.DriveReports;
+
+/// <summary>
+/// States of a drive's partitions as they are labelled in a report.
+/// </summary>
+public enum DrivePartitionsState
+{
+    Readable,
+    Locked,
+    Overwritten,
+    Erasing,
+    Sanitizing
+}

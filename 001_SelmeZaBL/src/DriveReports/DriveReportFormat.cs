@@ -1,0 +1,18 @@
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using SelmeZa.BL.DriveDetails;
+using SelmeZa.BL.Operations;
+using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Entities.HealthInfo;
+
+namespace SelmeZa.BL.DriveReports;
+
+/// <summary>
+/// Output formats a drive report can be produced in.
+/// </summary>
+public enum DriveReportFormat
+{
+    Text,
+    Json
+}

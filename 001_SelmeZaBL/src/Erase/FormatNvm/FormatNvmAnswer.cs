@@ -1,0 +1,17 @@
+using SelmeZa.Common;
+using SelmeZa.Domain.Entities.DeviceInfo;
+using SelmeZa.Domain.Entities.HealthInfo;
+
+namespace SelmeZa.BL.Erase.FormatNvm
+{
+    /// <summary>
+    /// Possible answers when checking a drive around a format NVM operation.
+    /// </summary>
+    public enum FormatNvmAnswer
+    {
+        SameDrive,
+        AnotherDrive,
+        DriveGone,
+        NoAnswer,
+    }
+}

@@ -1,0 +1,16 @@
+using SelmeZa.Common.Exceptions;
+using SelmeZa.Domain.Entities.DeviceInfo;
+
+namespace SelmeZa.BL.Erase.Sanitize
+{
+    /// <summary>
+    /// Possible results of one poll of a running sanitize operation.
+    /// </summary>
+    public enum SanitizePollResult
+    {
+        Completed,
+        ProgressUnavailable,
+        DeviceGone,
+        NotRunning,
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelmeZa.Domain.Enums;
+
+/// <summary>
+/// SinglePass is 0, so an unset plan mode reads as SinglePass.
+/// </summary>
+public enum ErasePlanMode
+{
+    SinglePass,
+    MultiPass,
+}

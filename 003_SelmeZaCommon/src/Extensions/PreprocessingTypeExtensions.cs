@@ -1,0 +1,46 @@
+using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Enums;
+
+namespace SelmeZa.Common.Extensions;
+
+public static class PreprocessingTypeExtensions
+{
+    public static string GetFormattingTitle(this FileSystemType fileSystem)
+    {
+        return Str.Get("Erase_FormattingTo", fileSystem);
+    }
+
+    /// <summary>
+    /// Only the two MBR signature steps have a title; every other type yields null.
+    /// </summary>
+    public static string? GetSignatureTitle(this PreprocessingType type)
+    {
+        return type switch
+        {
+            PreprocessingType.WriteMbrSignature => Str.Get("Erase_WritingSignature"),
+            PreprocessingType.CleanMbrSignature => Str.Get("Erase_VerifyingSignature"),
+            _ => null
+        };
+    }
+
+    /// <summary>
+    /// Formatting before overwrite and writing the MBR signature run ahead of the main erase.
+    /// </summary>
+    public static bool IsBeforeMainTask(this PreprocessingType type)
+    {
+        return type is PreprocessingType.FormatBeforeOverwrite or PreprocessingType.WriteMbrSignature;
+    }
+
+    /// <summary>
+    /// Formatting after overwrite and cleaning the MBR signature run once the main erase ends.
+    /// </summary>
+    public static bool IsAfterMainTask(this PreprocessingType type)
+    {
+        return type is PreprocessingType.FormatAfterOverwrite or PreprocessingType.CleanMbrSignature;
+    }
+
+    public static bool IsBeforeOrAfterMainTask(this PreprocessingType type)
+    {
+        return type.IsBeforeMainTask() || type.IsAfterMainTask();
+    }
+}

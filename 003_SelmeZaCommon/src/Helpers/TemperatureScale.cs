@@ -1,0 +1,11 @@
+namespace SelmeZa.Common.Helpers
+{
+	/// <summary>
+	/// Units for showing temperatures.
+	/// </summary>
+	public enum TemperatureScale
+	{
+		Celsius,
+		Fahrenheit
+	}
+}

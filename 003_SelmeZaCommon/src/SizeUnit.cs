@@ -1,0 +1,14 @@
+namespace SelmeZa.Common
+{
+	/// <summary>
+	/// Units for showing sizes, listed from smallest to largest.
+	/// </summary>
+	public enum SizeUnit
+	{
+		B,
+		KB,
+		MB,
+		GB,
+		TB
+	}
+}

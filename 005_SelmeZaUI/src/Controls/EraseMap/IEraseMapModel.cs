@@ -1,0 +1,1 @@
+namespace SelmeZa.UI.Controls.EraseMap;

@@ -1,0 +1,13 @@
+namespace SelmeZa.UI.Controls.Modal.BasePopups;
+
+/// <summary>
+/// None means no button choice was made.
+/// </summary>
+public enum DialogResult
+{
+    None,
+    Ok,
+    Cancel,
+    Yes,
+    No
+}
