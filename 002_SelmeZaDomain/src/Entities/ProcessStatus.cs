@@ -1,7 +1,8 @@
 namespace SelmeZa.Domain.Entities;
 
 /// <summary>
-/// Starting is 0, so a default status reads as Starting, not Stopped.
+/// Starting is 0, so a default status reads as Starting, not Stopped. Stored as a number, so new
+/// statuses are appended; Aborted is a stop that cannot be resumed.
 /// </summary>
 public enum ProcessStatus
 {
@@ -13,4 +14,5 @@ public enum ProcessStatus
     Pausing,//Pausing/Resume is a transitional state
     Resume,
     Stopped,
+    Aborted,
 }

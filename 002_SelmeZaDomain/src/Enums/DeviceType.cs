@@ -1,11 +1,13 @@
 namespace SelmeZa.Domain.Enums;
 
 /// <summary>
-/// Unknown is 0; Nvme and Sata are the only named device types.
+/// Unknown is 0; stored as a number, so new types are appended.
 /// </summary>
 public enum DeviceType
 {
     Unknown,
     Nvme,
     Sata,
+    Hdd,
+    EmbeddedMultimediaCard,
 }

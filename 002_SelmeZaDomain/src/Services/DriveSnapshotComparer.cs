@@ -122,10 +122,10 @@ public static class DriveSnapshotComparer
             LifetimeCounter( ComparisonField.ErrorLogEntries, a?.ErrorInformationLogEntries, b?.ErrorInformationLogEntries, ComparisonUnit.Count, ChangeTone.Attention ),
             Counter( ComparisonField.WarningTemperatureTime, a?.WarningTemperatureTime, b?.WarningTemperatureTime, ComparisonUnit.Minutes, ChangeTone.Bad ),
             Counter( ComparisonField.CriticalTemperatureTime, a?.CriticalTemperatureTime, b?.CriticalTemperatureTime, ComparisonUnit.Minutes, ChangeTone.Bad ),
-            Counter( ComparisonField.ThermalManagementTransitionCount1, a?.ThermalManagementTransitionCount1, b?.ThermalManagementTransitionCount1, ComparisonUnit.Count, ChangeTone.Attention ),
-            Counter( ComparisonField.ThermalManagementTransitionCount2, a?.ThermalManagementTransitionCount2, b?.ThermalManagementTransitionCount2, ComparisonUnit.Count, ChangeTone.Attention ),
-            Counter( ComparisonField.TotalTimeForThermalManagement1InSeconds, a?.TotalTimeForThermalManagement1InSeconds, b?.TotalTimeForThermalManagement1InSeconds, ComparisonUnit.Seconds, ChangeTone.Attention ),
-            Counter( ComparisonField.TotalTimeForThermalManagement2InSeconds, a?.TotalTimeForThermalManagement2InSeconds, b?.TotalTimeForThermalManagement2InSeconds, ComparisonUnit.Seconds, ChangeTone.Attention ),
+            Counter( ComparisonField.ThermalTransitions1, a?.ThermalManagementTransitionCount1, b?.ThermalManagementTransitionCount1, ComparisonUnit.Count, ChangeTone.Attention ),
+            Counter( ComparisonField.ThermalTransitions2, a?.ThermalManagementTransitionCount2, b?.ThermalManagementTransitionCount2, ComparisonUnit.Count, ChangeTone.Attention ),
+            Counter( ComparisonField.ThermalTime1, a?.TotalTimeForThermalManagement1InSeconds, b?.TotalTimeForThermalManagement1InSeconds, ComparisonUnit.Seconds, ChangeTone.Attention ),
+            Counter( ComparisonField.ThermalTime2, a?.TotalTimeForThermalManagement2InSeconds, b?.TotalTimeForThermalManagement2InSeconds, ComparisonUnit.Seconds, ChangeTone.Attention ),
         };
 
         var sensorsA = a?.TemperatureSensorsInKelvin?.Count ?? 0;
@@ -207,7 +207,7 @@ public static class DriveSnapshotComparer
 
         // Consistency is encoded as 1 or 0 so it can share the numeric row. The tone follows the
         // later snapshot: Bad if it is inconsistent, otherwise Good.
-        var consistency = Setting( ComparisonField.FarmConsistency, ComparisonUnit.SeagateFarmConsistency, a is null ? null : a.IsConsistent ? 1 : 0, b is null ? null : b.IsConsistent ? 1 : 0, b?.IsConsistent == false ? ChangeTone.Bad : ChangeTone.Good );
+        var consistency = Setting( ComparisonField.FarmCheck, ComparisonUnit.Consistency, a is null ? null : a.IsConsistent ? 1 : 0, b is null ? null : b.IsConsistent ? 1 : 0, b?.IsConsistent == false ? ChangeTone.Bad : ChangeTone.Good );
 
         return
         [
@@ -351,7 +351,7 @@ public static class DriveSnapshotComparer
             b = a;
         }
 
-        var row = Setting( field: ComparisonField.UsbSpeed, ComparisonUnit.UsbSpeed, a is null ? null : (int)a, b is null ? null : (int)b, ChangeTone.None );
+        var row = Setting( field: ComparisonField.UsbConnection, ComparisonUnit.UsbSpeed, a is null ? null : (int)a, b is null ? null : (int)b, ChangeTone.None );
         return row?.Change != ComparisonChange.Changed
             ? row
             : row with { Tone = b < a ? ChangeTone.Attention : ChangeTone.Good };

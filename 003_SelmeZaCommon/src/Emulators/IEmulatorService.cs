@@ -32,7 +32,7 @@ namespace SelmeZa.Common.Emulators
 							IEnumerable<PartitionInfo> partitions = null,
 							int readTimeMs = 0,
 							int writeTimeMs = 0,
-							StorageBusType storageBusType = StorageBusType.BusTypeStorageSpaces);
+							StorageBusType storageBusType = StorageBusType.StorageSpaces);
 
 		bool DeleteEmulator(IDevice device);
 

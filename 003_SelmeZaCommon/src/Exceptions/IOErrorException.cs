@@ -163,7 +163,7 @@ public class IOErrorException : IOException
             message,
             deviceName,
             ERROR_DEVICE_NOT_CONNECTED,
-            IOErrorType.DeviceNotFound,
+            IOErrorType.DeviceNotConnected,
             byteOffset,
             byteCount,
             exception);
@@ -206,8 +206,8 @@ public class IOErrorException : IOException
     /// <returns>True if the error is fatal, false otherwise.</returns>
     public static bool IsFatalErrorType(IOErrorType errorType) => errorType switch
     {
-        IOErrorType.DriveNotReady => true,
-        IOErrorType.DeviceNotFound => true,
+        IOErrorType.DeviceNotReady => true,
+        IOErrorType.DeviceNotConnected => true,
         _ => false
     };
 
@@ -218,13 +218,13 @@ public class IOErrorException : IOException
     /// <returns>True if the error is media-related, false otherwise.</returns>
     public static bool IsMediaErrorType(IOErrorType errorType) => errorType switch
     {
-        IOErrorType.DataIntegrityError => true,
+        IOErrorType.CrcError => true,
         IOErrorType.SeekError => true,
-        IOErrorType.BadSector => true,
-        IOErrorType.ReadError => true,
-        IOErrorType.WriteError => true,
+        IOErrorType.SectorNotFound => true,
+        IOErrorType.ReadFault => true,
+        IOErrorType.WriteFault => true,
         IOErrorType.GeneralFailure => true,
-        IOErrorType.HardwareFailure => true,
+        IOErrorType.DeviceIoError => true,
         _ => false
     };
 
@@ -260,25 +260,25 @@ public class IOErrorException : IOException
     private static IOErrorType ClassifyWin32Error(int errorCode) => errorCode switch
     {
         // ERROR_ACCESS_DENIED
-        5 => IOErrorType.PermissionDenied,
+        5 => IOErrorType.AccessDenied,
 
         // ERROR_NOT_READY
-        21 => IOErrorType.DriveNotReady,
+        21 => IOErrorType.DeviceNotReady,
 
         // ERROR_CRC
-        23 => IOErrorType.DataIntegrityError,
+        23 => IOErrorType.CrcError,
 
         // ERROR_SEEK
         25 => IOErrorType.SeekError,
 
         // ERROR_SECTOR_NOT_FOUND
-        27 => IOErrorType.BadSector,
+        27 => IOErrorType.SectorNotFound,
 
         // ERROR_READ_FAULT
-        30 => IOErrorType.ReadError,
+        30 => IOErrorType.ReadFault,
 
         // ERROR_WRITE_FAULT
-        29 => IOErrorType.WriteError,
+        29 => IOErrorType.WriteFault,
 
         // ERROR_GEN_FAILURE
         31 => IOErrorType.GeneralFailure,
@@ -293,15 +293,15 @@ public class IOErrorException : IOException
         1460 => IOErrorType.Timeout,
 
         // ERROR_DEVICE_HARDWARE_ERROR
-        483 => IOErrorType.HardwareFailure,
+        483 => IOErrorType.DeviceIoError,
 
         // ERROR_IO_DEVICE
-        1117 => IOErrorType.HardwareFailure,
+        1117 => IOErrorType.DeviceIoError,
 
         // ERROR_DEVICE_NOT_CONNECTED
-        0x048F => IOErrorType.DeviceNotFound,
+        0x048F => IOErrorType.DeviceNotConnected,
 
-        _ => IOErrorType.Other
+        _ => IOErrorType.Unknown
     };
 
     private static string MessageFor(string deviceName, string operation, string details, int errorCode)

@@ -26,9 +26,9 @@ public static class EraseModeExtensions
 
     public static bool IsSanitize(this EraseMode mode)
     {
-        // SanitizeCryptoScramble counts as sanitize but has no SanitizeAction mapping, so GetName
+        // SanitizeUnknown counts as sanitize but has no SanitizeAction mapping, so GetName
         // shows only the family for it.
-        return mode is EraseMode.SanitizeBlockErase or EraseMode.SanitizeCryptoErase or EraseMode.SanitizeOverwrite or EraseMode.SanitizeCryptoScramble;
+        return mode is EraseMode.SanitizeBlock or EraseMode.SanitizeCrypto or EraseMode.SanitizeOverwrite or EraseMode.SanitizeUnknown;
     }
 
     public static bool IsFormatNvm(this EraseMode mode)
@@ -43,23 +43,23 @@ public static class EraseModeExtensions
 
     public static bool IsCryptoErase(this EraseMode mode)
     {
-        return mode is EraseMode.SanitizeCryptoErase or EraseMode.FormatNvmCrypto;
+        return mode is EraseMode.SanitizeCrypto or EraseMode.FormatNvmCrypto;
     }
 
     /// <summary>
-    /// Only overwrite may be interrupted; every other mode reports Prohibited.
+    /// Only overwrite may be interrupted; every other mode reports None.
     /// </summary>
     public static EraseInterruption GetInterruption(this EraseMode mode)
     {
-        return mode.IsOverwrite() ? EraseInterruption.Allowed : EraseInterruption.Prohibited;
+        return mode.IsOverwrite() ? EraseInterruption.Pause : EraseInterruption.None;
     }
 
     public static SanitizeAction? ToSanitizeAction(this EraseMode mode)
     {
         return mode switch
         {
-            EraseMode.SanitizeBlockErase => SanitizeAction.BlockErase,
-            EraseMode.SanitizeCryptoErase => SanitizeAction.CryptoErase,
+            EraseMode.SanitizeBlock => SanitizeAction.BlockErase,
+            EraseMode.SanitizeCrypto => SanitizeAction.CryptoErase,
             EraseMode.SanitizeOverwrite => SanitizeAction.Overwrite,
             _ => null
         };
@@ -69,8 +69,8 @@ public static class EraseModeExtensions
     {
         return mode switch
         {
-            EraseMode.FormatNvmUserDataErase => FormatNvmMode.UserDataErase,
-            EraseMode.FormatNvmCrypto => FormatNvmMode.Crypto,
+            EraseMode.FormatNvm => FormatNvmMode.UserDataErase,
+            EraseMode.FormatNvmCrypto => FormatNvmMode.CryptoErase,
             _ => null
         };
     }
@@ -79,8 +79,8 @@ public static class EraseModeExtensions
     {
         return mode switch
         {
-            EraseMode.SecureEraseModeNormal => SecureEraseMode.Normal,
-            EraseMode.SecureEraseModeEnhanced => SecureEraseMode.Enhanced,
+            EraseMode.SecureErase => SecureEraseMode.Normal,
+            EraseMode.SecureEraseEnhanced => SecureEraseMode.Enhanced,
             _ => null
         };
     }
@@ -115,7 +115,7 @@ public static class EraseModeExtensions
 
     public static string GetName(this FormatNvmMode mode)
     {
-        return Str.Get(mode == FormatNvmMode.Crypto ? "EraseMode_CryptographicErase" : "EraseMode_UserDataErase");
+        return Str.Get(mode == FormatNvmMode.CryptoErase ? "EraseMode_CryptographicErase" : "EraseMode_UserDataErase");
     }
 
     public static string GetName(this SanitizeAction action, DeviceType deviceType = DeviceType.Unknown)

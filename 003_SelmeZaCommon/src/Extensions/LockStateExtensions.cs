@@ -9,6 +9,6 @@ public static class LockStateExtensions
     /// </summary>
     public static LockState WhenBeingErasedByAnotherProcess(this LockState lockState, bool isBeingErasedByAnotherProcess)
     {
-        return lockState == LockState.NotLocked && isBeingErasedByAnotherProcess ? LockState.BeingErased : lockState;
+        return lockState == LockState.Unlocked && isBeingErasedByAnotherProcess ? LockState.CrossProcessLock : lockState;
     }
 }

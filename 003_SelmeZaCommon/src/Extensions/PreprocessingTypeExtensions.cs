@@ -17,8 +17,8 @@ public static class PreprocessingTypeExtensions
     {
         return type switch
         {
-            PreprocessingType.WriteMbrSignature => Str.Get("Erase_WritingSignature"),
-            PreprocessingType.CleanMbrSignature => Str.Get("Erase_VerifyingSignature"),
+            PreprocessingType.WritingSignature => Str.Get("Erase_WritingSignature"),
+            PreprocessingType.VerifyingSignature => Str.Get("Erase_VerifyingSignature"),
             _ => null
         };
     }
@@ -28,7 +28,7 @@ public static class PreprocessingTypeExtensions
     /// </summary>
     public static bool IsBeforeMainTask(this PreprocessingType type)
     {
-        return type is PreprocessingType.FormatBeforeOverwrite or PreprocessingType.WriteMbrSignature;
+        return type is PreprocessingType.WritingSignature;
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ public static class PreprocessingTypeExtensions
     /// </summary>
     public static bool IsAfterMainTask(this PreprocessingType type)
     {
-        return type is PreprocessingType.FormatAfterOverwrite or PreprocessingType.CleanMbrSignature;
+        return type is PreprocessingType.Formatting or PreprocessingType.VerifyingSignature;
     }
 
     public static bool IsBeforeOrAfterMainTask(this PreprocessingType type)

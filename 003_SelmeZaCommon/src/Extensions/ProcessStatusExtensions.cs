@@ -7,7 +7,7 @@ public static class ProcessStatusExtensions
 {
     public static bool IsRunning(this ProcessStatus status)
     {
-        return status == ProcessStatus.Pending || status == ProcessStatus.Running;
+        return status == ProcessStatus.Starting || status == ProcessStatus.Running;
     }
 
     /// <summary>

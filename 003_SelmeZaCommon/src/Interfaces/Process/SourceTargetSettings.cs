@@ -10,7 +10,3 @@ public record SourceTargetSettings : ISourceTargetSettings
     public required NameId TargetId { get; set; }
     public required NameId SourceId { get; set; }
 }
-
-public interface ISourceTargetSettings
-{
-}
