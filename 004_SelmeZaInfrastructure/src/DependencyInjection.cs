@@ -172,6 +172,10 @@ namespace SelmeZa.Infrastructure
             services.AddSingleton<IBadBlockService, BadBlockService>();
             services.AddSingleton<IDeviceErrorRecoveryService, ResilientIOService>();
             services.AddSingleton<IDeviceObservationPauser, DeviceObservationPauser>();
+            // The host supplies IDeviceObservationActivator (the desktop app does); the observer
+            // and the start sequence are resolved by the app.
+            services.AddSingleton<IDeviceObserverService, DeviceObserverService>();
+            services.AddSingleton<IStartupService, StartupService>();
 
             services.AddSingleton<IApplicationUpdateService, ApplicationUpdateService>();
             services.AddSingleton<IDigitalSignatureService, DigitalSignatureService>();

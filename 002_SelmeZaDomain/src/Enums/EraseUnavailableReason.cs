@@ -10,4 +10,5 @@ public enum EraseUnavailableReason
     Unreadable,
     BlockedByBridge,
     NotAllowedOverUsb,
+    PermissionRequired,
 }

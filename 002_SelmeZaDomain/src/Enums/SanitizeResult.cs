@@ -10,4 +10,5 @@ public enum SanitizeResult
     AlreadyRunning,
     Frozen,
     InFailureMode,
+    NotSupported,
 }

@@ -7,4 +7,5 @@ public enum SecurityLock
 {
     None,
     Ata,
+    FullySecured,
 }

@@ -1,5 +1,6 @@
 using SelmeZa.Common.Entities;
 using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Entities.ApiModels;
 
 namespace SelmeZa.Common.Extensions;
 
@@ -19,6 +20,9 @@ public static class NameIdExtensions
 
     public static DeviceId ToDeviceId(this DeviceInfo deviceInfo)
         => new(deviceInfo.Model, deviceInfo.Serial, deviceInfo.SizeInBytes);
+
+    public static DeviceId ToDeviceId(this DevInterfaceInfo deviceInterface)
+        => new(deviceInterface.DevInfo.Model, deviceInterface.DevInfo.Serial, deviceInterface.DevInfo.SizeInBytes);
 
     /// <summary>
     /// Throws InvalidCastException when the id is of another kind.

@@ -109,7 +109,7 @@ public class EncryptionDetectionService : IEncryptionDetectionService
         try
         {
             // Open device in read-only mode
-            deviceStream = __DeviceOperation.OpenDevice(devicePath, OpenMode.Read);
+            deviceStream = __DeviceOperation.OpenDevice(devicePath, OpenMode.ReadOnly);
             if (deviceStream == null)
             {
                 __Logger.LogWarning("Could not open device {DevicePath}", devicePath);

@@ -38,7 +38,7 @@ public class FilesService : IFilesService
         {
             file = SplitFile.Open(__FileOperation, file, mode, splitSize);
         }
-        else if (filePath.EndsWith(".zip") && File.Exists(Path.ChangeExtension(filePath, ".z01")))
+        else if (filePath.EndsWith(".zip") && System.IO.File.Exists(Path.ChangeExtension(filePath, ".z01")))
         {
             file = SplitFile.OpenZipSplitFile(__FileOperation, file);
         }
@@ -47,7 +47,7 @@ public class FilesService : IFilesService
 
     public IFile OpenRawFile(FileId fileId, OpenMode mode)
     {
-        return mode == OpenMode.READ_ONLY ? OpenFileR(fileId.Path!) : OpenFileRW(fileId.Path!);
+        return mode == OpenMode.ReadOnly ? OpenFileR(fileId.Path!) : OpenFileRW(fileId.Path!);
     }
 
     private IFile OpenFileRW(string filePath)
@@ -58,12 +58,12 @@ public class FilesService : IFilesService
         {
             Directory.CreateDirectory(fileInfo.Directory.FullName);
         }
-        return __FileOperation.OpenRawFile(filePath, OpenMode.READ_WRITE);
+        return __FileOperation.OpenRawFile(filePath, OpenMode.ReadWrite);
     }
 
     private IFile OpenFileR(string filePath)
     {
-        return __FileOperation.OpenRawFile(filePath, OpenMode.READ_ONLY);
+        return __FileOperation.OpenRawFile(filePath, OpenMode.ReadOnly);
     }
 
     /// <summary>

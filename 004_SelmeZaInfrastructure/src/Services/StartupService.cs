@@ -115,7 +115,7 @@ public class StartupService : IStartupService {
             
             __ApplicationUpdater.Cleanup ( );
             
-            __TelemetryService.FireEvent ( new TelemetryEvent ( "Application_Update_Success", eventArgs: null ) );
+            __TelemetryService.FireEvent ( new TelemetryEvent ( "Application_Update_Success", properties: null ) );
         }
         
         

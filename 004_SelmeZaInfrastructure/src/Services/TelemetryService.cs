@@ -272,7 +272,7 @@ public class TelemetryService : ITelemetryService, IDisposable, IAsyncDisposable
         {
             string json = JsonSerializer.Serialize(requests);
             var content = new StringContent(json, Encoding.UTF8, "application/json");
-            var status = await __WebService.PostAsync<int>("http://app.example:5000", "telemetry-request-batch", content);
+            var status = await __WebService.PostAsync<int>("http://middleware.example:5000", "telemetry-request-batch", content);
             switch (status)
             {
                 case 200:

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging;
 using SelmeZa.Common.Entities;
+using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Exceptions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DataSource;
@@ -65,13 +66,13 @@ public class UnmountService : IUnmountService
         {
             // An exclusive open fails with DeviceLockedException when another process holds the
             // drive, which is reported to the user as a failure.
-            disk = __DeviceService.GetDisk(deviceNameId, OpenMode.Exclusive);
+            disk = __DeviceService.GetDisk(deviceNameId, OpenMode.ReadWrite);
             return action(disk);
         }
         catch (DeviceLockedException)
         {
             client.Notify(new NotifyRequest.DeviceInUseByAnotherProcess(deviceNameId.Model, deviceNameId.Serial));
-            return UnmountResult.Fail;
+            return UnmountResult.Failed;
         }
         catch (DeviceNotFoundException deviceNotFoundEx)
         {
@@ -82,7 +83,7 @@ public class UnmountService : IUnmountService
         {
             __Logger.LogWarning($"Can't unmount device. Error => {ex}");
             client.Notify(new NotifyRequest.CannotUnMountSystemDevice());
-            return UnmountResult.Fail;
+            return UnmountResult.Failed;
         }
         finally
         {
@@ -103,10 +104,10 @@ public class UnmountService : IUnmountService
             return UnmountResult.Success;
         }
 
-        var answer = client.Request(new UserRequestModel { UserRequest = UserRequest.MakeDriveMounted, ProcessType = processType });
+        var answer = client.Request(new UserRequestModel { UserRequest = UserRequest.ResumeWithOnlineTarget, ProcessType = processType });
         if (answer != UserAnswer.Yes)
         {
-            return UnmountResult.Cancel;
+            return UnmountResult.Cancelled;
         }
 
         //If the device is used in another app (e.g. explorer window opened)
@@ -142,7 +143,7 @@ public class UnmountService : IUnmountService
             var hasData = client.Loading(new LoadingParameter<bool>(hasDataTask, "CheckForData", 1000, tokenSource));
             if (tokenSource.IsCancellationRequested || (hasData == false))
             {
-                return UnmountResult.Cancel;
+                return UnmountResult.Cancelled;
             }
 
             // The overwrite prompt appears only when the drive holds data; an empty drive is
@@ -153,7 +154,7 @@ public class UnmountService : IUnmountService
                 string? selectedId = selectedTargetId?.Trim();
                 var confirmRequest = new UserRequestModel
                 {
-                    UserRequest = UserRequest.OverwriteWithSelectedDrive,
+                    UserRequest = UserRequest.TargetDeviceContainsData,
                     ProcessType = processType,
                     RequestData = new TargetDeviceOverwriteRequestData
                     {
@@ -170,16 +171,16 @@ public class UnmountService : IUnmountService
                     }
                 };
                 var answer = client.Request(confirmRequest);
-                // Abort and No mean the user declined, while any other answer except Yes is
+                // Cancel and No mean the user declined, while any other answer except Yes is
                 // treated as a failure.
-                if (answer == UserAnswer.Abort || answer == UserAnswer.No)
+                if (answer == UserAnswer.Cancel || answer == UserAnswer.No)
                 {
-                    return UnmountResult.Cancel;
+                    return UnmountResult.Cancelled;
                 }
 
                 if (answer != UserAnswer.Yes)
                 {
-                    return UnmountResult.Fail;
+                    return UnmountResult.Failed;
                 }
             }
 
@@ -200,7 +201,7 @@ public class UnmountService : IUnmountService
         }
 
         Span<byte> buffer = stackalloc byte[target.SectorSize];
-        target.Read(buffer);
+        target.Read(buffer, 0);
         return __DataChecker.CheckHasData(buffer);
     }
 }

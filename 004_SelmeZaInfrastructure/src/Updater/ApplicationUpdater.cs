@@ -134,7 +134,7 @@ namespace SelmeZa.Infrastructure.Updater
                 if (!isNewUpdateProcessed && isManualUpdate)
                 {
                     __Logger.LogWarning("No updates were successfully downloaded and unpacked");
-                    OnUpdateError(ApplicationUpdateFailureType.Network);
+                    OnUpdateError(ApplicationUpdateFailureType.NetworkError);
                 }
             }
             catch (Exception exception)
@@ -142,7 +142,7 @@ namespace SelmeZa.Infrastructure.Updater
                 __Logger.LogError(exception, "Error while updating application");
                 SetInProgressState(false);
 
-                if (isManualUpdate) OnUpdateError(ApplicationUpdateFailureType.Network);
+                if (isManualUpdate) OnUpdateError(ApplicationUpdateFailureType.NetworkError);
             }
         }
 

@@ -14,4 +14,6 @@ public enum LimitationReason
     VirtualDevice,
     Timeout,
     DriveBusy,
+    NotLoadedYet,
+    FetchFailed,
 }

@@ -469,7 +469,7 @@ public static class AtaIdentifyCatalog
     /// once in Describe.
     /// </summary>
     private static string? Capacity(ulong sectors, uint sectorSize) =>
-        sectors == 0 ? null : $"{Count(sectors)} sectors · {SizeHelper.ByteSizeToString(sectors * sectorSize)}";
+        sectors == 0 ? null : $"{Count(sectors)} sectors · {SizeHelper.ByteSizeToString((long)(sectors * sectorSize))}";
 
     /// <summary>
     /// Only these four exact values carry meaning. Any other value gets no note.

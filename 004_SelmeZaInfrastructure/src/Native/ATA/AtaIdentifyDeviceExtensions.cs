@@ -1,6 +1,5 @@
 using SelmeZa.Domain.Entities.Details;
 using System.Text.RegularExpressions;
-using static SelmeZa.Infrastructure.Native.ATA.ATAIOConstants;
 
 namespace SelmeZa.Infrastructure.Native.ATA;
 
@@ -129,7 +128,7 @@ public static class AtaIdentifyDeviceExtensions
             
         var result = SanitizeCapabilities.None;
         if (identify.SanitizeCryptoScrambleSupported())
-            result |= SanitizeCapabilities.CryptographicScramble;
+            result |= SanitizeCapabilities.CryptoErase;
  
         if (identify.SanitizeBlockEraseSupported())
             result |= SanitizeCapabilities.BlockErase;

@@ -285,7 +285,7 @@ internal static class WinATA
                 return null;
 
             var data = new byte[SECTOR_SIZE];
-            Marshal.Copy((IntPtr)(&ptw.Buf.FixedElementField), data, 0, SECTOR_SIZE);
+            Marshal.Copy((IntPtr)ptw.Buf, data, 0, SECTOR_SIZE);
             return data;
         }
         catch { return null; }
@@ -324,7 +324,7 @@ internal static class WinATA
             length += SECTOR_SIZE;
             // The sector must be copied into Buf before the call because the data direction is
             // out.
-            Marshal.Copy(sector, 0, (IntPtr)(&ptw.Buf.FixedElementField), SECTOR_SIZE);
+            Marshal.Copy(sector, 0, (IntPtr)ptw.Buf, SECTOR_SIZE);
             ptw.Apt.CurrentTaskFile.bFeaturesReg = 0xD6;
             ptw.Apt.CurrentTaskFile.bSectorCountReg = 1;
             ptw.Apt.CurrentTaskFile.bSectorNumberReg = logAddress;
@@ -550,7 +550,7 @@ internal static class WinATA
             uint length = (uint)Marshal.OffsetOf<ATA_PASS_THROUGH_EX_WITH_BUFFERS>(nameof(ATA_PASS_THROUGH_EX_WITH_BUFFERS.Buf));
             ptw.Apt.DataBufferOffset = (nint)length;
             // The first data byte is preset before the call.
-            ptw.Buf.FixedElementField = 0xCF;
+            ptw.Buf[0] = 0xCF;
             length += dataLength;
 
             ptw.Apt.CurrentTaskFile.bFeaturesReg = sub;
@@ -568,9 +568,9 @@ internal static class WinATA
             {
                 // Both the parsed structure and the raw copy come from the same 512 bytes. Raw is
                 // set only on success.
-                identify = Marshal.PtrToStructure<ATA_IDENTIFY_DEVICE>((IntPtr)(&ptw.Buf.FixedElementField));
+                identify = Marshal.PtrToStructure<ATA_IDENTIFY_DEVICE>((IntPtr)ptw.Buf);
                 raw = new byte[dataLength];
-                Marshal.Copy((IntPtr)(&ptw.Buf.FixedElementField), raw, 0, (int)dataLength);
+                Marshal.Copy((IntPtr)ptw.Buf, raw, 0, (int)dataLength);
             }
         }
         catch { return false; }
@@ -615,9 +615,9 @@ internal static class WinATA
             {
                 // The identify data starts at bBuffer inside the output parameters, not at the
                 // start of outParams.
-                identify = Marshal.PtrToStructure<ATA_IDENTIFY_DEVICE>((IntPtr)(&outParams.SendCmdOutParam.bBuffer.FixedElementField));
+                identify = Marshal.PtrToStructure<ATA_IDENTIFY_DEVICE>((IntPtr)outParams.SendCmdOutParam.bBuffer);
                 raw = new byte[SECTOR_SIZE];
-                Marshal.Copy((IntPtr)(&outParams.SendCmdOutParam.bBuffer.FixedElementField), raw, 0, SECTOR_SIZE);
+                Marshal.Copy((IntPtr)outParams.SendCmdOutParam.bBuffer, raw, 0, SECTOR_SIZE);
             }
         }
         catch

@@ -9,20 +9,32 @@ namespace SelmeZa.Infrastructure.Native.NVMe;
 /// implementation opens a fresh handle per call and shares no state between calls, so it is
 /// deliberately not IDisposable.
 /// </summary>
-internal interface INvmeAdminAccess
+internal interface INvmeAdminAccess : INvmeStatusAccess
 {
+    /// <summary>
+    /// Whether Windows passes these commands only in WinPE.
+    /// </summary>
+    bool RequiresWinPe { get; }
+
+    /// <summary>
+    /// Whether a command can be sent while another one is still running.
+    /// </summary>
+    bool SupportsConcurrentCommands { get; }
+
     bool TryGetIdentifyController(out byte[] identifyData);
 
     bool TryGetIdentifyNamespace(uint namespaceId, out byte[] namespaceData);
 
     /// <summary>SANITIZE STATUS log page (LID 0x81), 512 bytes.</summary>
-    bool TryGetSanitizeStatusLog(out byte[] logData);
+    new bool TryGetSanitizeStatusLog(out byte[] logData);
 
     bool TrySendNoData(byte opcode, uint namespaceId, uint cdw10, uint cdw11, uint timeoutSeconds, out string? failure);
 }
 
 internal interface INvmeStatusAccess
 {
+    string Transport { get; }
+
     /// <summary>
     /// Reading sanitize status is the only operation basic-only bridge routes can do.
     /// </summary>

@@ -14,10 +14,10 @@ public static class NvmeCriticalWarningNames
         // Order decides the result: when several flags are set, the first one listed here wins.
         NvmeCriticalWarnings[] priority =
         [
-            NvmeCriticalWarnings.ReadOnly,
+            NvmeCriticalWarnings.ReadOnlyMode,
             NvmeCriticalWarnings.ReliabilityDegraded,
             NvmeCriticalWarnings.SpareBelowThreshold,
-            NvmeCriticalWarnings.Temperature,
+            NvmeCriticalWarnings.TemperatureOutOfRange,
             NvmeCriticalWarnings.VolatileBackupFailed,
             NvmeCriticalWarnings.PersistentMemoryReadOnly,
         ];
@@ -40,9 +40,9 @@ public static class NvmeCriticalWarningNames
     public static string Describe(NvmeCriticalWarnings warnings) => GetMostActionable(warnings) switch
     {
         NvmeCriticalWarnings.SpareBelowThreshold  => StringConstants.DriveDetails_CriticalWarning_SpareBelowThreshold,
-        NvmeCriticalWarnings.Temperature          => StringConstants.DriveDetails_CriticalWarning_Temperature,
+        NvmeCriticalWarnings.TemperatureOutOfRange          => StringConstants.DriveDetails_CriticalWarning_Temperature,
         NvmeCriticalWarnings.ReliabilityDegraded  => StringConstants.DriveDetails_CriticalWarning_ReliabilityDegraded,
-        NvmeCriticalWarnings.ReadOnly             => StringConstants.DriveDetails_CriticalWarning_ReadOnly,
+        NvmeCriticalWarnings.ReadOnlyMode             => StringConstants.DriveDetails_CriticalWarning_ReadOnly,
         NvmeCriticalWarnings.VolatileBackupFailed => StringConstants.DriveDetails_CriticalWarning_VolatileBackupFailed,
         NvmeCriticalWarnings.PersistentMemoryReadOnly => StringConstants.DriveDetails_CriticalWarning_PersistentMemoryReadOnly,
 

@@ -9,7 +9,7 @@ internal static class NvmeDeviceReader
     /// True when the physical drive is an NVMe device with a valid device number.
     /// </summary>
     public static bool IsNvme(DeviceInfo? deviceInfo) =>
-        deviceInfo is { BusType: StorageBusType.NVMe, DeviceNumber: >= 0 };
+        deviceInfo is { BusType: StorageBusType.Nvme, DeviceNumber: >= 0 };
 
     public static NvmeControllerInfo? ReadController(DeviceInfo deviceInfo)
     {

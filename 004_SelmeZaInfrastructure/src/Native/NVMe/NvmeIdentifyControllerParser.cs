@@ -170,7 +170,7 @@ public static class NvmeIdentifyControllerParser
 
         if (HasBit(sanitizeCapabilities, 0))
         {
-            capabilities |= SanitizeCapabilities.Supported;
+            capabilities |= SanitizeCapabilities.CryptoErase;
         }
 
         if (HasBit(sanitizeCapabilities, 1))
@@ -187,20 +187,20 @@ public static class NvmeIdentifyControllerParser
         // leave it clear.
         if (((sanitizeCapabilities >> 30) & 0b11) == 0b01)
         {
-            capabilities |= SanitizeCapabilities.NoDeallocateAfterSanitize;
+            capabilities |= SanitizeCapabilities.NoDeallocateNotRequired;
         }
 
         // This flag is taken from bit 1 of OACS, not from SANICAP.
         if (HasBit(optionalAdminCommandSupport, 1))
         {
-            capabilities |= SanitizeCapabilities.ZeroFillOnErase;
+            capabilities |= SanitizeCapabilities.FormatNvm;
         }
 
         // Crypto erase is read from the Format NVM attributes byte, so it reflects the format
         // command and not sanitize.
         if (HasBit(formatNvmAttributes, FormatCryptoEraseBit))
         {
-            capabilities |= SanitizeCapabilities.CryptographicErase;
+            capabilities |= SanitizeCapabilities.FormatCryptoErase;
         }
 
         return capabilities;

@@ -50,7 +50,7 @@ internal static class WinScsiSanitize
                 return ScsiSenseParser.ToStartResult(sense);
             }
 
-            return SanitizeResult.Succeeded;
+            return SanitizeResult.Success;
         }
         catch (Exception exception)
         {

@@ -288,17 +288,17 @@ internal static class WinDiskLayout
     private static PartitionType ToPartitionType(Guid gptType)
     {
         if (gptType == Constants.RecoveryPartitionGuid) return PartitionType.Recovery;
-        if (gptType == Constants.EfiSystemPartitionGuid) return PartitionType.EfiSystemPartition;
+        if (gptType == Constants.EfiSystemPartitionGuid) return PartitionType.EFI;
         if (gptType == Constants.BasicDataPartitionGuid) return PartitionType.BasicData;
         // GUIDs outside the four known types map to Unknown.
-        return gptType == Constants.MsrPartitionGuid ? PartitionType.Reserved : PartitionType.Unknown;
+        return gptType == Constants.MsrPartitionGuid ? PartitionType.MicrosoftReserved : PartitionType.Unknown;
     }
 
     /// <summary>MBR partition type byte → the app's partition type, for backup-chain validation.</summary>
     private static PartitionType ToPartitionType(byte mbrType) => mbrType switch
     {
         0x27 => PartitionType.Recovery,
-        0xEF => PartitionType.EfiSystemPartition,
+        0xEF => PartitionType.EFI,
         0x06 or 0x07 or 0x0B or 0x0C => PartitionType.BasicData,
         _ => PartitionType.Unknown
     };

@@ -66,13 +66,13 @@ internal static class WinUsbHub
 
 	public static string DescribeSpeed(UsbSpeed speed) => speed switch
 	{
-		UsbSpeed.LowSpeed => "USB 1.0 · 1.5 Mb/s",
-		UsbSpeed.FullSpeed => "USB 1.1 · 12 Mb/s",
-		UsbSpeed.HighSpeed => "USB 2.0 · 480 Mb/s",
-		UsbSpeed.SuperSpeed => "USB 3.2 Gen 1 · 5 Gb/s",
-		UsbSpeed.SuperSpeedPlus => "USB 3.2 Gen 2 or newer · ≥10 Gb/s",
-		UsbSpeed.SuperSpeedPlusGen2x1 => "USB 3.2 Gen 2 · 10 Gb/s",
-		UsbSpeed.SuperSpeedPlusGen2x2 => "USB 3.2 Gen 2x2 · 20 Gb/s",
+		UsbSpeed.Low => "USB 1.0 · 1.5 Mb/s",
+		UsbSpeed.Full => "USB 1.1 · 12 Mb/s",
+		UsbSpeed.High => "USB 2.0 · 480 Mb/s",
+		UsbSpeed.Super => "USB 3.2 Gen 1 · 5 Gb/s",
+		UsbSpeed.SuperPlus => "USB 3.2 Gen 2 or newer · ≥10 Gb/s",
+		UsbSpeed.SuperPlus10 => "USB 3.2 Gen 2 · 10 Gb/s",
+		UsbSpeed.SuperPlus20 => "USB 3.2 Gen 2x2 · 20 Gb/s",
 		_ => null,
 	};
 
@@ -125,12 +125,12 @@ internal static class WinUsbHub
 		var max = GetMaxSpeed(current, hasFlags, flags, usbVersion);
 		// A SuperSpeedPlus capability says only "10 Gb/s or faster"; the BOS descriptor's sublink
 		// rates narrow it down.
-		if(max == UsbSpeed.SuperSpeedPlus)
+		if(max == UsbSpeed.SuperPlus)
 			max = GetSuperSpeedPlusRate(TryGetDescriptor(hubHandle, portNumber, BOS_DESCRIPTOR_TYPE, 0, 0, BOS_LENGTH), usbVersion);
 
 		return new UsbPortReading
 		{
-			CurrentSpeed = current == UsbSpeed.SuperSpeedPlus && max == UsbSpeed.SuperSpeedPlusGen2x1 ? max : current,
+			CurrentSpeed = current == UsbSpeed.SuperPlus && max == UsbSpeed.SuperPlus10 ? max : current,
 			MaxSpeed = max,
 			UsbVersion = usbVersion,
 			DeviceRelease = hasConnection ? descriptor.bcdDevice : (ushort)0,
@@ -151,12 +151,12 @@ internal static class WinUsbHub
 	{
 		// The V2 flags are checked first because the legacy Speed byte cannot express
 		// SuperSpeedPlus.
-		if(hasFlags && (flags & DEVICE_IS_OPERATING_AT_SUPERSPEEDPLUS_OR_HIGHER) != 0) return UsbSpeed.SuperSpeedPlus;
-		if(hasFlags && (flags & DEVICE_IS_OPERATING_AT_SUPERSPEED_OR_HIGHER) != 0) return UsbSpeed.SuperSpeed;
+		if(hasFlags && (flags & DEVICE_IS_OPERATING_AT_SUPERSPEEDPLUS_OR_HIGHER) != 0) return UsbSpeed.SuperPlus;
+		if(hasFlags && (flags & DEVICE_IS_OPERATING_AT_SUPERSPEED_OR_HIGHER) != 0) return UsbSpeed.Super;
 
 		return !hasConnection
 			? UsbSpeed.Unknown
-			: speed switch { 0 => UsbSpeed.LowSpeed, 1 => UsbSpeed.FullSpeed, 2 => UsbSpeed.HighSpeed, 3 => UsbSpeed.SuperSpeed, _ => UsbSpeed.Unknown };
+			: speed switch { 0 => UsbSpeed.Low, 1 => UsbSpeed.Full, 2 => UsbSpeed.High, 3 => UsbSpeed.Super, _ => UsbSpeed.Unknown };
 	}
 
 	internal static UsbSpeed GetMaxSpeed(UsbSpeed current, bool hasFlags, uint flags, ushort usbVersion)
@@ -164,13 +164,13 @@ internal static class WinUsbHub
 		// Without V2 flags only a SuperSpeed-or-faster current speed proves a maximum; slower
 		// links might be able to go faster.
 		if(!hasFlags)
-			return current >= UsbSpeed.SuperSpeed ? current : UsbSpeed.Unknown;
+			return current >= UsbSpeed.Super ? current : UsbSpeed.Unknown;
 
 		var possible = (flags & DEVICE_IS_SUPERSPEEDPLUS_CAPABLE_OR_HIGHER) != 0
-			? UsbSpeed.SuperSpeedPlus
+			? UsbSpeed.SuperPlus
 			: (flags & DEVICE_IS_SUPERSPEED_CAPABLE_OR_HIGHER) != 0
-			? UsbSpeed.SuperSpeed
-			: usbVersion >= USB_2_0 ? UsbSpeed.HighSpeed : current;
+			? UsbSpeed.Super
+			: usbVersion >= USB_2_0 ? UsbSpeed.High : current;
 
 		// The maximum is never reported below the speed the link is actually running at.
 		return possible >= current ? possible : current;
@@ -183,8 +183,8 @@ internal static class WinUsbHub
 		// 10 Gb/s on a pre-3.2 device (bcdUSB below 0x0320) is Gen 2x1; from 3.2 on, 10 Gb/s could
 		// also be Gen 1x2, so it stays generic.
 		return rate == RATE_10_GBPS
-			? usbVersion < USB_3_2 ? UsbSpeed.SuperSpeedPlusGen2x1 : UsbSpeed.SuperSpeedPlus
-			: rate == RATE_20_GBPS ? UsbSpeed.SuperSpeedPlusGen2x2 : UsbSpeed.SuperSpeedPlus;
+			? usbVersion < USB_3_2 ? UsbSpeed.SuperPlus10 : UsbSpeed.SuperPlus
+			: rate == RATE_20_GBPS ? UsbSpeed.SuperPlus20 : UsbSpeed.SuperPlus;
 	}
 
 	private static int GetTopSublinkRate(byte[] bos)
@@ -243,7 +243,7 @@ internal static class WinUsbHub
 
 		// bMaxPower (byte 8) is in 2 mA units below SuperSpeed and 8 mA units at SuperSpeed and
 		// faster, so 112 gives 224 mA or 896 mA.
-		return configuration[8] * (current >= UsbSpeed.SuperSpeed ? SUPERSPEED_POWER_UNIT_MILLIAMPS : POWER_UNIT_MILLIAMPS);
+		return configuration[8] * (current >= UsbSpeed.Super ? SUPERSPEED_POWER_UNIT_MILLIAMPS : POWER_UNIT_MILLIAMPS);
 	}
 
 	internal static int GetMassStorageSubClass(byte[] configuration)

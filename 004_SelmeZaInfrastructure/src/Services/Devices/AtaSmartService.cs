@@ -54,8 +54,8 @@ public class AtaSmartService(ILogger<AtaSmartService> logger, AtaDriveFamilyServ
             thresholds,
             interpreted,
             powerOnHours,
-            totalWrittenBytes: ToBytes(interpreted, TOTAL_WRITTEN_ATTRIBUTE),
-            totalReadBytes: ToBytes(interpreted, TOTAL_READ_ATTRIBUTE)
+            HostWrittenBytes: ToBytes(interpreted, TOTAL_WRITTEN_ATTRIBUTE),
+            HostReadBytes: ToBytes(interpreted, TOTAL_READ_ATTRIBUTE)
         );
     }
 

@@ -64,12 +64,12 @@ public class AtaUnlockService : IAtaUnlockService
         var outcome = UnlockConnected(deviceInfo, password);
         // Only refusals are rechecked against the connection; a success or a state-based answer
         // such as Frozen is returned as it is, even if the drive has since gone.
-        if ((outcome is AtaUnlockOutcome.PasswordIncorrect or AtaUnlockOutcome.Failed)
+        if ((outcome is AtaUnlockOutcome.WrongPassword or AtaUnlockOutcome.Failed)
             && !__IsConnected(deviceInfo.DevicePath))
         {
             // refused and the drive is already gone
             __Logger.LogError("ATA UNLOCK: {Model} is gone. Outcome => {Outcome}", deviceInfo.Model, outcome);
-            return AtaUnlockOutcome.NotAttached;
+            return AtaUnlockOutcome.DriveNotFound;
         }
         return outcome;
     }
@@ -79,7 +79,7 @@ public class AtaUnlockService : IAtaUnlockService
         if (!AtaPasswordRule.IsValid(password))
         {
             __Logger.LogError("ATA UNLOCK: invalid password for {Model}", deviceInfo.Model);
-            return AtaUnlockOutcome.InvalidPassword;
+            return AtaUnlockOutcome.WrongPassword;
         }
         // A negative device number gives no access route, and this is reported as Failed before
         // any hold is taken or any command is sent.
@@ -109,7 +109,7 @@ public class AtaUnlockService : IAtaUnlockService
         if (state.Value.Locked && !unlocked)
         {
             // attempts may have run out with this call
-            return access.ReadState() is { CountExpired: true } ? AtaUnlockOutcome.AttemptsExhausted : AtaUnlockOutcome.PasswordIncorrect;
+            return access.ReadState() is { CountExpired: true } ? AtaUnlockOutcome.CountExpired : AtaUnlockOutcome.WrongPassword;
         }
         // Reached when the drive was unlocked by this call or was already unlocked; a locked drive
         // that refused the password has returned above.
@@ -154,7 +154,7 @@ public class AtaUnlockService : IAtaUnlockService
         {
             __Logger.LogInformation("ATA UNLOCK: security not enabled on {Model}", deviceInfo.Model);
             __ForgetIdentity(deviceInfo.DevicePath);
-            return AtaUnlockOutcome.AlreadyUnlocked;
+            return AtaUnlockOutcome.NotLocked;
         }
         // a freeze is answered here and the drive is left alone
         if (state.Frozen)
@@ -167,7 +167,7 @@ public class AtaUnlockService : IAtaUnlockService
         if (state.Locked && state.CountExpired)
         {
             __Logger.LogError("ATA UNLOCK: password attempts exhausted on {Model}, power cycle needed", deviceInfo.Model);
-            return AtaUnlockOutcome.AttemptsExhausted;
+            return AtaUnlockOutcome.CountExpired;
         }
         return null;
     }
@@ -188,13 +188,13 @@ public class AtaUnlockService : IAtaUnlockService
         if (!access.TrySend(AtaSecurityOperation.DisablePassword, SecureEraseMode.Normal, password, OperationTimeoutSeconds, out var failure))
         {
             __Logger.LogError("ATA UNLOCK: SECURITY DISABLE PASSWORD refused by {Model}, locks again after power cycle. Transport => {Transport}, Failure => {Failure}", deviceInfo.Model, access.Transport, failure);
-            return AtaUnlockOutcome.DisableFailed;
+            return AtaUnlockOutcome.PasswordKept;
         }
         // the command was accepted, check that security is really off
         if (access.ReadState() is { Enabled: true })
         {
             __Logger.LogError("ATA UNLOCK: security still enabled on {Model} after SECURITY DISABLE PASSWORD", deviceInfo.Model);
-            return AtaUnlockOutcome.DisableFailed;
+            return AtaUnlockOutcome.PasswordKept;
         }
         __Logger.LogInformation("ATA UNLOCK: password removed from {Model}", deviceInfo.Model);
         return AtaUnlockOutcome.Unlocked;

@@ -210,7 +210,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
                 long sectorNumber = currentOffset / SectorSize;
                 // The sector number comes from integer division. With SectorSize 512, offset
                 // 262144 becomes sector 512.
-                var (bytesRead, loss) = TryReadWithRetries(chunk, currentOffset, BlockType.Normal, sectorNumber, token);
+                var (bytesRead, loss) = TryReadWithRetries(chunk, currentOffset, BlockType.Default, sectorNumber, token);
 
                 if (loss is null)
                 {
@@ -440,7 +440,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
                         // The backoff comes before the reconnect. The refresh uses PrepareForWrite
                         // so the device is locked and unmounted again before the next attempt.
                         Delay(i, token);
-                        RefreshDeviceConnection(DeviceRefreshIntent.PrepareForWrite);
+                        RefreshDeviceConnection(DeviceRefreshIntent.Write);
                     }
                 }
             }
@@ -617,7 +617,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
                     // or surface it as a bad block.
                     token.ThrowIfCancellationRequested();
 
-                    RefreshDeviceConnection(DeviceRefreshIntent.PrepareForWrite);
+                    RefreshDeviceConnection(DeviceRefreshIntent.Write);
 
                     token.ThrowIfCancellationRequested();
 
@@ -637,7 +637,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
                         // The loop stops on the last attempt or when the recovery service advises
                         // against retrying. Returning the error instead of throwing lets the
                         // caller decide whether to skip the chunk.
-                        if (!DeviceErrorRecoveryService.ShouldRetryAfterError(NameId, sectorNumber, BlockType.Normal, ioError)
+                        if (!DeviceErrorRecoveryService.ShouldRetryAfterError(NameId, sectorNumber, BlockType.Default, ioError)
                             || attempt >= maxRetries)
                         {
                             ILoggerExtension.LogError(__Logger, $"I/O error ({ioError.ErrorType}) on device {Model} at offset {byteOffset}; no further write retries.");
@@ -778,7 +778,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
             __Handle = __Stream.NativeHandle;
         }
 
-        private void RefreshDeviceConnection(DeviceRefreshIntent intent = DeviceRefreshIntent.ReadOnly)
+        private void RefreshDeviceConnection(DeviceRefreshIntent intent = DeviceRefreshIntent.Read)
         {
             try
             {
@@ -803,7 +803,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
 
                     // Only write-intent refreshes take the lock and unmount. Read refreshes leave
                     // lock and mount state as they are.
-                    if (intent == DeviceRefreshIntent.PrepareForWrite)
+                    if (intent == DeviceRefreshIntent.Write)
                     {
                         if (!__DeviceLock.IsLocked && !__DeviceLock.Lock())
                         {

@@ -37,20 +37,20 @@ internal sealed class FrozenWatch(
         var access = device is not null ? accessFor(device) : null;
         var security = access?.ReadState();
         // A drive that is not found, has no security access, or returns no state is reported as
-        // Unknown, not as Unfrozen.
-        return security is { } state ? StatusOf(in state) : FrozenDriveStatus.Unknown;
+        // NotFound, not as NotFrozen.
+        return security is { } state ? StatusOf(in state) : FrozenDriveStatus.NotFound;
     }
 
     static FrozenDriveStatus StatusOf(in AtaSecurityState security)
     {
         if (!security.Supported)
         {
-            return FrozenDriveStatus.Unknown;
+            return FrozenDriveStatus.NotFound;
         }
 
         if (!security.Frozen)
         {
-            return FrozenDriveStatus.Unfrozen;
+            return FrozenDriveStatus.NotFrozen;
         }
 
         return FrozenDriveStatus.Frozen;
@@ -62,7 +62,7 @@ internal sealed class FrozenWatch(
         {
             // Refresh asks for a new lookup instead of a cached one, which is what lets a drive
             // that moved to another disk number be found.
-            return deviceService.GetDeviceInfo(original.ToDeviceId(), GetDevicesRequest.Refresh);
+            return deviceService.GetDeviceInfo(original.ToDeviceId(), GetDevicesRequest.LongRequest);
         }
         // The device genuinely isn't there - unplugged, or no longer showing up at all -
         // so there is nothing to read.

@@ -30,7 +30,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
         public long SizeInBytes => (__SegmentsCount - 1) * __SegmentSize + __LastSegment.SizeInBytes;
         public FileId NameId { get; }
         private bool IsOldZip { get; set; }
-        public bool IsReadOnly => __OpenMode == OpenMode.ReadExisting;
+        public bool IsReadOnly => __OpenMode == OpenMode.ReadOnly;
 
         /// <param name="fileOperation"></param>
         /// <param name="firstFileFileId"></param>
@@ -74,7 +74,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
             // An empty first part is only accepted when creating with an explicit split size,
             // because otherwise the segment size would be zero and the offset division in
             // GetSegmentForIO would fail.
-            if (firstFile.SizeInBytes <= 0 && (mode == OpenMode.ReadExisting || forceSplitSize == 0))
+            if (firstFile.SizeInBytes <= 0 && (mode == OpenMode.ReadOnly || forceSplitSize == 0))
             {
                 throw new FileNotFoundException();
             }
@@ -138,7 +138,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
             if (index > 1)
             {
                 var firstZipFilePath = SplitFile.GetFilePathWithIndex(zipFile.NameId.Path, 0, true);
-                using var firstZipFile = fileOperation.OpenRawFile(firstZipFilePath.Path, OpenMode.ReadExisting);
+                using var firstZipFile = fileOperation.OpenRawFile(firstZipFilePath.Path, OpenMode.ReadOnly);
                 firstChunkSize = firstZipFile.SizeInBytes;
             }
 
@@ -146,7 +146,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
                 fileOperation,
                 zipFile.NameId,
                 firstChunkSize,
-                OpenMode.ReadExisting,
+                OpenMode.ReadOnly,
                 index + 1,
                 zipFile
             )
@@ -187,14 +187,14 @@ namespace SelmeZa.Infrastructure.Services.Devices
         public int Read(Span<byte> dstBuffer, long byteOffset, CancellationToken token = default)
         {
             int bufferLength = dstBuffer.Length;
-            (byteOffset, bufferLength) = this.CalculateIoBoundParameters(byteOffset, bufferLength, isRead: true);
+            (byteOffset, bufferLength) = this.CalculateIoBoundParameters(byteOffset, bufferLength, useSize: true);
             dstBuffer = dstBuffer[..bufferLength];
             return ReadIOInternal(dstBuffer, byteOffset);
         }
         public int Write(ReadOnlySpan<byte> dstBuffer, long byteOffset, CancellationToken token = default)
         {
             int bufferLength = dstBuffer.Length;
-            (byteOffset, bufferLength) = this.CalculateIoBoundParameters(byteOffset, bufferLength, isRead: false);
+            (byteOffset, bufferLength) = this.CalculateIoBoundParameters(byteOffset, bufferLength, useSize: false);
             dstBuffer = dstBuffer[..bufferLength];
             return WriteIOInternal(dstBuffer, byteOffset);
         }
@@ -214,12 +214,12 @@ namespace SelmeZa.Infrastructure.Services.Devices
                 __CurrentSegment?.Dispose();
                 __CurrentSegmentIndex = -1;
                 __CurrentSegment = null;
-                // Reaching past the end only extends the file in Create mode. The new part becomes
+                // Reaching past the end only extends the file in ReadWrite mode. The new part becomes
                 // the last segment, so its index must be exactly the next one, or the part count
                 // and offsets diverge. In other modes, a null segment ends the I/O loop.
                 if (__SegmentsCount <= segmentIndex)
                 {
-                    if (__OpenMode == OpenMode.Create)
+                    if (__OpenMode == OpenMode.ReadWrite)
                     {
                         __LastSegment?.Dispose();
                         // A new part always uses numeric naming, even though reads of existing
@@ -249,7 +249,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
             long localOffset = byteOffset % __SegmentSize;
             // When reading, the limit is the segment's real length, so a short last part stops the
             // read. When writing, a segment may fill up to the full segment size.
-            long segmentLimit = (__OpenMode == OpenMode.ReadExisting ? segment.SizeInBytes : __SegmentSize) - localOffset;
+            long segmentLimit = (__OpenMode == OpenMode.ReadOnly ? segment.SizeInBytes : __SegmentSize) - localOffset;
 
             return new(segment, this.__SegmentSize * segmentIndex, segmentLimit);
         }

@@ -36,7 +36,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
             {
                 // Only SCSI and SATA VMware disks get the suffix. Other buses keep the serial
                 // unchanged.
-                if (busType == StorageBusType.SCSI || busType == StorageBusType.SATA)
+                if (busType == StorageBusType.Scsi || busType == StorageBusType.Sata)
                 {
                     // Извлекаем SCSI/SATA адрес из PNPDeviceID
                     var scsiAddress = ExtractSCSIAddressForVM(pnpDeviceId);

@@ -46,13 +46,13 @@ internal class DeviceEmulator : IDevice
 
         if (emulatorType != EmulatorType.Memory)
         {
-            // Random512 seeds the generator with the byte sum of the model name in UTF-8, so two
+            // RepeatableRandom seeds the generator with the byte sum of the model name in UTF-8, so two
             // emulators with the same model serve identical data across runs.
             __NativeReadable = emulatorType switch
                                {
                                    EmulatorType.Lba    => new LbaPatternReadable(sectorSize, sizeInBytes),
                                    EmulatorType.Random => new RandomPatternReadable(sizeInBytes),
-                                   EmulatorType.Random512 => new BufferedReadable(
+                                   EmulatorType.RepeatableRandom => new BufferedReadable(
                                                                  sizeInBytes,
                                                                  GetRandomBytes(sizeInBytes, Encoding.UTF8.GetBytes(model).Sum(x => x))),
                                    _ => new EmptyReadable(sizeInBytes)

@@ -46,7 +46,7 @@ public class LiteDbFactory : ILiteDbFactory
         // Shared mode opens and closes the file per operation, so several instances in one process
         // can use the same file; AutoRebuild lets LiteDB rebuild a damaged file on open instead of
         // failing.
-        var connectionString = new ConnectionString(Path.Combine(databaseFolder, Constants.DB_NAME))
+        var connectionString = new ConnectionString(Path.Combine(databaseFolder, Common.Constants.DB_NAME))
         {
             Connection  = ConnectionType.Shared,
             AutoRebuild = true,

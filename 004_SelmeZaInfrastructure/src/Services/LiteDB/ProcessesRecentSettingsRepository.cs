@@ -1,4 +1,5 @@
 using LiteDB;
+using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB;
 using SelmeZa.Domain.Entities.DB.ProcessSettings;
 using SelmeZa.Domain.Entities.Erase;
@@ -50,12 +51,12 @@ public class ProcessesRecentSettingsRepository
             SaveRange              = false,
             IsMountTarget          = true,
             Pattern                = "00",
-            Mode                   = ErasePlanMode.Incremental,
+            Mode                   = ErasePlanMode.SinglePass,
             SinglePassPattern      = "00",
-            Preset                 = ErasePlanPreset.DodS,
+            Preset                 = ErasePlanPreset.Dod,
             PassDescriptors        = new List<string> { "00" },
             CustomPassDescriptors  = ErasePlan.CustomDefaultDescriptors().ToList(),
-            FileSystemAfterErase   = FileSystemType.RAW,
+            FileSystemAfterErase   = FileSystemType.None,
         },
     };
 

@@ -85,8 +85,8 @@ public class ProcessesRepository : IProcessesRepository
             // stored status values.
             queryProcesses = queryProcesses.Where(
                 Query.And(
-                    Query.Not($"{nameof(ProcessEntity.Result)}", (int)ProcessStatus.NotStarted),
-                    Query.Not($"{nameof(ProcessEntity.Result)}", (int)ProcessStatus.InProgress)
+                    Query.Not($"{nameof(ProcessEntity.Result)}", (int)ProcessStatus.Starting),
+                    Query.Not($"{nameof(ProcessEntity.Result)}", (int)ProcessStatus.Running)
                 ));
 
             queryProcesses = queryProcesses

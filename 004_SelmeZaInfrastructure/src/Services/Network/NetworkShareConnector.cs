@@ -21,12 +21,12 @@ public class NetworkShareConnector(
     /// </summary>
     public bool EnsureConnected(string path, string username, string password, IClient client)
     {
-        if (!path.IsNetworkPath())
+        if (!NetworkShareExtensions.IsNetworkPath(path))
             return true;
 
         // The share root is normalized first so the reachability probe, the existing-connection
         // check and the connect call all use the same plain UNC form.
-        var shareRoot = NormalizeAndDropUncPrefix(path.GetShareRoot());
+        var shareRoot = NormalizeAndDropUncPrefix(NetworkShareExtensions.GetShareRoot(path));
 
         // An unreachable host is reported as a connection failure before any credentials are asked for.
         if (!IsRemoteShareReachable(shareRoot))
@@ -52,9 +52,9 @@ public class NetworkShareConnector(
             client.Message(Domain.Entities.UserInteraction.MessageType.Warning,
                 Str.Get("NetworkShare_CredentialsRequired", shareRoot));
 
-            username = client.RequestInput(Str.Get("NetworkShare_UsernamePrompt"), isPasswordInput: false);
+            username = client.RequestInput(Str.Get("NetworkShare_UsernamePrompt"), secure: false);
             if (!password.HasText())
-                password = client.RequestInput(Str.Get("NetworkShare_PasswordPrompt"), isPasswordInput: true);
+                password = client.RequestInput(Str.Get("NetworkShare_PasswordPrompt"), secure: true);
         }
 
         var result = __NetworkShareService.TryConnectToShare(shareRoot, username, password);
@@ -87,7 +87,7 @@ public class NetworkShareConnector(
             return false;
 
         // Blocks on the async probe, so the caller's thread waits up to the 3000 ms timeout.
-        return __NetworkChecker.IsReachable(uri.Host, port: 445, timeoutMilliseconds: 3000)
+        return __NetworkChecker.IsReachable(uri.Host, port: 445, timeoutMs: 3000)
             .GetAwaiter()
             .GetResult();
     }

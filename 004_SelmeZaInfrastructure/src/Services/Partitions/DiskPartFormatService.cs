@@ -68,7 +68,7 @@ public class DiskPartFormatService : IFormatService
         output.Append(ExecuteDiskPart(
         [
             $"select disk {diskNumber}",
-            $"select partition {partition.PartitionNumber}",
+            $"select partition {partition.Number}",
             $"format fs={fs}{(!string.IsNullOrWhiteSpace(label) ? $" label=\"{label}\"" : string.Empty)} quick",
             "assign"
         ]));
@@ -127,7 +127,7 @@ public class DiskPartFormatService : IFormatService
         return fileSystemType switch
         {
             FileSystemType.NTFS => "NTFS",
-            FileSystemType.ExFAT => "exFAT",
+            FileSystemType.exFAT => "exFAT",
             _ => throw new ArgumentOutOfRangeException(nameof(fileSystemType), "Unsupported file system type")
         };
     }

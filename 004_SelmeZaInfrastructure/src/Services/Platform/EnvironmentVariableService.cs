@@ -172,4 +172,20 @@ public class EnvironmentVariableService(ILogger<EnvironmentVariableService> logg
             5000,
             out _);
     }
+
+    private static class Native
+    {
+        [Flags]
+        public enum SendMessageTimeoutFlags : uint
+        {
+            SMTO_NORMAL = 0x0000,
+            SMTO_BLOCK = 0x0001,
+            SMTO_ABORTIFHUNG = 0x0002,
+            SMTO_NOTIMEOUTIFNOTHUNG = 0x0008,
+        }
+
+        [DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint msg, IntPtr wParam, string lParam,
+            SendMessageTimeoutFlags flags, uint timeout, out IntPtr result);
+    }
 }

@@ -67,7 +67,7 @@ public class DeviceCacherService : IDeviceCacherService
 
             foreach (var retrievedDeviceInfo in processed)
             {
-                DeviceId deviceId = retrievedDeviceInfo.ToDeviceID();
+                DeviceId deviceId = retrievedDeviceInfo.ToDeviceId();
                 // Save device path.
                 __DevicePathCache[deviceId] = retrievedDeviceInfo.DevicePath;
                 // Cache info
@@ -90,12 +90,12 @@ public class DeviceCacherService : IDeviceCacherService
         lock (__CacheLock)
         {
             // Only recache devices when replace or requires recache if in add.
-            if (request != GetDevicesRequest.Add)
+            if (request != GetDevicesRequest.Cached)
             {
-                // RegenerateCache enumerates every device; any other non-Add request does a quick
+                // LongRequest enumerates every device; any other non-Cached request does a quick
                 // listing, passing the paths of drives that are currently locked.
                 IEnumerable<DevInterfaceInfo> retrievedDevices =
-                    request == GetDevicesRequest.RegenerateCache ?
+                    request == GetDevicesRequest.LongRequest ?
                     __SetupApiService.GetAllDeviceList() :
                     __SetupApiService.QuickGetDeviceList(
                         [.. __DeviceInfoCache.Keys.Where(it => __DeviceLockService.IsLocked(it) != LockState.Unlocked)
@@ -112,7 +112,7 @@ public class DeviceCacherService : IDeviceCacherService
         // Notify opened devices to other services.
         if (newOpenedDevices != null)
         {
-            // Only sent when the cache was rebuilt; Add requests return the existing cache without
+            // Only sent when the cache was rebuilt; Cached requests return the existing cache without
             // notifying.
             __SetupApiService.OnDevicesCached(newOpenedDevices);
         }
@@ -191,7 +191,7 @@ public class DeviceCacherService : IDeviceCacherService
         string shortID = GetShortID(i);
         var partitions = ToPartitionInfos(deviceInfo.DevInfo.RecognizedPartitions);
         // The lock state is adjusted to show when firmware erasure is running in another process.
-        LockState deviceLockState = __DeviceLockService.IsLocked(deviceInfo.ToDeviceID())
+        LockState deviceLockState = __DeviceLockService.IsLocked(deviceInfo.ToDeviceId())
             .WhenBeingErasedByAnotherProcess(
                 __FirmwareErasingDrives.IsBeingErasedByAnotherProcess(deviceInfo.DevInfo.DeviceId));
         // Boot disks are always reported as fully secured, whatever lock state the device itself

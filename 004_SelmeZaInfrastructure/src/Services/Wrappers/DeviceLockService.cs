@@ -61,11 +61,11 @@ public class DeviceLockService : IDeviceLockService
         }
 
         string mutexName = GetMutexName(device);
-        // Listeners are told LockedBySystem only when the lock succeeds.
+        // Listeners are told InProcessLock only when the lock succeeds.
         bool lockWork = __MutexService.Lock(mutexName);
         if (lockWork)
         {
-            OnStateChanged?.Invoke(device, LockState.LockedBySystem);
+            OnStateChanged?.Invoke(device, LockState.InProcessLock);
         }
         return lockWork;
     }

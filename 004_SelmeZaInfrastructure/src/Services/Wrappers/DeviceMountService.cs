@@ -79,7 +79,7 @@ public class DeviceMountService : IDeviceMountService
         {
             // The device is opened for writing because changing offline and read-only flags needs
             // write access; it is always closed in the finally block.
-            var device = OpenDeviceOrThrow(devicePath, Domain.Entities.OpenMode.Write);
+            var device = OpenDeviceOrThrow(devicePath, Domain.Entities.OpenMode.ReadWrite);
             try
             {
                 if (!__DeviceOperationService.OfflineDevice(device.NativeHandle, !online))

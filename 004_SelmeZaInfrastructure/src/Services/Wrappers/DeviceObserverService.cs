@@ -156,7 +156,7 @@ public class DeviceObserverService :
     }
 
     private void TimerOnElapsed(object? sender, ElapsedEventArgs e) =>
-        UpdateDevicesInternal(GetDevicesRequest.GetPresent);
+        UpdateDevicesInternal(GetDevicesRequest.QuickRequest);
 
     /// <summary>
     /// Count or identity differences count as an order change and take priority; lock differences
@@ -283,7 +283,7 @@ public class DeviceObserverService :
         __ObservationActivator.ActiveChanged += ObservationActiveChanged;
         __Pauser.PausedChanged += PauseChanged;
 
-        UpdateDevicesInternal(getAll ? GetDevicesRequest.GetAll : GetDevicesRequest.GetPresent);
+        UpdateDevicesInternal(getAll ? GetDevicesRequest.LongRequest : GetDevicesRequest.QuickRequest);
 
         if (runTimer)
         {

@@ -70,7 +70,7 @@ public class DeviceService :
             openMode,
             deviceId.Model,
             deviceId.Serial,
-            size: deviceId.Size);
+            knownSizeInBytes: deviceId.Size);
     }
 
     private string DriveNotFoundMessage(string drive)
@@ -93,7 +93,7 @@ public class DeviceService :
         {
             // Enumerating only to refresh the cache as a side effect; the result is discarded, and
             // there is a single retry.
-            GetDevices(GetDevicesRequest.GetPresent).ToList();
+            GetDevices(GetDevicesRequest.QuickRequest).ToList();
             devicePath = __DevicesServiceCache.GetDevicePath(deviceId);
         }
 
@@ -119,7 +119,7 @@ public class DeviceService :
             var deviceId = __DevicesServiceCache.GetDeviceIdFromId(id);
             if (deviceId == null)
             {
-                GetDevices(GetDevicesRequest.GetPresent).ToList();
+                GetDevices(GetDevicesRequest.QuickRequest).ToList();
                 deviceId = __DevicesServiceCache.GetDeviceIdFromId(id);
             }
 
@@ -136,7 +136,7 @@ public class DeviceService :
         }
     }
 
-    public DeviceInfo GetDeviceInfo(DeviceId deviceId, GetDevicesRequest request = GetDevicesRequest.GetPresent)
+    public DeviceInfo GetDeviceInfo(DeviceId deviceId, GetDevicesRequest request = GetDevicesRequest.QuickRequest)
     {
         if (deviceId.IsEmulator)
         {
@@ -144,9 +144,9 @@ public class DeviceService :
         }
 
         var deviceInfo = __DevicesServiceCache.GetDeviceInfo(deviceId);
-        // Any request except GetCached forces a re-enumeration before reading, so GetCached is the
+        // Any request except Cached forces a re-enumeration before reading, so Cached is the
         // only path with no device query.
-        if (request != GetDevicesRequest.GetCached)
+        if (request != GetDevicesRequest.Cached)
         {
             GetDevices(request).ToList();
             deviceInfo = __DevicesServiceCache.GetDeviceInfo(deviceId);
@@ -177,7 +177,7 @@ public class DeviceService :
     public DriveUsbBridge? GetUsbBridge(DeviceInfo deviceInfo)
     {
         // Returns null for non-USB drives, or when no USB device info is found for the SystemId.
-        if (deviceInfo.BusType != StorageBusType.USB
+        if (deviceInfo.BusType != StorageBusType.Usb
             || !WinUsb.TryGetUsbDeviceInfo(deviceInfo.SystemId, out var info))
             return null;
 

@@ -125,7 +125,7 @@ namespace SelmeZa.Infrastructure.Services.Wrappers
                 {
                     if (__Mutexes.ContainsKey(mutex))
                     {
-                        return LockState.Locked;
+                        return LockState.InProcessLock;
                     }
 
                     // A name that exists but is not in __Mutexes belongs to another process. The
@@ -134,16 +134,16 @@ namespace SelmeZa.Infrastructure.Services.Wrappers
                     existingMutex?.Close();
 
                     return exists ?
-                        LockState.LockedByOtherProcess :
+                        LockState.CrossProcessLock :
                         LockState.Unlocked;
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    return LockState.LockedByOtherProcess;
+                    return LockState.CrossProcessLock;
                 }
                 catch (AbandonedMutexException)
                 {
-                    return LockState.LockedByOtherProcess;
+                    return LockState.CrossProcessLock;
                 }
                 catch (Exception)
                 {

@@ -4,7 +4,7 @@ using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Infrastructure.Native;
-using SelmeZa.Infrastructure.Native.Structs;
+using static SelmeZa.Infrastructure.Native.Structs;
 using SelmeZa.Infrastructure.Services.Devices;
 using System;
 using System.Collections.Generic;
@@ -215,7 +215,7 @@ public class WinDeviceOperationService(ILogger<WinDeviceOperationService> logger
     {
         // The handle is closed before the volume walk, so the disk is not held open during
         // enumeration.
-        IntPtr deviceHandle = CreateFile(deviceName, GENERIC_READ, FILE_SHARE_FLAGS.SHARE_READWRITE, IntPtr.Zero, CREATION_OPTION.OPEN_EXISTING, 0, IntPtr.Zero);
+        IntPtr deviceHandle = CreateFile(deviceName, WinApi.GENERIC_READ, FILE_SHARE_FLAGS.SHARE_READWRITE, IntPtr.Zero, CREATION_OPTION.OPEN_EXISTING, 0, IntPtr.Zero);
 
         if (deviceHandle == IntPtr.Zero || deviceHandle == INVALID_HANDLE_VALUE)
         {

@@ -41,7 +41,7 @@ public class WinFileOperationService(IFileInfoService fileInfoService) : IFileOp
 
         if (!compress)
         {
-            if (mode == OpenMode.Read)
+            if (mode == OpenMode.ReadOnly)
             {
                 // Reads use fixed 4096-byte sectors. Writes use SectoredStream, which buffers
                 // partial sectors.

@@ -47,7 +47,7 @@ namespace SelmeZa.Infrastructure.Services.Zip
             if (!FilesService.IsFileExist(fileZ01NameId, false))
                 return 0;
 
-            IFile z01File = FilesService.OpenFile(fileZ01NameId, OpenMode.OpenOrCreate);
+            IFile z01File = FilesService.OpenFile(fileZ01NameId, OpenMode.ReadWrite);
             long segmentSize = z01File.SizeInBytes;
             z01File.Dispose();
 
@@ -64,7 +64,7 @@ namespace SelmeZa.Infrastructure.Services.Zip
 
             Span<byte> signature = new byte[4];
             file.Read(signature, 0);
-            return signature.SequenceEqual(Constants.ZIP_SIGNATURE);
+            return signature.SequenceEqual(Common.Constants.ZIP_SIGNATURE);
         }
 
         public long SizeInBytes => __InternalDataSource.SizeInBytes;

@@ -323,13 +323,13 @@ namespace SelmeZa.Infrastructure.Updater.Fetcher
                 {
                     // A null result means the fetch or signature check failed after a non-HTTP
                     // error, which FetchUpdateAsync logged.
-                    OnCheckUpdateError(ApplicationUpdateFailureType.UnknownError);
+                    OnCheckUpdateError(ApplicationUpdateFailureType.Error);
                 }
             }
             catch (HttpRequestException ex)
             {
                 __Logger.LogError(ex, "HTTP error while fetching update");
-                OnCheckUpdateError(ApplicationUpdateFailureType.NoInternetConnection);
+                OnCheckUpdateError(ApplicationUpdateFailureType.NetworkError);
             }
             catch (OperationCanceledException)
             {
@@ -339,7 +339,7 @@ namespace SelmeZa.Infrastructure.Updater.Fetcher
             catch (Exception ex)
             {
                 __Logger.LogError(ex, "Error while fetching update");
-                OnCheckUpdateError(ApplicationUpdateFailureType.UnknownError);
+                OnCheckUpdateError(ApplicationUpdateFailureType.Error);
             }
         }
 
@@ -411,7 +411,7 @@ namespace SelmeZa.Infrastructure.Updater.Fetcher
                 var url = "selmeza/md_updates.json?nocache=";
                 var time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 // The timestamp query value makes each request URL different.
-                var response = await __WebService.GetStringAsync("https://dl.torvirix.com", $"{url}?t={time}", true);
+                var response = await __WebService.GetStringAsync("https://downloads.example", $"{url}{time}", true);
                 var json = response.FormatJsonToString(false);
                 return __SignChecker.CheckSignature(json);
             }

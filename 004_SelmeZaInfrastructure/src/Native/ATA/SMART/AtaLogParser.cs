@@ -113,7 +113,7 @@ public static class AtaLogParser
             PowerOnHours = BinaryPrimitives.ReadUInt16LittleEndian(descriptor[2..]),
             // Only meaningful when the status says an error was found:
             // 0x0000 and 0x0FFFFFFF both mean no error address available.
-            FailingLba = outcome is AtaSelfTestOutcome.Error && failingLba is not (0 or NO_FAILING_LBA)
+            FailingLba = outcome is AtaSelfTestOutcome.Failed && failingLba is not (0 or NO_FAILING_LBA)
                 ? failingLba
                 : null,
         };
@@ -217,11 +217,11 @@ public static class AtaLogParser
     /// </summary>
     private static AtaSelfTestType ToType(byte number) => (number & 0x7F) switch
     {
-        0x01 => AtaSelfTestType.ShortOffline,
-        0x02 => AtaSelfTestType.ExtendedOffline,
+        0x01 => AtaSelfTestType.Short,
+        0x02 => AtaSelfTestType.Extended,
         0x03 => AtaSelfTestType.Conveyance,
-        0x04 => AtaSelfTestType.SelectiveOffline,
-        _ => AtaSelfTestType.NotSelfTest,
+        0x04 => AtaSelfTestType.Selective,
+        _ => AtaSelfTestType.Other,
     };
 
     /// <summary>
@@ -229,10 +229,10 @@ public static class AtaLogParser
     /// </summary>
     private static AtaSelfTestOutcome ToOutcome(int status) => status switch
     {
-        0x0 => AtaSelfTestOutcome.Completed,
+        0x0 => AtaSelfTestOutcome.Passed,
         0x1 => AtaSelfTestOutcome.Aborted,
         0x2 => AtaSelfTestOutcome.Interrupted,
-        0x3 or 0x4 or 0x5 or 0x6 or 0x7 or 0x8 => AtaSelfTestOutcome.Error,
+        0x3 or 0x4 or 0x5 or 0x6 or 0x7 or 0x8 => AtaSelfTestOutcome.Failed,
         0xF => AtaSelfTestOutcome.InProgress,
         _ => AtaSelfTestOutcome.Unknown,
     };

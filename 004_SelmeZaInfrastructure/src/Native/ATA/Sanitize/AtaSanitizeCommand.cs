@@ -51,7 +51,7 @@ public static class AtaSanitizeCommand
     public static AtaSanitizeRequest For(SanitizeAction action, uint overwritePattern)
         => action switch
         {
-            SanitizeAction.CryptoScramble => new AtaSanitizeRequest(
+            SanitizeAction.CryptoErase => new AtaSanitizeRequest(
                 FEATURE_CRYPTO_SCRAMBLE, LBA_CRYPTO_SCRAMBLE, COUNT_ALLOW_UNRESTRICTED_EXIT),
             SanitizeAction.BlockErase => new AtaSanitizeRequest(
                 FEATURE_BLOCK_ERASE, LBA_BLOCK_ERASE, COUNT_ALLOW_UNRESTRICTED_EXIT),

@@ -45,11 +45,9 @@ public static class AtaSanitizeStatusParser
         if (registers is { Extended: false, SectorCountExt: 0 } && IndicatorOf(in registers) != NO_PROGRESS_INDICATOR)
         {
             // Only the in-progress flag is reconstructed
-            var restored = registers;
             // Only bit 6 is set, so the completed and freeze bits stay clear and Parse reports
             // InProgress with the indicator's percent.
-            restored.SectorCountExt = IN_PROGRESS_FLAG;
-            return restored;
+            return registers with { SectorCountExt = IN_PROGRESS_FLAG };
         }
 
         return registers;
@@ -118,15 +116,15 @@ public static class AtaSanitizeStatusParser
 
         // Completed reports 100 whatever the progress indicator holds.
         if (NativeHelper.CheckBit(flags, COMPLETED_BIT))
-            return new SanitizeStatus(SanitizeState.Completed, 100, null);
+            return new SanitizeStatus(SanitizeState.Success, 100, null);
 
         if (NativeHelper.CheckBit(flags, IN_PROGRESS_BIT))
             return new SanitizeStatus(SanitizeState.InProgress, percent, null);
 
         if (WithoutFreezeFlags(flags) != 0)
-            return new SanitizeStatus(SanitizeState.Frozen, percent, null);
+            return new SanitizeStatus(SanitizeState.Failed, percent, null);
 
-        return new SanitizeStatus(SanitizeState.None, 0, null);
+        return new SanitizeStatus(SanitizeState.NeverSanitized, 0, null);
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ internal sealed class DirectAtaSanitizeAccess(IDriveConnection connection) : IAt
             request.Feature,
             request.Count,
             request.Lba,
-            timeout: 30u,
+            timeoutSeconds: 30u,
             out registers,
             out failure);
     }

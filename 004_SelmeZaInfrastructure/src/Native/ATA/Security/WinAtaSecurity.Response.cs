@@ -1,6 +1,6 @@
 namespace SelmeZa.Infrastructure.Native.ATA.Security;
 
-internal static class WinAtaSecurity
+internal static partial class WinAtaSecurity
 {
     private const ushort ATA_FLAGS_DRDY_REQUIRED = 1;
 

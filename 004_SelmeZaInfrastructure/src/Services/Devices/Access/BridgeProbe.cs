@@ -71,11 +71,11 @@ internal static class BridgeProbe
     public static BridgeAnswer? Extended(DeviceInfo deviceInfo, int physicalDriveId)
     {
         //  A drive the operating system already reports as NVMe needs no probe.
-        if (deviceInfo.BusType == StorageBusType.NVM) return null;
+        if (deviceInfo.BusType == StorageBusType.Nvme) return null;
 
         //  USB enclosures may hold an NVMe drive, so NVMe pass-through is
         //  tried first with the bridge vendors the enclosure suggests.
-        if (deviceInfo.BusType == StorageBusType.USB)
+        if (deviceInfo.BusType == StorageBusType.Usb)
         {
             // This holds the bridge's USB details, or null when the system id resolves to none.
             // The vendor and product check below relies on them.
@@ -148,7 +148,7 @@ internal static class BridgeProbe
 
         // When the bridge is unknown, the model name alone decides: named NVMe tries every
         // framing, and anything else tries none.
-        return UsbPassthroughPolicy.IsNamedNvme(deviceModel)
+        return UsbPassthroughPolicy.IsNamedNvme(deviceModel, string.Empty)
             ? UsbNvmeBridgeVendors.All
             : UsbNvmeBridgeVendors.None;
     }

@@ -44,7 +44,7 @@ public class DriveAccess
         var connection = new PerCommandPathConnection(deviceInfo.DevicePath);
         // Any route that is not ATA, including an NVMe one or none at all, ends up here and yields
         // no ATA drive.
-        if (RouteTo(deviceInfo) is not { DeviceType: DeviceType.ATA } route)
+        if (RouteTo(deviceInfo) is not { DeviceType: DeviceType.Sata } route)
         {
             __Logger.LogDebug("Failed to read ATA identify sector for {Model}", deviceInfo.Model);
             return null;
@@ -73,11 +73,11 @@ public class DriveAccess
         //  Only an NVMe route opens the drive as NVMe.
         var route = __RouteStore.TryGetRoute(deviceInfo, out var remembered)
             ? remembered
-            : deviceInfo.BusType == StorageBusType.NVM
+            : deviceInfo.BusType == StorageBusType.Nvme
                 ? KnownDriveRoute.Nvme()
                 : Probe(deviceInfo);
 
-        if (route is not { DeviceType: DeviceType.NVMe })
+        if (route is not { DeviceType: DeviceType.Nvme })
         {
             return null;
         }

@@ -18,7 +18,7 @@ internal static class RouteAccess
   {
     // ATA controls exist only on SATA routes; any other device type, or a missing route, gives
     // null.
-    if (route == null || route.DeviceType != DeviceType.SATA)
+    if (route == null || route.DeviceType != DeviceType.Sata)
       return null;
 
     return AtaSanitizeAccess.For(connection, route.AtaRoute);
@@ -27,7 +27,7 @@ internal static class RouteAccess
   public static IAtaSecurityAccess AtaSecurity(
     IDriveConnection connection, KnownDriveRoute route)
   {
-    if (route == null || route.DeviceType != DeviceType.SATA)
+    if (route == null || route.DeviceType != DeviceType.Sata)
       return null;
 
     return AtaSecurityAccess.For(connection, route.AtaRoute);
@@ -36,7 +36,7 @@ internal static class RouteAccess
   public static INvmeAdminAccess NvmeAdmin(IDriveConnection connection, KnownDriveRoute route)
   {
     // A basic NVMe route gets no admin access, though it still gets status access below.
-    if (route == null || route.DeviceType != DeviceType.NVMe || route.IsBasicNvme)
+    if (route == null || route.DeviceType != DeviceType.Nvme || route.IsBasicNvme)
       return null;
 
     // A null protocol here means a direct drive, in the same way as in NvmeDrive.For.
@@ -45,7 +45,7 @@ internal static class RouteAccess
 
   public static INvmeStatusAccess NvmeStatus(IDriveConnection connection, KnownDriveRoute route)
   {
-    if (route == null || route.DeviceType != DeviceType.NVMe)
+    if (route == null || route.DeviceType != DeviceType.Nvme)
       return null;
 
     return NvmeAdminAccess.StatusForRoute(connection, route.NvmeProtocol);

@@ -44,7 +44,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Details
         /// Unknown and SCSI buses are taken too, since ATA drives behind them may still answer ATA
         /// commands.
         /// </summary>
-        public bool CanHandle(StorageBusType busType) => busType is StorageBusType.Unknown or StorageBusType.SCSI or StorageBusType.ATAPI or StorageBusType.ATA or StorageBusType.SATA;
+        public bool CanHandle(StorageBusType busType) => busType is StorageBusType.Unknown or StorageBusType.Scsi or StorageBusType.Atapi or StorageBusType.Ata or StorageBusType.Sata;
 
         public DeviceDetails GetDetails(DeviceInfo deviceInfo, CancellationToken token)
             => GetDetails(deviceInfo, token, null);
@@ -55,7 +55,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Details
             // A negative device number means there is no physical drive to open.
             if (deviceId < 0) // No way to access the drive
             {
-                return DeviceDetails.Unavailable(LimitationReason.NoAtaAccess);
+                return DeviceDetails.Unavailable(LimitationReason.IdentifyNotSupported);
             }
 
             token.ThrowIfCancellationRequested();
@@ -74,7 +74,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Details
                 logger.LogInformation("ATA Identify is not available for {Model}", deviceInfo.Model);
 
                 // A drive which doesn't answer a command may still have been reported by the bus
-                return DeviceDetails.Unavailable(LimitationReason.NoAtaAccess) with
+                return DeviceDetails.Unavailable(LimitationReason.IdentifyNotSupported) with
                 {
                     Reading = DriveStateReader.FromAta(deviceInfo, readAt, null, passport, smart, null, null)
                 };
@@ -111,7 +111,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Details
             // This first result is Partial and says more is coming only when IDENTIFY was read.
             var result = new DeviceDetails
             {
-                Availability = DetailsAvailability.Partial,
+                Availability = DetailsAvailability.Limited,
                 LimitationReason = LimitationReason.None,
                 IsNvmeDevice = false,
                 SmartAttributes = smartAttributes,

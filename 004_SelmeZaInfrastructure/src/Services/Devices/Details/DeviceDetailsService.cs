@@ -76,7 +76,7 @@ public class DeviceDetailsService : IDeviceDetailsService
     {
         if (deviceInfo == null)
         {
-            return Task.FromResult(DeviceDetails.Unavailable(LimitationReason.UnsupportedBus));
+            return Task.FromResult(DeviceDetails.Unavailable(LimitationReason.UnsupportedBusType));
         }
 
         if (deviceInfo.ToDeviceId().IsEmulator)
@@ -85,12 +85,12 @@ public class DeviceDetailsService : IDeviceDetailsService
             // rather than details.
             return Task.Run(() => EmulatedDeviceDetails.TryGet(deviceInfo.Model, deviceInfo.SizeInBytes, out var emulated)
                 ? emulated
-                : DeviceDetails.Unavailable(LimitationReason.DetailsServiceNotRunning), token);
+                : DeviceDetails.Unavailable(LimitationReason.Emulator), token);
         }
 
         var provider = _Providers.FirstOrDefault(it => it.CanHandle(deviceInfo.BusType));
         return provider != null ? GetDetailsWithTimeout(provider, deviceInfo, token)
-                                : Task.FromResult(DeviceDetails.Unavailable(LimitationReason.UnsupportedBus));
+                                : Task.FromResult(DeviceDetails.Unavailable(LimitationReason.UnsupportedBusType));
     }
 
     /// <summary>
@@ -127,7 +127,7 @@ public class DeviceDetailsService : IDeviceDetailsService
 
         // Stored link and location are replaced only when the stored link is unreadable and the
         // new one is readable; an unreadable new link never overwrites a good stored one.
-        return details.Link.Kind == LinkKind.Unreadable && link.Kind != LinkKind.Unreadable
+        return details.Link.Kind == LinkKind.Unknown && link.Kind != LinkKind.Unknown
             ? details with {Link = link, Location = location}
             : details;
     }
@@ -146,7 +146,7 @@ public class DeviceDetailsService : IDeviceDetailsService
         catch (TimeoutException)
         {
             _Logger.LogWarning("Details of {Model} were not read within {Timeout}", deviceInfo.Model, _ReadTimeout);
-            return DeviceDetails.Unavailable(LimitationReason.DetailsServiceTimeout);
+            return DeviceDetails.Unavailable(LimitationReason.Timeout);
         }
 
         // Частина вже повна — далі нічого чекати.

@@ -49,7 +49,7 @@ public static class EmulatedDeviceDetails
             CurrentSpeed = UsbSpeed.Super,
             MaxSpeed = UsbSpeed.Super,
             MaxPowerMilliamps = 896,
-            Transport = UsbTransport.UasBot,
+            Transport = UsbTransport.BulkOnly,
             CommandSetCode = 0x06,
             HubNumber = 1,
             PortNumber = 3,
@@ -70,7 +70,7 @@ public static class EmulatedDeviceDetails
             CurrentSpeed = UsbSpeed.High,
             MaxSpeed = UsbSpeed.Super,
             MaxPowerMilliamps = 500,
-            Transport = UsbTransport.UasBot,
+            Transport = UsbTransport.BulkOnly,
             CommandSetCode = 0x06,
             HubNumber = 2,
             PortNumber = 1,
@@ -91,7 +91,7 @@ public static class EmulatedDeviceDetails
             CurrentSpeed = UsbSpeed.High,
             MaxSpeed = UsbSpeed.High,
             MaxPowerMilliamps = 100,
-            Transport = UsbTransport.UasBot,
+            Transport = UsbTransport.BulkOnly,
             CommandSetCode = 0x06,
             HubNumber = 1,
             PortNumber = 2,
@@ -157,13 +157,13 @@ public static class EmulatedDeviceDetails
                     // power-on hours. The error log's last-error hour of 9788 also falls in that
                     // window.
                     Type = AtaSelfTestType.Short,
-                    Outcome = AtaSelfTestOutcome.ReadFailure,
+                    Outcome = AtaSelfTestOutcome.Failed,
                     StatusCode = 0x07,
                     RemainingPercent = 60,
                     PowerOnHours = 9790,
                     FailingLba = 1204331520L
                 },
-                new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Success, PowerOnHours = 9402 },
+                new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Passed, PowerOnHours = 9402 },
             ],
             ErrorLog = new AtaErrorLogSummary(5, 9788),
             SctTemperatures = new AtaSctTemperatures
@@ -189,7 +189,7 @@ public static class EmulatedDeviceDetails
     private static DeviceDetails HpaLimitedHdd(string model, long sizeInBytes) =>
         Ata(
             SectorFormat(512, 4096),
-            new AtaCapacityLimitInfo(sizeInBytes, VisibleBytes: 1000 * GB, HiddenByDeviceConfigBytes: null, FactoryMaxBytes: 1000 * GB),
+            new AtaCapacityLimitInfo(sizeInBytes, NativeCapacityInBytes: 1000 * GB, DcoCapacityInBytes: null, AccessibleCapacityInBytes: 1000 * GB),
             Named(model, DriveFamily.Undefined, HddReadings()));
 
     /// <summary>
@@ -199,7 +199,7 @@ public static class EmulatedDeviceDetails
     private static DeviceDetails DcoLimitedHdd(string model, long sizeInBytes) =>
         Ata(
             SectorFormat(512, 4096),
-            new AtaCapacityLimitInfo(sizeInBytes, VisibleBytes: null, HiddenByDeviceConfigBytes: 1000 * GB, FactoryMaxBytes: null),
+            new AtaCapacityLimitInfo(sizeInBytes, NativeCapacityInBytes: null, DcoCapacityInBytes: 1000 * GB, AccessibleCapacityInBytes: null),
             Named(model, DriveFamily.Undefined, HddReadings()));
 
     /// <summary>
@@ -209,7 +209,7 @@ public static class EmulatedDeviceDetails
     private static DeviceDetails HpaAndDcoLimitedHdd(string model, long sizeInBytes) =>
         Ata(
             SectorFormat(512, 4096),
-            new AtaCapacityLimitInfo(sizeInBytes, VisibleBytes: 750 * GB, HiddenByDeviceConfigBytes: 1000 * GB, FactoryMaxBytes: 750 * GB),
+            new AtaCapacityLimitInfo(sizeInBytes, NativeCapacityInBytes: 750 * GB, DcoCapacityInBytes: 1000 * GB, AccessibleCapacityInBytes: 750 * GB),
             Named(model, DriveFamily.Undefined, HddReadings()));
 
     /// <summary>
@@ -219,7 +219,7 @@ public static class EmulatedDeviceDetails
     private static DeviceDetails FourKnHpaHdd(string model, long sizeInBytes) =>
         Ata(
             SectorFormat(4096, 4096),
-            new AtaCapacityLimitInfo(sizeInBytes, VisibleBytes: 8000 * GB, HiddenByDeviceConfigBytes: null, FactoryMaxBytes: 8000 * GB),
+            new AtaCapacityLimitInfo(sizeInBytes, NativeCapacityInBytes: 8000 * GB, DcoCapacityInBytes: null, AccessibleCapacityInBytes: 8000 * GB),
             Named(model, DriveFamily.Undefined, HddReadings()));
 
     private static DeviceDetails SeagateHdd(string model, long sizeInBytes)
@@ -246,11 +246,11 @@ public static class EmulatedDeviceDetails
         {
             SeagateFarm = new SeagateFarmCheck(
                 farm,
-                ExpectedSerial: "ZFL0EMU1",
-                ExpectedFirmware: "SN03",
-                ExpectedCapacityInSectors: capacityInSectors,
-                CurrentPowerOnHours: details.AtaPowerOnHours,
-                CurrentPowerCycles: 1205),
+                Serial: "ZFL0EMU1",
+                Firmware: "SN03",
+                CapacityInSectors: capacityInSectors,
+                PowerOnHours: details.AtaPowerOnHours,
+                PowerCycles: 1205),
         };
     }
 
@@ -312,7 +312,7 @@ public static class EmulatedDeviceDetails
         var powerOnHours = attributes.FirstOrDefault(it => it.Id == 9)?.RawValue;
         return new DeviceDetails
         {
-            Availability = DetailsAvailability.Complete,
+            Availability = DetailsAvailability.Full,
             LimitationReason = LimitationReason.None,
             IsNvmeDevice = false,
             SectorFormat = sectorFormat,
@@ -339,8 +339,8 @@ public static class EmulatedDeviceDetails
     private static DeviceDetails UsbFlash(UsbStorageInfo usb) =>
         new()
         {
-            Availability = DetailsAvailability.Partial,
-            LimitationReason = LimitationReason.NotApplicableOnThisDrive,
+            Availability = DetailsAvailability.Limited,
+            LimitationReason = LimitationReason.NotNvmeDevice,
             SectorFormat = new SectorFormatInfo
             {
                 LogicalSectorSize = 512,
@@ -433,9 +433,9 @@ public static class EmulatedDeviceDetails
         SmartStatusPassed = true,
         SelfTests =
         [
-            new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Success, PowerOnHours = 4790 },
-            new AtaSelfTestResult { Type = AtaSelfTestType.Short, Outcome = AtaSelfTestOutcome.Success, PowerOnHours = 4512 },
-            new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Success, PowerOnHours = 3960 },
+            new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Passed, PowerOnHours = 4790 },
+            new AtaSelfTestResult { Type = AtaSelfTestType.Short, Outcome = AtaSelfTestOutcome.Passed, PowerOnHours = 4512 },
+            new AtaSelfTestResult { Type = AtaSelfTestType.Extended, Outcome = AtaSelfTestOutcome.Passed, PowerOnHours = 3960 },
         ],
         ErrorLog = new AtaErrorLogSummary(0, null),
         SctTemperatures = new AtaSctTemperatures

@@ -52,7 +52,7 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
         // attempted.
         if (physicalDriveId < 0)
         {
-            return DeviceDetails.Unavailable(LimitationReason.UnsupportedByDevice);
+            return DeviceDetails.Unavailable(LimitationReason.IdentifyNotSupported);
         }
 
         token.ThrowIfCancellationRequested();
@@ -64,14 +64,14 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
         // NVMe pass-through is not exposed for this device; have the caller fall back.
         if (drive is null)
         {
-            return DeviceDetails.Unavailable(LimitationReason.UnsupportedByDevice);
+            return DeviceDetails.Unavailable(LimitationReason.IdentifyNotSupported);
         }
 
         var hasController = drive.TryGetIdentifyController(out var controllerData);
 
         if (!hasController)
         {
-            __Logger.LogInformation("NVMe Identify Controller is not available for {Device}", deviceInfo.DeviceId);
+            __Logger.LogInformation("NVMe Identify Controller is not available for {Device}", deviceInfo.SystemId);
         }
 
         token.ThrowIfCancellationRequested();
@@ -92,7 +92,7 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
         // device specific to report, even though pass-through is available.
         if (!hasController && topology.Link.Kind == LinkKind.Unknown)
         {
-            return DeviceDetails.Unavailable(LimitationReason.UnsupportedByDevice);
+            return DeviceDetails.Unavailable(LimitationReason.IdentifyNotSupported);
         }
 
         // Health and features are read only after the early exit so no further commands are sent
@@ -102,12 +102,12 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
 
         var details = new DeviceDetails
         {
-            Availability = hasController ? DetailsAvailability.Available : DetailsAvailability.Partial,
-            LimitationReason = hasController ? LimitationReason.None : LimitationReason.UnsupportedByDevice,
+            Availability = hasController ? DetailsAvailability.Full : DetailsAvailability.Limited,
+            LimitationReason = hasController ? LimitationReason.None : LimitationReason.IdentifyNotSupported,
             IsNvmeDevice = true,
             NvmeController = controller,
             NvmeNamespaces = namespaces,
-            NvmeIdentify = hasController ? new NvmeIdentifyData(controllerData!, namespaceData) : null,
+            NvmeIdentify = hasController ? new NvmeIdentifyData { Controller = controllerData!, Namespaces = namespaceData } : null,
             NvmeFeatures = features,
             Health = health,
             NvmeSmartAttributes = NvmeSmartAttributeCatalog.Build(health),
@@ -119,7 +119,8 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
                 loadedAt,
                 controller,
                 namespaces.FirstOrDefault(it => it.Id == FirstNamespaceId),
-                logData)
+                logData,
+                null)
         };
 
         return details;
@@ -288,16 +289,16 @@ public class NvmeDeviceDetailsProvider : IDeviceDetailsProvider
 
     private (LinkInfo Link, DeviceLocation Location) ReadTopology(DeviceInfo deviceInfo)
     {
-        // Both the failure flag and a null record lead to the neutral values.
-        if (!WinPci.TryGetPciDeviceInfo(deviceInfo.SystemId, out var pci) || pci is null)
+        // A failed read leads to the neutral values.
+        if (!WinPci.TryGetPciDeviceInfo(deviceInfo.SystemId, out var pci))
         {
-            __Logger.LogInformation("PCIe topology is not available for {Device}", deviceInfo.DeviceId);
+            __Logger.LogInformation("PCIe topology is not available for {Device}", deviceInfo.SystemId);
             return (LinkInfo.Unknown, DeviceLocation.Unknown);
         }
 
         var link = new LinkInfo
         {
-            Kind = LinkKind.PciExpress,
+            Kind = LinkKind.Pcie,
             CurrentGeneration = pci.CurrentLinkSpeed,
             CurrentWidth = pci.CurrentLinkWidth,
             MaxGeneration = pci.MaxLinkSpeed,

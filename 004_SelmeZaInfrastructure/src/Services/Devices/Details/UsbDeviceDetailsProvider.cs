@@ -48,14 +48,14 @@ public class UsbDeviceDetailsProvider : IDeviceDetailsProvider
     }
 
     public bool CanHandle(StorageBusType busType)
-        => busType == StorageBusType.USB;
+        => busType == StorageBusType.Usb;
 
     public DeviceDetails GetDetails(DeviceInfo deviceInfo, CancellationToken token)
     {
         // A negative device number means no disk handle can be opened, so nothing below is read.
         var driveId = deviceInfo.DeviceNumber;
         if (driveId < 0)
-            return DeviceDetails.Unavailable(LimitationReason.MissingCapabilities);
+            return DeviceDetails.Unavailable(LimitationReason.UsbBridgeWithoutPassthrough);
         token.ThrowIfCancellationRequested();
 
         var observedAt = DateTime.UtcNow;
@@ -126,8 +126,8 @@ public class UsbDeviceDetailsProvider : IDeviceDetailsProvider
         return new DeviceDetails
         {
             Availability = passesNvmeThrough
-                ? DetailsAvailability.Available
-                : DetailsAvailability.Degraded,
+                ? DetailsAvailability.Full
+                : DetailsAvailability.Limited,
             LimitationReason = GetLimitationReason(passesNvmeThrough, isNvmeDevice),
             IsNvmeDevice = isNvmeDevice,
             NvmeController = nvmeController,
@@ -205,8 +205,8 @@ public class UsbDeviceDetailsProvider : IDeviceDetailsProvider
     private static LimitationReason GetLimitationReason(bool passesNvmeThrough, bool isNvmeDevice)
     {
         if (passesNvmeThrough) return LimitationReason.None;
-        if (!isNvmeDevice) return LimitationReason.UsbTransport;
-        return LimitationReason.MissingCapabilities;
+        if (!isNvmeDevice) return LimitationReason.NotNvmeDevice;
+        return LimitationReason.UsbBridgeWithoutPassthrough;
     }
 
     private static SectorFormatInfo? ReadSectorFormat(
@@ -309,12 +309,12 @@ public class UsbDeviceDetailsProvider : IDeviceDetailsProvider
     private static LinkInfo ToLink(UsbPortReading? port) => new()
     {
         Kind = LinkKind.Usb,
-        UsbSpeedDescription = WinUsbHub.DescribeSpeed(port?.CurrentSpeed ?? UsbSpeed.None)
+        UsbSpeedDescription = WinUsbHub.DescribeSpeed(port?.CurrentSpeed ?? UsbSpeed.Unknown)
     };
 
     private static DeviceLocation ToLocation(UsbDeviceInfo usb) => new()
     {
-        Kind = LocationKind.TopologyPath,
+        Kind = LocationKind.Usb,
         HardwareId = usb.HardwareId,
         PortNumber = usb.PortNumber
     };
@@ -376,8 +376,8 @@ public class UsbDeviceDetailsProvider : IDeviceDetailsProvider
                 : null,
             UsbVersion = port?.UsbVersion ?? 0,
             DeviceRelease = port?.DeviceRelease ?? 0,
-            CurrentSpeed = port?.CurrentSpeed ?? UsbSpeed.None,
-            MaxSpeed = port?.MaxSpeed ?? UsbSpeed.None,
+            CurrentSpeed = port?.CurrentSpeed ?? UsbSpeed.Unknown,
+            MaxSpeed = port?.MaxSpeed ?? UsbSpeed.Unknown,
             MaxPowerMilliamps = port?.MaxPowerMilliamps ?? 0,
             Transport = usb.Service switch
             {

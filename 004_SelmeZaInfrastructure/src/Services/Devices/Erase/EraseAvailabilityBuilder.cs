@@ -13,9 +13,9 @@ internal static class EraseAvailabilityBuilder
 {
     private static readonly (SanitizeCapabilities Flag, EraseMode Mode)[] __SanitizeModes =
     [
-        (SanitizeCapabilities.Block, EraseMode.Block),
-        (SanitizeCapabilities.Overwrite, EraseMode.Overwrite),
-        (SanitizeCapabilities.Crypto, EraseMode.Crypto),
+        (SanitizeCapabilities.BlockErase, EraseMode.SanitizeBlock),
+        (SanitizeCapabilities.Overwrite, EraseMode.SanitizeOverwrite),
+        (SanitizeCapabilities.CryptoErase, EraseMode.SanitizeCrypto),
     ];
 
     /// <summary>
@@ -24,7 +24,7 @@ internal static class EraseAvailabilityBuilder
     /// </summary>
     public static EraseAvailability Unknown() =>
         Create(
-            EraseModeSupport.Unsupported(EraseUnavailableReason.DriveUnreachable),
+            EraseModeSupport.Unsupported(EraseUnavailableReason.Unreadable),
             new Dictionary<EraseMode, EraseModeSupport>()
         );
 
@@ -33,11 +33,11 @@ internal static class EraseAvailabilityBuilder
         var modes = SanitizeModes(capabilities);
         // CryptoFormat is added only when Format is also present, so a CryptoFormat flag alone
         // yields no format modes.
-        if (capabilities.HasFlag(SanitizeCapabilities.Format))
+        if (capabilities.HasFlag(SanitizeCapabilities.FormatNvm))
         {
-            modes.Add(EraseMode.Format);
-            if (capabilities.HasFlag(SanitizeCapabilities.CryptoFormat))
-                modes.Add(EraseMode.CryptoFormat);
+            modes.Add(EraseMode.FormatNvm);
+            if (capabilities.HasFlag(SanitizeCapabilities.FormatCryptoErase))
+                modes.Add(EraseMode.FormatNvmCrypto);
         }
 
         return modes.ToFrozenSet();
@@ -51,9 +51,9 @@ internal static class EraseAvailabilityBuilder
         var modes = SanitizeModes(capabilities);
         if (security.Supported)
         {
-            modes.Add(EraseMode.SecurityErase);
+            modes.Add(EraseMode.SecureErase);
             if (security.EnhancedSupported)
-                modes.Add(EraseMode.SecurityEraseEnhanced);
+                modes.Add(EraseMode.SecureEraseEnhanced);
         }
 
         return modes.ToFrozenSet();
@@ -71,21 +71,21 @@ internal static class EraseAvailabilityBuilder
             EraseModeSupport.Unsupported(EraseUnavailableReason.NotSupportedByDrive),
             new Dictionary<EraseMode, EraseModeSupport>
             {
-                [EraseMode.Block] = Supports(supported.Contains(EraseMode.Block), false),
-                [EraseMode.Overwrite] = Supports(
-                    supported.Contains(EraseMode.Overwrite),
+                [EraseMode.SanitizeBlock] = Supports(supported.Contains(EraseMode.SanitizeBlock), false),
+                [EraseMode.SanitizeOverwrite] = Supports(
+                    supported.Contains(EraseMode.SanitizeOverwrite),
                     false
                 ),
-                [EraseMode.Crypto] = Supports(
-                    supported.Contains(EraseMode.Crypto),
+                [EraseMode.SanitizeCrypto] = Supports(
+                    supported.Contains(EraseMode.SanitizeCrypto),
                     adminRequiresWinPe
                 ),
-                [EraseMode.Format] = Supports(
-                    supported.Contains(EraseMode.Format),
+                [EraseMode.FormatNvm] = Supports(
+                    supported.Contains(EraseMode.FormatNvm),
                     adminRequiresWinPe
                 ),
-                [EraseMode.CryptoFormat] = Supports(
-                    supported.Contains(EraseMode.CryptoFormat),
+                [EraseMode.FormatNvmCrypto] = Supports(
+                    supported.Contains(EraseMode.FormatNvmCrypto),
                     adminRequiresWinPe
                 ),
             }
@@ -101,25 +101,25 @@ internal static class EraseAvailabilityBuilder
             EraseModeSupport.Unsupported(EraseUnavailableReason.NotSupportedByDrive),
             new Dictionary<EraseMode, EraseModeSupport>
             {
-                [EraseMode.Block] = Supports(
-                    supported.Contains(EraseMode.Block),
+                [EraseMode.SanitizeBlock] = Supports(
+                    supported.Contains(EraseMode.SanitizeBlock),
                     sanitizeRequiresWinPe
                 ),
-                [EraseMode.Overwrite] = Supports(
-                    supported.Contains(EraseMode.Overwrite),
+                [EraseMode.SanitizeOverwrite] = Supports(
+                    supported.Contains(EraseMode.SanitizeOverwrite),
                     sanitizeRequiresWinPe
                 ),
-                [EraseMode.Crypto] = Supports(
-                    supported.Contains(EraseMode.Crypto),
+                [EraseMode.SanitizeCrypto] = Supports(
+                    supported.Contains(EraseMode.SanitizeCrypto),
                     sanitizeRequiresWinPe
                 ),
-                [EraseMode.SecurityErase] = SupportsSecurity(
-                    supported.Contains(EraseMode.SecurityErase),
+                [EraseMode.SecureErase] = SupportsSecurity(
+                    supported.Contains(EraseMode.SecureErase),
                     securityRequiresWinPe,
                     isOverUsb
                 ),
-                [EraseMode.SecurityEraseEnhanced] = SupportsSecurity(
-                    supported.Contains(EraseMode.SecurityEraseEnhanced),
+                [EraseMode.SecureEraseEnhanced] = SupportsSecurity(
+                    supported.Contains(EraseMode.SecureEraseEnhanced),
                     securityRequiresWinPe,
                     isOverUsb
                 ),
@@ -134,7 +134,7 @@ internal static class EraseAvailabilityBuilder
         Create(
             EraseModeSupport.Unsupported(EraseUnavailableReason.NotSupportedByDrive),
             supported
-                .Where(it => it is not EraseMode.None and not EraseMode.Auto)
+                .Where(it => it is not EraseMode.Overwrite and not EraseMode.SanitizeUnknown)
                 .ToDictionary(
                     it => it,
                     _ => EraseModeSupport.Unsupported(EraseUnavailableReason.PermissionRequired)
@@ -154,10 +154,10 @@ internal static class EraseAvailabilityBuilder
         Dictionary<EraseMode, EraseModeSupport> modes
     )
     {
-        foreach (var mode in Enum.GetValues<EraseMode>().Where(it => it is not EraseMode.Auto))
+        foreach (var mode in Enum.GetValues<EraseMode>().Where(it => it is not EraseMode.SanitizeUnknown))
             modes.TryAdd(
                 mode,
-                mode is EraseMode.None ? EraseModeSupport.Supported(false) : otherwise
+                mode is EraseMode.Overwrite ? EraseModeSupport.Supported(false) : otherwise
             );
         return new EraseAvailability(modes);
     }

@@ -8,7 +8,6 @@ using SelmeZa.Infrastructure.Native.ATA;
 using SelmeZa.Infrastructure.Native.ATA.Security;
 using SelmeZa.Infrastructure.Native.NVMe;
 using SelmeZa.Infrastructure.Services.Devices.Access;
-using SelmeZa.Infrastructure.Services.Devices.Port;
 
 namespace SelmeZa.Infrastructure.Services.Devices.Erase;
 

@@ -91,7 +91,7 @@ public class DriveStateReader : IDriveStateReader
                 deviceInfo.Model,
                 ReadTimeout);
 
-            return Failed(deviceInfo, readAt, DriveReadFailure.NotResponding);
+            return Failed(deviceInfo, readAt, DriveReadFailure.Timeout);
         }
     }
 
@@ -107,17 +107,17 @@ public class DriveStateReader : IDriveStateReader
             return read;
 
         if (deviceInfo.DeviceNumber < 0)
-            return Failed(deviceInfo, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(deviceInfo, readAt, DriveReadFailure.DriveNotFound);
 
         if (deviceInfo.ToDeviceId().IsEmulator)
-            return Failed(deviceInfo, readAt, DriveReadFailure.UnsupportedDevice);
+            return Failed(deviceInfo, readAt, DriveReadFailure.SmartNotSupported);
 
         return Failed(
             deviceInfo,
             readAt,
-            details?.LimitationReason == LimitationReason.SpoofedStorageDescriptor
-                ? DriveReadFailure.NotResponding
-                : DriveReadFailure.ReadFailed);
+            details?.LimitationReason == LimitationReason.VirtualDevice
+                ? DriveReadFailure.Timeout
+                : DriveReadFailure.ReadError);
     }
 
     private DriveStateReading ReadSafe(DeviceInfo deviceInfo, DateTime readAt)
@@ -130,22 +130,22 @@ public class DriveStateReader : IDriveStateReader
         {
             __Logger.LogWarning(ex, "Can't read drive state of {Model}", deviceInfo.Model);
 
-            return Failed(deviceInfo, readAt, DriveReadFailure.ReadFailed);
+            return Failed(deviceInfo, readAt, DriveReadFailure.ReadError);
         }
     }
 
     private DriveStateReading ReadCore(DeviceInfo deviceInfo, DateTime readAt)
     {
         if (deviceInfo.DeviceNumber < 0)
-            return Failed(deviceInfo, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(deviceInfo, readAt, DriveReadFailure.DriveNotFound);
 
         if (deviceInfo.ToDeviceId().IsEmulator)
-            return Failed(deviceInfo, readAt, DriveReadFailure.UnsupportedDevice);
+            return Failed(deviceInfo, readAt, DriveReadFailure.SmartNotSupported);
 
         return deviceInfo.BusType switch
         {
-            StorageBusType.USB => ReadUsb(deviceInfo, readAt),
-            StorageBusType.NVMe => ReadNvme(deviceInfo, readAt),
+            StorageBusType.Usb => ReadUsb(deviceInfo, readAt),
+            StorageBusType.Nvme => ReadNvme(deviceInfo, readAt),
             _ => ReadAta(deviceInfo, readAt, usbBridge: null),
         };
     }
@@ -160,7 +160,7 @@ public class DriveStateReader : IDriveStateReader
             : null;
 
         if (device is null || !IsSameDrive(deviceInfo, controller?.Serial))
-            return Failed(deviceInfo, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(deviceInfo, readAt, DriveReadFailure.DriveNotFound);
 
         //Namespace 1.
         NvmeNamespaceInfo ns = null;
@@ -190,7 +190,7 @@ public class DriveStateReader : IDriveStateReader
         // Repeats the serial check ReadNvme does, because this method is also called directly and
         // must refuse a controller that belongs to another drive.
         if (!IsSameDrive(deviceInfo, controller?.Serial))
-            return Failed(deviceInfo, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(deviceInfo, readAt, DriveReadFailure.DriveNotFound);
 
         var identity = CreateIdentity(deviceInfo) with
         {
@@ -212,7 +212,7 @@ public class DriveStateReader : IDriveStateReader
             return Failed(
                 identity,
                 readAt,
-                usbBridge is null ? DriveReadFailure.ReadFailed : DriveReadFailure.UnsupportedBridge);
+                usbBridge is null ? DriveReadFailure.ReadError : DriveReadFailure.BridgeWithoutSmart);
 
         return new DriveStateReading
         {
@@ -235,7 +235,7 @@ public class DriveStateReader : IDriveStateReader
 
         // USB details are only looked up when health data couldn't be had for lack of support; any
         // other result, including a real read failure, is returned as it is.
-        if (reading.Failure is not (DriveReadFailure.UnsupportedDevice or DriveReadFailure.UnsupportedBridge)
+        if (reading.Failure is not (DriveReadFailure.SmartNotSupported or DriveReadFailure.BridgeWithoutSmart)
             || storage is null)
             return reading;
 
@@ -259,7 +259,7 @@ public class DriveStateReader : IDriveStateReader
         var controller = NvmeIdentifyControllerParser.Parse(sector);
 
         if (!IsSameDrive(deviceInfo, controller.Serial))
-            return Failed(deviceInfo, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(deviceInfo, readAt, DriveReadFailure.DriveNotFound);
 
         return FromNvme(
             deviceInfo,
@@ -276,7 +276,7 @@ public class DriveStateReader : IDriveStateReader
     {
         // Same condition as in ReadUsb, so calling this on a successful or ReadFailed reading
         // leaves it unchanged.
-        if (reading.Failure is not (DriveReadFailure.UnsupportedDevice or DriveReadFailure.UnsupportedBridge)
+        if (reading.Failure is not (DriveReadFailure.SmartNotSupported or DriveReadFailure.BridgeWithoutSmart)
             || usb is null)
             return reading;
 
@@ -300,9 +300,9 @@ public class DriveStateReader : IDriveStateReader
     {
         // usbBridge must not be null here; FromAta only calls this when a bridge was passed.
         if (!UsbBridgeCatalog.IsKnownBridge(usbBridge.VendorId, usbBridge.ProductId))
-            return Failed(identity with { UsbBridge = null }, readAt, DriveReadFailure.UnsupportedDevice);
+            return Failed(identity with { UsbBridge = null }, readAt, DriveReadFailure.SmartNotSupported);
 
-        return Failed(identity, readAt, DriveReadFailure.UnsupportedBridge);
+        return Failed(identity, readAt, DriveReadFailure.BridgeWithoutSmart);
     }
 
     private DriveStateReading ReadAta(
@@ -364,12 +364,12 @@ public class DriveStateReader : IDriveStateReader
         if (passport is not { } info)
             return usbBridge is not null
                 ? FailedBehindUsb(identity, readAt, usbBridge)
-                : Failed(identity, readAt, DriveReadFailure.ReadFailed);
+                : Failed(identity, readAt, DriveReadFailure.ReadError);
 
         var identify = info.Identify;
 
         if (!IsSameDrive(deviceInfo, identify.SerialNumber))
-            return Failed(identity, readAt, DriveReadFailure.NoPhysicalDrive);
+            return Failed(identity, readAt, DriveReadFailure.DriveNotFound);
 
         identity = identity with
         {
@@ -380,10 +380,10 @@ public class DriveStateReader : IDriveStateReader
         // Firmware and WWN are filled in before this check, so even an unsupported-device failure
         // carries them.
         if (!identify.SmartSupported() || !identify.SmartEnabled())
-            return Failed(identity, readAt, DriveReadFailure.UnsupportedDevice);
+            return Failed(identity, readAt, DriveReadFailure.SmartNotSupported);
 
         if (smart is null)
-            return Failed(identity, readAt, DriveReadFailure.ReadFailed);
+            return Failed(identity, readAt, DriveReadFailure.ReadError);
 
         return new DriveStateReading
         {

@@ -61,9 +61,8 @@ internal sealed class DamagedDeviceEmulator : IDevice
             model,
             OpenMode.ReadWrite,
             model,
-            serialNumber: "emu",
-            ioTuning: tuning,
-            baseLba: 0L);
+            serial: "emu",
+            tuning: tuning);
     }
 
     /// <summary>

@@ -50,7 +50,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.FormatNvm
             if (admin is null)
             {
                 logger.LogError("FORMAT NVM: no NVMe admin access to {Model}", deviceInfo.Model);
-                return FormatNvmResult.Failed;
+                return FormatNvmResult.NotSent;
             }
 
             // Controller data is needed to pick the namespace ID, and namespace 1 data to build
@@ -59,14 +59,14 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.FormatNvm
             if (controller is null)
             {
                 logger.LogError("FORMAT NVM: can't read controller data of {Model}", deviceInfo.Model);
-                return FormatNvmResult.Failed;
+                return FormatNvmResult.NotSent;
             }
 
             var ns = ReadFirstNamespace();
             if (ns is null)
             {
                 logger.LogError("FORMAT NVM: can't read namespace 1 format of {Model}", deviceInfo.Model);
-                return FormatNvmResult.Failed;
+                return FormatNvmResult.NotSent;
             }
 
             uint namespaceId = FormatNvmCommand.NamespaceIdFor(controller);
@@ -105,7 +105,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.FormatNvm
                                   deviceInfo.Model,
                                   namespaceId);
 
-            return FormatNvmResult.Started;
+            return FormatNvmResult.Success;
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.FormatNvm
             var route = driveRoutes.RouteOf(deviceInfo, logger);
             // Any route that isn't NVMe, or no route at all, gives a drive whose Format always
             // fails and whose progress is never known.
-            if (route is null || route.DeviceType != DeviceType.NVMe)
+            if (route is null || route.DeviceType != DeviceType.Nvme)
             {
                 // No connection is opened, so Dispose has nothing to release.
                 return new FormatNvmDrive(deviceInfo, null, null, logger);

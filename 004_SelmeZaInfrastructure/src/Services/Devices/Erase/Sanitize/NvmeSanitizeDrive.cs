@@ -104,7 +104,7 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.Sanitize
                             action,
                             DeviceInfo.Model);
 
-            return SanitizeResult.Unavailable;
+            return SanitizeResult.Failed;
         }
 
         protected override SanitizeResult Send(SanitizeAction action, string? overwritePattern, out string? failure)
@@ -131,10 +131,10 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.Sanitize
                                       30,
                                       out failure))
             {
-                return SanitizeResult.Unavailable;
+                return SanitizeResult.Failed;
             }
 
-            return SanitizeResult.Started;
+            return SanitizeResult.Success;
         }
 
         protected override bool TrySendExitFailureMode(out string? failure)

@@ -40,15 +40,15 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.Sanitize
             {
                 switch (route.DeviceType)
                 {
-                    case DeviceType.ATA when AtaSanitizeAccess.CanReach(route.AtaRoute):
+                    case DeviceType.Sata when AtaSanitizeAccess.CanReach(route.AtaRoute):
                         return AtaSanitizeDrive.Open(deviceInfo, route, logger, winPeService);
-                    case DeviceType.NVMe:
+                    case DeviceType.Nvme:
                         return NvmeSanitizeDrive.Open(deviceInfo, route, logger, winPeService);
                 }
 
                 // An ATA route with a bridge that can't pass SANITIZE gets a reason naming the
                 // bridge type rather than the generic no-route reason.
-                if (route.DeviceType == DeviceType.ATA && route.AtaRoute is { } bridge)
+                if (route.DeviceType == DeviceType.Sata && route.AtaRoute is { } bridge)
                 {
                     return new UnreachableSanitizeDrive(deviceInfo, $"its {bridge.Type} bridge can't pass SANITIZE", logger);
                 }

@@ -1,4 +1,5 @@
 using SelmeZa.Domain.Entities.Details;
+using SelmeZa.Infrastructure.Native;
 using SelmeZa.Infrastructure.Native.ATA.Sanitize;
 using SelmeZa.Infrastructure.Native.NVMe;
 using SelmeZa.Infrastructure.Native.NVMe.Sanitize;

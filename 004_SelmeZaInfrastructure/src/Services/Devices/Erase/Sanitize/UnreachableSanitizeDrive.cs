@@ -47,13 +47,13 @@ namespace SelmeZa.Infrastructure.Services.Devices.Erase.Sanitize
         protected override SanitizeResult? Reject(SanitizeAction action)
         {
             Logger.LogError("SANITIZE: {Action} can't reach {Model}, {Reason}", action, DeviceInfo.Model, reason);
-            return SanitizeResult.Unavailable;
+            return SanitizeResult.Failed;
         }
 
         protected override SanitizeResult Send(SanitizeAction action, string? overwritePattern, out string? failure)
         {
             failure = reason;
-            return SanitizeResult.Unavailable;
+            return SanitizeResult.Failed;
         }
 
         protected override bool TrySendExitFailureMode(out string? failure)

@@ -1,0 +1,50 @@
+using Microsoft.Extensions.DependencyInjection;
+using SelmeZa.Common;
+using SelmeZa.Common.Interfaces;
+using SelmeZa.Common.Startup;
+using SelmeZa.Infrastructure;
+
+namespace SelmeZa.Tests.Infrastructure;
+
+/// <summary>
+/// The program's own registrations (AddInfrastructure) over a temp folder: the data folder service
+/// refuses non-Windows, so that one service is swapped for a temp-folder one.
+/// </summary>
+internal sealed class InfrastructureHost : IDisposable
+{
+    public InfrastructureHost(string folder = null, params string[] startupArguments)
+    {
+        Folder = folder ?? Directory.CreateTempSubdirectory("selmeza-infra-").FullName;
+        var arguments = new StartupArguments(new CommandLineArgumentParser());
+        arguments.ParseArguments(startupArguments);
+
+        var services = new ServiceCollection()
+            .AddLogging()
+            .AddCommonServices()
+            .AddInfrastructure();
+        services.AddSingleton<IStartupArguments>(arguments);
+        services.AddSingleton<IDirectoriesService>(new TempDirectories(Folder));
+        Services = services.BuildServiceProvider();
+    }
+
+    public string Folder { get; }
+    public ServiceProvider Services { get; }
+
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    public string PathOf(string name) => Path.Combine(Folder, name);
+
+    public void Dispose() => Services.Dispose();
+
+    private sealed class TempDirectories(string folder) : IDirectoriesService
+    {
+        private string Sub(string name) => Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
+
+        public string GetLogDirectoryPath() => Sub("Logs");
+        public string GetDataDirectoryPath() => Sub("Data");
+        public string GetDownloadPath() => Sub("Downloads");
+        public string GetDocumentsPath() => Sub("Documents");
+        public string GetInstallDirectoryPath() => folder;
+        public string GetCurrentProcessDirectory() => AppContext.BaseDirectory;
+    }
+}
