@@ -172,9 +172,13 @@ namespace SelmeZa.Infrastructure
             services.AddSingleton<IBadBlockService, BadBlockService>();
             services.AddSingleton<IDeviceErrorRecoveryService, ResilientIOService>();
             services.AddSingleton<IDeviceObservationPauser, DeviceObservationPauser>();
-            // The host supplies IDeviceObservationActivator (the desktop app does); the observer
-            // and the start sequence are resolved by the app.
-            services.AddSingleton<IDeviceObserverService, DeviceObserverService>();
+            // The observer needs the host's IDeviceObservationActivator, which only the desktop app
+            // registers. Elsewhere (the command line) it resolves to null, as an optional
+            // dependency that is not there, so DriveSnapshotService still builds.
+            services.AddSingleton<IDeviceObserverService>(provider =>
+                provider.GetService<IDeviceObservationActivator>() is null
+                    ? null
+                    : ActivatorUtilities.CreateInstance<DeviceObserverService>(provider));
             services.AddSingleton<IStartupService, StartupService>();
 
             services.AddSingleton<IApplicationUpdateService, ApplicationUpdateService>();

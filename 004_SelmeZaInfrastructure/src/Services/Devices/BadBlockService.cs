@@ -33,8 +33,14 @@ public class BadBlockService : IBadBlockService
             : new Dictionary<long, BadBlockInfo>();
     }
 
+    /// <summary>
+    /// A null map is a process that never scanned, so there is nothing to put back.
+    /// </summary>
     public void RestoreBadSectors(DeviceId deviceId, IReadOnlyDictionary<long, BadBlockInfo> badSectors)
     {
+        if (badSectors is null)
+            return;
+
         var sectors = __BadSectors.GetOrAdd(deviceId, _ => new ConcurrentDictionary<long, BadBlockInfo>());
         foreach (var (sectorOffset, info) in badSectors)
             sectors[sectorOffset] = info;

@@ -7,6 +7,8 @@ public static class Constants
 {
     public static TimeSpan FakeInstallTimeout = TimeSpan.FromSeconds(3);
 
+    public static string AppName = "SelmeZa";
+
     public static string ArtifactFileName = "mdrive_app.zip";
 
     public static string PublisherName = "Torvirix Technology";

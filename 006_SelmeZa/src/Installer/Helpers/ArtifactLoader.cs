@@ -14,7 +14,8 @@ public static class ArtifactLoader
     public static Stream GetArtifactStream(string artifactName) {
         Stream? artifactStream = null;
         try {
-            var executingAssembly = Assembly.GetExecutingAssembly();
+            // The payload is embedded in the setup program, not in this library.
+            var executingAssembly = Assembly.GetEntryAssembly()!;
             var resources = executingAssembly.GetManifestResourceNames();
             var expectedArtifactName = resources.SingleOrDefault(x => x.EndsWith(artifactName));
             if (string.IsNullOrEmpty(expectedArtifactName)) {

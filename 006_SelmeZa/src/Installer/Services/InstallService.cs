@@ -308,10 +308,13 @@ public class InstallService : BaseService, IDisposable
         foreach (var entry in archive.Entries)
         {
             // Each entry is resolved to a full path under the target and overwritten if it exists;
-            // folders are not created per entry, so nested entries rely on their directory already
-            // being present.
+            // the folders of nested entries are created, and folder entries hold no file.
             var destinationPath = Path.GetFullPath(Path.Combine(targetPath, entry.FullName));
-            entry.ExtractToFile(destinationPath, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
+            if (entry.Name.Length > 0)
+            {
+                entry.ExtractToFile(destinationPath, true);
+            }
         }
 
         Log("App unzipped to path => " + targetPath);

@@ -13,7 +13,6 @@ using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Models;
 using SelmeZa.Domain.Entities;
-using SelmeZa.Domain.Services;
 using SelmeZa.Installer.Common;
 using SelmeZa.Installer.Helpers;
 using SelmeZa.Installer.Interfaces;

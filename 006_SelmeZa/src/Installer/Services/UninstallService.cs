@@ -13,7 +13,6 @@ using SelmeZa.Domain.Entities;
 using SelmeZa.Installer.Common;
 using SelmeZa.Installer.Helpers;
 using SelmeZa.Installer.Interfaces;
-using SelmeZa.Infrastructure.Extensions;
 
 namespace SelmeZa.Installer.Services;
 

@@ -33,13 +33,12 @@ public class UpdateService(
     public async System.Threading.Tasks.Task<bool> Update() {
         try {
             var applicationExecutablePath = __DirectoriesService.GetApplicationExecutablePath();
-            // The version comes from the file at GetApplicationExecutablePath, while the icon and
-            // size use Constants.AppPath.
+            // The version, the icon and the size all come from the installed folder.
             var applicationModel = new ApplicationModel() {
                 Name = "SelmeZa",
                 Version = FileVersionInfo.GetVersionInfo(applicationExecutablePath).FileVersion,
-                MainExePath = Constants.AppPath,
-                WorkingDirectory = Constants.AppPath,
+                MainExePath = applicationExecutablePath,
+                WorkingDirectory = __DirectoriesService.GetApplicationFolder(),
             };
 
             PatchRegistry(applicationModel);

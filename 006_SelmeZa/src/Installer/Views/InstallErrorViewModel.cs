@@ -20,7 +20,7 @@ public class InstallErrorViewModel : ViewModelBase
     {
         // Navigation happens only after Uninstall completes. If it throws, the view stays on the
         // error screen.
-        await ServicesProvider.UninstallService.Value.Uninstall(false, false, string.Empty);        
+        await ServicesProvider.UninstallService.Value.Uninstall(true, false, string.Empty);        
         NavigationService.NavigateToInstallInProgress();
     }
 }
