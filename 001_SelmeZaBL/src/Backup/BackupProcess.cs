@@ -81,7 +81,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
         // recognised as zip.
         if (Settings.IsZipTarget(__FileInfoService))
         {
-            var archiveTarget = CreateOrOpenArchive(CompressionMethod.Deflate);
+            var archiveTarget = CreateOrOpenArchive(CompressionMethod.ZLIB);
             target = archiveTarget ?? throw new InvalidOperationException(Str.Get("CantOpenArchive"));
         }
         else
@@ -95,7 +95,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
     public override IDevice SetSource()
     {
         var id = SourceTargetSettings.SourceId.FromNameId<DeviceId>();
-        var target = DeviceService.GetDisk(id, OpenMode.Read);
+        var target = DeviceService.GetDisk(id, OpenMode.ReadOnly);
         __Logger.LogInformation("Set Source success");
 
         return target;
@@ -119,7 +119,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
 
         // A new backup must start from an empty file. Any existing content is refused rather than
         // overwritten, and the handle is released before throwing.
-        if (Status == ProcessStatus.New)
+        if (Status == ProcessStatus.Starting)
         {
             file = OpenFile();
             if (file.SizeInBytes > 0)
@@ -158,7 +158,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
 
     private IFile OpenFile()
     {
-        var file = __FilesService.OpenFile(SourceTargetSettings.TargetId.FromNameId<FileId>(), OpenMode.Write, Settings.BackupTargetFilesSettings.SplitSize);
+        var file = __FilesService.OpenFile(SourceTargetSettings.TargetId.FromNameId<FileId>(), OpenMode.ReadWrite, Settings.BackupTargetFilesSettings.SplitSize);
 
         // Zstd wraps the opened file, so it sits beneath any zip archive layered on top.
         if (Settings.IsZstdTarget(__FileInfoService))
@@ -207,7 +207,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
             return false;
         
         // A new backup refuses a target that already holds data.
-        if (Status == ProcessStatus.New && Target.SizeInBytes > 0)
+        if (Status == ProcessStatus.Starting && Target.SizeInBytes > 0)
         {
             client.Message(MessageType.Error, Str.Get("Backup_TargetFileExists"));
             return false;
@@ -219,7 +219,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
             ? (this.Target.CompressedSize == 0 && this.Target.SizeInBytes == 0)
             : (this.Target.SizeInBytes == 0);
         
-        if (Status != ProcessStatus.New && notExist)
+        if (Status != ProcessStatus.Starting && notExist)
         {
             client.Message(MessageType.Error, Str.Get("Backup_TargetFileDoesNotExist"));
             return false;
@@ -227,7 +227,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
 
         // Resuming a zip target requires its size to match the bytes already processed exactly,
         // otherwise it is reported as corrupted.
-        if (Status != ProcessStatus.New && Target.SizeInBytes != ProcessedBytes && Settings.IsZipTarget(__FileInfoService))
+        if (Status != ProcessStatus.Starting && Target.SizeInBytes != ProcessedBytes && Settings.IsZipTarget(__FileInfoService))
         {
             client.Message(MessageType.Error, Str.Get("ZipFileCorruptedReadError"));
             return false;

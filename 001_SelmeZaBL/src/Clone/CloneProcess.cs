@@ -34,14 +34,14 @@ public class CloneProcess : BaseProcess<CloneSettings>
     public override IDevice SetTarget()
     {
         var id = SourceTargetSettings.TargetId.FromNameId<DeviceId>();
-        return DeviceService.GetDisk(id, OpenMode.Write);
+        return DeviceService.GetDisk(id, OpenMode.ReadWrite);
     }
 
     /// <inheritdoc />
     public override IDevice SetSource()
     {
         var id = SourceTargetSettings.SourceId.FromNameId<DeviceId>();
-        return DeviceService.GetDisk(id, OpenMode.Read);
+        return DeviceService.GetDisk(id, OpenMode.ReadOnly);
     }
 
     /// <inheritdoc />

@@ -138,7 +138,7 @@ public static class AtaDetailsFormatter
             return string.Empty;
 
         // A log with no test run still gets a row, unlike a missing log which gives empty text.
-        if (test.Outcome == AtaSelfTestOutcome.NotTested)
+        if (test.Outcome == AtaSelfTestOutcome.NeverRun)
             return StringConstants.DriveDetails_SelfTestNone;
 
         var type = test.Type switch
@@ -153,7 +153,7 @@ public static class AtaDetailsFormatter
         var outcome = test.Outcome switch
         {
             AtaSelfTestOutcome.Passed => StringConstants.DriveDetails_SelfTestOutcomePassed,
-            AtaSelfTestOutcome.Fatal => test.FailingLba is { } lba
+            AtaSelfTestOutcome.Failed => test.FailingLba is { } lba
                 ? string.Format(StringConstants.DriveDetails_SelfTestOutcomeFailedAtLba, lba.ToString("N0", CultureInfo.CurrentCulture))
                 : StringConstants.DriveDetails_SelfTestOutcomeFailed,
             AtaSelfTestOutcome.InProgress => StringConstants.DriveDetails_SelfTestOutcomeInProgress,
@@ -172,7 +172,7 @@ public static class AtaDetailsFormatter
     }
 
     public static string FormatSelfTestTooltip(DeviceDetails details) =>
-        details?.AtaLogs?.LastSelfTest is { Outcome: not AtaSelfTestOutcome.NotTested } test
+        details?.AtaLogs?.LastSelfTest is { Outcome: not AtaSelfTestOutcome.NeverRun } test
             ? string.Format(StringConstants.DriveDetails_SelfTestRanAtTooltip, test.PowerOnHours.ToString("N0", CultureInfo.CurrentCulture))
             : null;
 
@@ -212,7 +212,7 @@ public static class AtaDetailsFormatter
     /// Whether the last self-test ended in failure; a test still running doesn't count.
     /// </summary>
     public static bool IsSelfTestFailed(DeviceDetails details) =>
-        details?.AtaLogs?.LastSelfTest?.Outcome == AtaSelfTestOutcome.Fatal;
+        details?.AtaLogs?.LastSelfTest?.Outcome == AtaSelfTestOutcome.Failed;
 
     /// <summary>SCT's temperature record (#37) — the lifetime range and how often the drive went over its limit.</summary>
     public static string FormatSctTemperatures(DeviceDetails details, TemperatureScale scale = TemperatureScale.Celsius)
@@ -248,7 +248,7 @@ public static class AtaDetailsFormatter
         GetSelfTests(details).Select(it => new SelfTestRowView(
             FormatTestType(it.Type), FormatTestResult(it.StatusCode), it.RemainingPercent > 0 ? $"{it.RemainingPercent}%" : NONE,
             string.Format(StringConstants.DriveDetails_SelfTestLifetimeValue, it.PowerOnHours.ToString("N0", CultureInfo.CurrentCulture)),
-            it.FailingLba is { } lba ? lba.ToString("N0", CultureInfo.CurrentCulture) : NONE, it.Outcome == AtaSelfTestOutcome.Fatal)).ToList();
+            it.FailingLba is { } lba ? lba.ToString("N0", CultureInfo.CurrentCulture) : NONE, it.Outcome == AtaSelfTestOutcome.Failed)).ToList();
 
     private static string FormatTestType(AtaSelfTestType type) => type switch
     {
@@ -448,7 +448,7 @@ public static class AtaDetailsFormatter
     }
 
     private static HealthCounterView Bytes(long? bytes, string name, string tooltip) =>
-        bytes is { } count ? new(name, SizeHelper.ByteSizeToString((ulong)count), tooltip) : null;
+        bytes is { } count ? new(name, SizeHelper.ByteSizeToString((ulong)count, Precision.Default), tooltip) : null;
 
     /// <summary>
     /// Firmware support — what the drive advertises being able to do, each with its current state (#37).

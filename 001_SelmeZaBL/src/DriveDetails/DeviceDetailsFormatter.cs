@@ -35,8 +35,8 @@ public static class DeviceDetailsFormatter
     public static string FormatBusyNoData(DeviceType deviceType)
         => deviceType switch
         {
-            DeviceType.NVMe => StringConstants.DriveDetails_BusyNoDataNvme,
-            DeviceType.SATA => StringConstants.DriveDetails_BusyNoDataSata,
+            DeviceType.Nvme => StringConstants.DriveDetails_BusyNoDataNvme,
+            DeviceType.Sata => StringConstants.DriveDetails_BusyNoDataSata,
             _ => StringConstants.DriveDetails_BusyNoData
         };
 
@@ -298,7 +298,7 @@ public static class DeviceDetailsFormatter
     public static string FormatCapacityBinary(DeviceInfo? deviceInfo)
         => deviceInfo is null or { IsEmptyUsbAdapter: true }
             ? string.Empty
-            : SizeHelper.ByteSizeToBinaryString(deviceInfo.SizeInBytes);
+            : SizeHelper.ByteSizeToBinaryString(deviceInfo.SizeInBytes, Precision.Default);
 
     public static string FormatCapacityExact(DeviceInfo? deviceInfo)
         => deviceInfo is null
@@ -321,10 +321,10 @@ public static class DeviceDetailsFormatter
         var location = details?.Location;
         switch (location?.Kind)
         {
-            case LocationKind.PciBusDeviceFunction:
+            case LocationKind.Pci:
                 return $"PCI bus {location.BusNumber}{SEPARATOR}device {location.DeviceNumber}{SEPARATOR}function {location.FunctionNumber}";
 
-            case LocationKind.UsbInstanceId:
+            case LocationKind.Usb:
                 // A USB location needs a hardware ID. A port number of 0 is left out, and a blank
                 // ID falls through to Unavailable.
                 if (!string.IsNullOrWhiteSpace(location.HardwareId))
@@ -378,7 +378,7 @@ public static class DeviceDetailsFormatter
 
         // The deallocate note is added only when that flag is set. It sits in the same tooltip as
         // the sanitize row.
-        var sanitizeTooltip = Has(value, SanitizeCapabilities.NoDeallocateAfterSanitize)
+        var sanitizeTooltip = Has(value, SanitizeCapabilities.NoDeallocateNotRequired)
             ? $"{StringConstants.DriveDetails_SanitizeTooltip} {StringConstants.DriveDetails_NoDeallocateNotRequired}"
             : StringConstants.DriveDetails_SanitizeTooltip;
 
@@ -394,8 +394,8 @@ public static class DeviceDetailsFormatter
             EraseVerdict(
             StringConstants.DriveDetails_FormatNvm,
             StringConstants.DriveDetails_FormatNvmTooltip,
-            (SanitizeCapabilities.FormatUserDataErase, StringConstants.DriveDetails_FormatUserDataErase),
-            (SanitizeCapabilities.FormatCryptographicErase, StringConstants.DriveDetails_FormatCryptographicErase)),
+            (SanitizeCapabilities.FormatNvm, StringConstants.DriveDetails_FormatUserDataErase),
+            (SanitizeCapabilities.FormatCryptoErase, StringConstants.DriveDetails_FormatCryptographicErase)),
         ];
 
         CapabilityView EraseVerdict(
@@ -428,7 +428,7 @@ public static class DeviceDetailsFormatter
         var sanitize = details?.NvmeController?.SanitizeCapabilities;
         // No sanitize data means "unknown", which is different from "unsupported", so this stays
         // false then.
-        return sanitize.HasValue && !Has(sanitize.Value, SanitizeCapabilities.ErasingSupport);
+        return sanitize.HasValue && !Has(sanitize.Value, SanitizeCapabilities.CryptoErase | SanitizeCapabilities.BlockErase | SanitizeCapabilities.Overwrite);
     }
 
     private static bool Has(SanitizeCapabilities value, SanitizeCapabilities flag)
@@ -773,7 +773,7 @@ public static class DeviceDetailsFormatter
     private static int? ToCelsius(int kelvin)
         => kelvin is 0 ? null : kelvin - KELVIN_OFFSET;
 
-    private static string FormatBytes(UInt128 bytes) => SizeHelper.ByteSizeToString(bytes);
+    private static string FormatBytes(UInt128 bytes) => SizeHelper.ByteSizeToString(bytes, Precision.Default);
 
     public static double GetEnduranceRemainingFraction(DeviceDetails details)
         => details?.Health is null

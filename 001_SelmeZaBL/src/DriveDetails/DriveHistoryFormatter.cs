@@ -36,8 +36,8 @@ public static class DriveHistoryFormatter
 		string whenState = snapshot.Source switch
 		{
 			DriveSnapshotSource.Initial => StringConstants.DriveHistory_Name_Initial,
-			DriveSnapshotSource.ProcessBefore => string.Format(CultureInfo.CurrentCulture, StringConstants.DriveHistory_Name_Before, FormatTask(snapshot.ProcessType)),
-			DriveSnapshotSource.ProcessAfter => string.Format(CultureInfo.CurrentCulture, StringConstants.DriveHistory_Name_After, FormatTask(snapshot.ProcessType), FormatOutcome(snapshot.RunOutcome)),
+			DriveSnapshotSource.Before => string.Format(CultureInfo.CurrentCulture, StringConstants.DriveHistory_Name_Before, FormatTask(snapshot.ProcessType)),
+			DriveSnapshotSource.After => string.Format(CultureInfo.CurrentCulture, StringConstants.DriveHistory_Name_After, FormatTask(snapshot.ProcessType), FormatOutcome(snapshot.RunOutcome)),
 			_ => StringConstants.DriveHistory_Name_Manual
 		};
 		// Wraps the name with the task that was running when the reading was taken, for example
@@ -54,8 +54,8 @@ public static class DriveHistoryFormatter
 			? snapshot.Source switch
 			{
 				DriveSnapshotSource.Initial => StringConstants.DriveHistory_Name_Initial,
-				DriveSnapshotSource.ProcessBefore => StringConstants.DriveHistory_Kind_Before,
-				DriveSnapshotSource.ProcessAfter => StringConstants.DriveHistory_Kind_After,
+				DriveSnapshotSource.Before => StringConstants.DriveHistory_Kind_Before,
+				DriveSnapshotSource.After => StringConstants.DriveHistory_Kind_After,
 				_ => StringConstants.DriveHistory_Name_Manual
 			}
 			: snapshot.Name;
@@ -71,7 +71,7 @@ public static class DriveHistoryFormatter
 		}
 		// The task is already on the badge, so an after entry's detail line shows only how the
 		// task ended.
-		if (snapshot.Source == DriveSnapshotSource.ProcessAfter)
+		if (snapshot.Source == DriveSnapshotSource.After)
 		{
 			return FormatOutcome(snapshot.RunOutcome);
 		}
@@ -132,8 +132,8 @@ public static class DriveHistoryFormatter
 		var rows = comparison.ChangedRows.Concat(comparison.UnchangedRows).ToList();
 		// A row matches either by its comparison field or by its attribute index, so a reading
 		// that has only the ATA total-read attribute is still found.
-		string? read = FormatGrowth(rows.FirstOrDefault(it => it.Field == ComparisonField.DataRead || it.Index == ATA_TOTAL_READ));
-		string? written = FormatGrowth(rows.FirstOrDefault(it => it.Field == ComparisonField.DataWritten || it.Index == ATA_TOTAL_WRITTEN));
+		string? read = FormatGrowth(rows.FirstOrDefault(it => it.Field == ComparisonField.DataUnitsRead || it.Index == ATA_TOTAL_READ));
+		string? written = FormatGrowth(rows.FirstOrDefault(it => it.Field == ComparisonField.DataUnitsWritten || it.Index == ATA_TOTAL_WRITTEN));
 		// A figure the task should show but cannot be worked out hides the whole usage line, so a
 		// half line never appears.
 		if ((showsRead && read == null) || (showsWritten && written == null))
@@ -151,9 +151,9 @@ public static class DriveHistoryFormatter
 
 	private static string? FormatGrowth(ComparisonRow? row)
 	{
-		// Only a rise on a row marked Changed or Missing counts; a missing delta, a drop or any
+		// Only a rise on a row marked Changed or NotAvailable counts; a missing delta, a drop or any
 		// other change state returns null, which makes FormatUsage show nothing at all.
-		if (row?.Delta is not { } delta || row.Change is not (ComparisonChange.Changed or ComparisonChange.Missing) || delta < 0)
+		if (row?.Delta is not { } delta || row.Change is not (ComparisonChange.Changed or ComparisonChange.NotAvailable) || delta < 0)
 		{
 			return null;
 		}
@@ -165,7 +165,7 @@ public static class DriveHistoryFormatter
 		}
 		string? formatted = row.Unit switch
 		{
-			ComparisonUnit.Bytes => "+" + SizeHelper.ByteSizeToString((UInt128)delta),
+			ComparisonUnit.Bytes => "+" + SizeHelper.ByteSizeToString((UInt128)delta, Precision.Default),
 			ComparisonUnit.Count => "+" + delta.ToString("N0", CultureInfo.CurrentCulture),
 			_ => null
 		};
@@ -203,9 +203,9 @@ public static class DriveHistoryFormatter
 		// failed.
 		return outcome switch
 		{
-			ProcessStatus.Completed => StringConstants.DriveHistory_Outcome_Completed,
+			ProcessStatus.Success => StringConstants.DriveHistory_Outcome_Completed,
 			ProcessStatus.Paused => StringConstants.DriveHistory_Outcome_Paused,
-			ProcessStatus.Stopped => StringConstants.DriveHistory_Outcome_Stopped,
+			ProcessStatus.Stopped or ProcessStatus.Aborted => StringConstants.DriveHistory_Outcome_Stopped,
 			_ => StringConstants.DriveHistory_Outcome_Failed
 		};
 	}
@@ -217,7 +217,7 @@ public static class DriveHistoryFormatter
 		// reported as plain missing SMART support.
 		return snapshot.Failure == DriveReadFailure.BridgeWithoutSmart && string.IsNullOrEmpty(snapshot.Identity?.UsbBridgeName)
 			? FormatFailure(DriveReadFailure.SmartNotSupported)
-			: FormatFailure(snapshot.Failure);
+			: FormatFailure(snapshot.Failure ?? DriveReadFailure.None);
 	}
 
 	/// <summary>Display label of a failed or degraded reading, empty when nothing needs reporting</summary>

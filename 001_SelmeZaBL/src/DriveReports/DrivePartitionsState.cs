@@ -1,6 +1,5 @@
 using SelmeZa.Common;
 using SelmeZa.Domain.Entities;
-using SelmeZa.Domain.Entities.HealthInfo;
 
 namespace SelmeZa.BL.DriveReports;
 

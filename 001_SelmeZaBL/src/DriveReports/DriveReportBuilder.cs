@@ -90,7 +90,7 @@ public static class DriveReportBuilder
             sections.Add(BuildHistory(input));
 
         // Nothing to tabulate when the drive has neither partitions nor a size.
-        if (input.PartitionsState != DrivePartitionsState.NotErased
+        if (input.PartitionsState != DrivePartitionsState.Readable
             || input.Device.Partitions?.Any() == true
             || input.Device.SizeInBytes > 0)
             sections.Add(BuildPartitions(input));
@@ -187,7 +187,7 @@ public static class DriveReportBuilder
     {
         // Outside the normal state the table is replaced by a single note, so no partition rows
         // are listed.
-        if (input.PartitionsState != DrivePartitionsState.NotErased)
+        if (input.PartitionsState != DrivePartitionsState.Readable)
         {
             var text = input.PartitionsState switch
             {
@@ -287,9 +287,9 @@ public static class DriveReportBuilder
         // cell.
         return partition.PartitionType switch
         {
-            Domain.Entities.ApiModels.PartitionType.SystemPartition => Res.PartitionType_EFI,
-            Domain.Entities.ApiModels.PartitionType.RecoveryPartition => Res.PartitionType_Recovery,
-            Domain.Entities.ApiModels.PartitionType.MicrosoftReservedPartition => Res.PartitionType_MicrosoftReserved,
+            Domain.Entities.ApiModels.PartitionType.EFI => Res.PartitionType_EFI,
+            Domain.Entities.ApiModels.PartitionType.Recovery => Res.PartitionType_Recovery,
+            Domain.Entities.ApiModels.PartitionType.MicrosoftReserved => Res.PartitionType_MicrosoftReserved,
             _ => string.Empty
         };
     }

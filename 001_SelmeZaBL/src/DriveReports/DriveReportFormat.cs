@@ -2,9 +2,7 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using SelmeZa.BL.DriveDetails;
-using SelmeZa.BL.Operations;
 using SelmeZa.Domain.Entities;
-using SelmeZa.Domain.Entities.HealthInfo;
 
 namespace SelmeZa.BL.DriveReports;
 

@@ -34,10 +34,10 @@ public sealed class EraseModeAvailabilityCheck
             // the mode.
             string reason = support.Reason switch
             {
-                EraseUnavailableReason.BridgedConnection => Str.Get("Erase_ConnectedThroughUsbBridge", modeName),
-                EraseUnavailableReason.UsbNotAllowed => Str.Get("Erase_ModeNotAllowedOverUsb", modeName),
+                EraseUnavailableReason.BlockedByBridge => Str.Get("Erase_ConnectedThroughUsbBridge", modeName),
+                EraseUnavailableReason.NotAllowedOverUsb => Str.Get("Erase_ModeNotAllowedOverUsb", modeName),
                 // A USB drive that cannot report its mode support may be hidden behind a bridge.
-                EraseUnavailableReason.UnreadableSupport =>
+                EraseUnavailableReason.Unreadable =>
                     deviceInfo.BusType == StorageBusType.Usb
                         ? Str.Get("Erase_ConnectedThroughUsbBridge", modeName)
                         : Str.Get("Erase_ModeSupportUnreadable", modeName),

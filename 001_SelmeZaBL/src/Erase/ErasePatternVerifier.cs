@@ -1,10 +1,11 @@
 using System.Buffers;
-using SelmeZa.Common.Models.DataSource;
 
 namespace SelmeZa.BL.Erase;
 
 public sealed partial class ErasePatternVerifier : IDisposable
 {
+	private readonly EraseSource __Expected;
+
 	public ErasePatternVerifier(long sizeInBytes, string pattern, int sectorSize)
 	{
 		__Expected = new(sizeInBytes, pattern, sectorSize);

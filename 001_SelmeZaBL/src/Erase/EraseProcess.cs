@@ -55,6 +55,21 @@ public class EraseProcess : BaseProcess<EraseSettings>
 	public EraseSettings EraseSettings => Settings;
 	public DeviceType TargetDeviceType => CurrentProcessEntity?.Target?.DeviceType ?? default;
 
+	public EraseProcess(ILogger<BaseProcess<EraseSettings>> logger, BaseProcessParam baseProcessParam,
+		IProcessOperationTelemetryFactory telemetryFactory, IDataSourceFormatProvider formatProvider,
+		EraseStepFactory stepFactory, EraseProgressExpectation progressExpectation,
+		EraseModeAvailabilityCheck modeAvailabilityCheck, IWinPEService winPEService,
+		IFirmwareErasingDrives firmwareErasingDrives)
+		: base(logger, baseProcessParam, telemetryFactory.Create(ProcessType.Erase))
+	{
+		__FormatProvider = formatProvider;
+		__StepFactory = stepFactory;
+		__ProgressExpectation = progressExpectation;
+		__ModeAvailabilityCheck = modeAvailabilityCheck;
+		__WinPEService = winPEService;
+		__FirmwareErasingDrives = firmwareErasingDrives;
+	}
+
 	protected override async Task<ProcessResult> RunInternal(CancellationToken token)
 	{
 		// On a resumed run the restored statistics are kept instead of restarting the speed
@@ -80,11 +95,11 @@ public class EraseProcess : BaseProcess<EraseSettings>
 			signatureCheck.SkipSignature();
 		var result = checksSignature && EraseSignatureCheck.IsPrepareNeeded(resumePoint)
 			? await signatureCheck.Prepare(token)
-			: ProcessStatus.Started;
+			: ProcessStatus.Success;
 
-		// Each stage runs only while the previous one left the status at Started, so a stop or
+		// Each stage runs only while the previous one left the status at Success, so a stop or
 		// failure skips the rest.
-		result = result is ProcessStatus.Started
+		result = result is ProcessStatus.Success
 			? await new EraseStepRunner(Statistics).Run(
 				steps,
 				resumePoint,
@@ -95,7 +110,7 @@ public class EraseProcess : BaseProcess<EraseSettings>
 
 		// A firmware erase does not finish the per-step bytes counter itself - mark the run
 		// complete explicitly so the bar and clock stop.
-		if (result is ProcessStatus.Started && !Settings.Mode.IsOverwrite())
+		if (result is ProcessStatus.Success && !Settings.Mode.IsOverwrite())
 		{
 			Statistics.IsProgressKnown = true;
 			Statistics.Progress = 100;
@@ -103,12 +118,12 @@ public class EraseProcess : BaseProcess<EraseSettings>
 
 		// Verification follows the firmware progress fix so the bar is complete before the check
 		// starts.
-		result = result is ProcessStatus.Started && checksSignature
+		result = result is ProcessStatus.Success && checksSignature
 			? await signatureCheck.Verify(token)
 			: result;
 
 		// Formatting comes last so it never overwrites data the verification has to read.
-		result = result is ProcessStatus.Started
+		result = result is ProcessStatus.Success
 			? await FormatTarget(token)
 			: result;
 
@@ -136,7 +151,7 @@ public class EraseProcess : BaseProcess<EraseSettings>
 	{
 		var target = DeviceService.GetDeviceInfo(
 			SourceTargetSettings.TargetId.FromNameId<DeviceId>(),
-			GetDevicesRequest.Basic);
+			GetDevicesRequest.QuickRequest);
 		string? unavailable = __ModeAvailabilityCheck.UnavailableMessage(Settings.Mode, target);
 		if (unavailable is null)
 			return;
@@ -156,7 +171,7 @@ public class EraseProcess : BaseProcess<EraseSettings>
 	async Task<ProcessStatus> FormatTarget(CancellationToken token)
 	{
 		if (Settings.FileSystemAfterErase is FileSystemType.None)
-			return ProcessStatus.Started;
+			return ProcessStatus.Success;
 		// A cancel between the wipe and the format stops here rather than starting a format.
 		if (token.IsCancellationRequested)
 			return ProcessStatus.Stopped;
@@ -170,7 +185,7 @@ public class EraseProcess : BaseProcess<EraseSettings>
 			__Preprocessing);
 
 		await formatter.Format();
-		return ProcessStatus.Started;
+		return ProcessStatus.Success;
 	}
 
 	void RecordWritePass(IEraseStep step)
@@ -261,7 +276,7 @@ public class EraseProcess : BaseProcess<EraseSettings>
 		var deviceId = SourceTargetSettings.TargetId.FromNameId<DeviceId>();
 		TargetDevice = DeviceService.GetDisk(deviceId, OpenMode.ReadWrite);
 
-		var deviceInfo = DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.Detailed);
+		var deviceInfo = DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.LongRequest);
 
 		// A firmware erase marks the drive as erasing; the mark is released in DisposeTarget.
 		if (!Settings.Mode.IsOverwrite())
@@ -270,10 +285,10 @@ public class EraseProcess : BaseProcess<EraseSettings>
 		// Built once here from detailed info so later telemetry reuses it.
 		__TelemetryContext =
 			ProcessStartedPayloadBuilder.BuildEraseContext(
-				erase: Settings,
-				deviceType: deviceInfo.DeviceType,
-				bridge: DeviceService.GetUsbBridge(deviceInfo),
-				isInWinPe: __WinPEService.IsRunningInWinPE());
+				settings: Settings,
+				targetDeviceType: deviceInfo.DeviceType,
+				usbBridge: DeviceService.GetUsbBridge(deviceInfo),
+				isRunningInWinPe: __WinPEService.IsRunningInWinPE());
 
 		__Logger.LogInformation("Erase. Set TARGET => success");
 		return TargetDevice;
@@ -291,11 +306,11 @@ public class EraseProcess : BaseProcess<EraseSettings>
 	protected override bool RunValidation(IClient client)
 	{
 		if (!__ProcessSettingsValidator
-				.SetRangeSettingBytesCountIfZero(Settings, Target, client, isChecksum: false))
+				.SetRangeSettingBytesCountIfZero(Settings, Target, client, isSource: false))
 			return false;
 
 		if (!__ProcessSettingsValidator
-				.ValidateRangeSettings(Target, RangeSettings, Client, isChecksum: false))
+				.ValidateRangeSettings(Target, RangeSettings, Client, isSource: false))
 			return false;
 
 		// Whether progress is known depends on the mode and the target.
@@ -333,8 +348,8 @@ public class EraseProcess : BaseProcess<EraseSettings>
 	/// </summary>
 	string GetCurrentStepType()
 	{
-		// The snapshot phase is the signature check, reported as a verify step.
-		if (__Preprocessing.PreprocessingType is PreprocessingType.Snapshot)
+		// The signature check is reported as a verify step.
+		if (__Preprocessing.PreprocessingType is PreprocessingType.WritingSignature or PreprocessingType.VerifyingSignature)
 			return STEP_TYPE_VERIFY;
 
 		// Once every pass is done and a filesystem is requested, the remaining step is the format.

@@ -18,7 +18,7 @@ public class EraseSettings : BaseSettings, IWithMountSettings
 	public string? Pattern
 	{
 		get => Passes is { Count: 1 } p &&
-		       p[0] is { Kind: ErasePassKind.Literal, Pattern: var pat }
+		       p[0] is { Kind: ErasePassKind.Pattern, Pattern: var pat }
 			? pat
 			: null;
 		set
@@ -39,13 +39,13 @@ public class EraseSettings : BaseSettings, IWithMountSettings
 	{
 		// A firmware erase only tracks size; the other metrics need the overwrite loop.
 		if (!Mode.IsOverwrite())
-			return ProcessMetrics.Size;
+			return ProcessMetrics.Progress;
 		return base.GetAvailableMetrics();
 	}
 
 	/// <summary>
-	/// Only modes whose interruption is discarded can pick up where they stopped.
+	/// Only modes that may be paused can pick up where they stopped.
 	/// </summary>
 	public override bool CanResume() =>
-		Mode.GetInterruption() == EraseInterruption.Discard;
+		Mode.GetInterruption() == EraseInterruption.Pause;
 }

@@ -10,6 +10,10 @@ namespace SelmeZa.BL.Erase;
 
 public partial class EraseSource : IReadable
 {
+    private readonly ReadOnlyMemory<byte> __Buffer;
+
+    public long SizeInBytes { get; }
+
     public ReadOnlyMemory<byte> Block => __Buffer;
 
     /// <summary>

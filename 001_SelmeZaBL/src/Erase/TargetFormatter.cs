@@ -44,7 +44,7 @@ internal sealed class TargetFormatter
 	{
 		// The preprocessing type switches to format while it runs and is always restored, even on
 		// failure.
-		__Preprocessing.PreprocessingType = PreprocessingType.TargetFormat;
+		__Preprocessing.PreprocessingType = PreprocessingType.Formatting;
 		try
 		{
 			// The empty string is passed as the volume label argument.
@@ -57,7 +57,7 @@ internal sealed class TargetFormatter
 		}
 		finally
 		{
-			__Preprocessing.PreprocessingType = PreprocessingType.UserProcess;
+			__Preprocessing.PreprocessingType = PreprocessingType.None;
 		}
 	}
 

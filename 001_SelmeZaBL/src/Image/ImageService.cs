@@ -78,7 +78,7 @@ public class ImageService : IDisposable
                 committedHashState = hashCalclulator.GetState().ToArray();
 
                 return written;
-            }, tokenSource: token, finishDelay: __Timings.PassFinishDelay);
+            }, token: token, finishDelay: __Timings.PassFinishDelay);
 
         // The hash and state come from the last committed state, so a cancelled or failed run
         // reports only data that was written.
@@ -86,7 +86,7 @@ public class ImageService : IDisposable
 
         string hash = __HashManager.HashFromState(hashSettings.HashType, committedHashState);
 
-        ProcessStatus status = token.IsCancellationRequested ? ProcessStatus.Cancelled : ProcessStatus.Success;
+        ProcessStatus status = token.IsCancellationRequested ? ProcessStatus.Stopped : ProcessStatus.Success;
 
         return new ImagingResult
         {

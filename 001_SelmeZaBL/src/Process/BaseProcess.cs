@@ -15,7 +15,6 @@ using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.BadBlock;
 using SelmeZa.Domain.Entities.DB;
 using SelmeZa.Domain.Entities.DB.Snapshots;
-using SelmeZa.Domain.Entities.Execution;
 using SelmeZa.Domain.Entities.Imaging;
 using SelmeZa.Domain.Entities.UserInteraction;
 using System;
@@ -137,10 +136,11 @@ public abstract class BaseProcess<T> : IProcess
 
     /// <inheritdoc />
     public bool IsCompleted => Status is
-        ProcessStatus.Completed or
+        ProcessStatus.Success or
         ProcessStatus.Failed or
         ProcessStatus.Paused or
-        ProcessStatus.Stopped;
+        ProcessStatus.Stopped or
+        ProcessStatus.Aborted;
 
     /// <inheritdoc />
     public IProcessStatistics Statistics { get; init; }
@@ -213,7 +213,7 @@ public abstract class BaseProcess<T> : IProcess
         __DriveSnapshotService = baseProcessParam.DriveSnapshotService;
         __PreprocessingPollInterval = baseProcessParam.EraseStepTimings.PreprocessingPollInterval;
 
-        Status = ProcessStatus.NotStarted;
+        Status = ProcessStatus.Starting;
 
         __Preprocessing = SelmeZa.BL.Process.Preprocessing.Empty();
         // Keeps the clock's preprocessing flag in step with every change of preprocessing type.
@@ -354,9 +354,9 @@ public abstract class BaseProcess<T> : IProcess
             __CancellationTokenSource.Token, __Logger, Source, Target);
         try
         {
-            // Read before Status is set to Running below; any status other than NotStarted, such
+            // Read before Status is set to Running below; any status other than Starting, such
             // as Paused or Running left by an aborted run, counts as a resume.
-            var isResuming = Status != ProcessStatus.NotStarted;
+            var isResuming = Status != ProcessStatus.Starting;
 
             if (Status == ProcessStatus.Paused)
             {
@@ -449,19 +449,19 @@ public abstract class BaseProcess<T> : IProcess
 
         autoSaver.StopTask();
 
-        // Only a process that never left NotStarted gets a status here. A cancel request makes it
-        // Paused, otherwise it becomes Completed. The last line of this method overwrites this
+        // Only a process that never left Starting gets a status here. A cancel request makes it
+        // Paused, otherwise it becomes Success. The last line of this method overwrites this
         // with the result's status.
-        if (Status == ProcessStatus.NotStarted)
+        if (Status == ProcessStatus.Starting)
         {
             Status = __CancellationTokenSource.IsCancellationRequested
                 ? ProcessStatus.Paused
-                : ProcessStatus.Completed;
+                : ProcessStatus.Success;
         }
 
         // Mounting the target is allowed only when the run completed. A failed, stopped or paused
         // target is released without being mounted.
-        FreeResources(result?.Status == ProcessStatus.Completed);
+        FreeResources(result?.Status == ProcessStatus.Success);
 
         if (result is not null)
         {
@@ -491,7 +491,7 @@ public abstract class BaseProcess<T> : IProcess
 
         // The per-device task count goes up only when a run ends. A pause does not count, so a
         // paused and resumed session is counted once.
-        if (result?.Status is ProcessStatus.Failed or ProcessStatus.Completed or ProcessStatus.Stopped)
+        if (result?.Status is ProcessStatus.Failed or ProcessStatus.Success or ProcessStatus.Stopped or ProcessStatus.Aborted)
         {
             __DBProcessContext.IncrementTaskInDevicesInfo(CurrentProcessEntity);
         }
@@ -529,12 +529,12 @@ public abstract class BaseProcess<T> : IProcess
         }
 
         return __DriveSnapshotService.TakeRunSnapshots(__SnapshotDrives,
-            new DriveRunSnapshot(DriveSnapshotSource.ProcessBefore, Id, Type, __RunId));
+            new DriveRunSnapshot(DriveSnapshotSource.Before, Id, Type, __RunId));
     }
 
     private Task TakeAfterSnapshots(ProcessStatus outcome) =>
         __DriveSnapshotService.TakeRunSnapshots(__SnapshotDrives,
-            new DriveRunSnapshot(DriveSnapshotSource.ProcessAfter, Id, Type, __RunId, outcome));
+            new DriveRunSnapshot(DriveSnapshotSource.After, Id, Type, __RunId, outcome));
 
     /// <inheritdoc />
     public void Pause()
@@ -618,7 +618,7 @@ public abstract class BaseProcess<T> : IProcess
     {
         var askUserModel = new UserRequestModel
         {
-            UserRequest = UserRequest.ResumePreviousSession,
+            UserRequest = UserRequest.ContinueLastSession,
             ProcessType = Type
         };
         // Yes reuses the old entity, No makes a new one, and Cancel, None or any other answer
@@ -831,7 +831,7 @@ public abstract class BaseProcess<T> : IProcess
     /// <returns>True if validation succeeds; otherwise, false.</returns>
     protected virtual bool RunValidation(IClient client)
     {
-        return __ProcessSettingsValidator.SetRangeSettingBytesCountIfZero(Settings, Source, client);
+        return __ProcessSettingsValidator.SetRangeSettingBytesCountIfZero(Settings, Source, client, true);
     }
 
     /// <summary>
@@ -858,7 +858,7 @@ public abstract class BaseProcess<T> : IProcess
     {
         if (isResuming)
         {
-            SaveProgressTelemetry(ProcessStatus.Resumed);
+            SaveProgressTelemetry(ProcessStatus.Resume);
             return;
         }
 
@@ -905,15 +905,16 @@ public abstract class BaseProcess<T> : IProcess
                 __OperationTelemetryFactory.OnPause(model);
                 break;
             case ProcessStatus.Stopped:
+            case ProcessStatus.Aborted:
                 __OperationTelemetryFactory.OnStopped(model);
                 break;
-            case ProcessStatus.Completed:
+            case ProcessStatus.Success:
                 __OperationTelemetryFactory.OnCompleted(model);
                 break;
             case ProcessStatus.Failed:
                 __OperationTelemetryFactory.OnFailed(model, __ErrorMessage);
                 break;
-            case ProcessStatus.Resumed:
+            case ProcessStatus.Resume:
                 __OperationTelemetryFactory.OnResume(model);
                 break;
             case ProcessStatus.Pausing:

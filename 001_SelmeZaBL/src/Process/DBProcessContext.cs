@@ -110,7 +110,7 @@ namespace SelmeZa.BL.Process
 
             // Unknown or empty values reported by the device never overwrite stored ones, so a
             // drive that briefly reports UNKNOWN keeps its saved type.
-            var deviceTypeChanged = deviceInfo.DeviceType != DeviceType.UNKNOWN
+            var deviceTypeChanged = deviceInfo.DeviceType != DeviceType.Unknown
                 && deviceInfo.DeviceType != entity.DeviceType;
             var busTypeChanged = deviceInfo.BusType != StorageBusType.Unknown
                 && deviceInfo.BusType != entity.BusType;
@@ -144,7 +144,7 @@ namespace SelmeZa.BL.Process
 
         private DeviceInfo DeviceInfoOf(DeviceId deviceId)
         {
-            return __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.FOR_ORIGINAL_PARTITIONS_ONLY);
+            return __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.QuickRequest);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace SelmeZa.BL.Process
                 switch (nameId)
                 {
                     case DeviceId device:
-                        ds = __DeviceService.GetDisk(device, OpenMode.READ);
+                        ds = __DeviceService.GetDisk(device, OpenMode.ReadOnly);
 
                         var deviceInfo = DeviceInfoOf(device);
                         entity.DeviceType = deviceInfo.DeviceType;
@@ -173,7 +173,7 @@ namespace SelmeZa.BL.Process
                         break;
 
                     case FileId file when __FilesService.IsFileExist(file, false):
-                        ds = __FilesService.OpenFile(file, OpenMode.READ);
+                        ds = __FilesService.OpenFile(file, OpenMode.ReadOnly);
                         break;
 
                     default:
@@ -221,7 +221,7 @@ namespace SelmeZa.BL.Process
         }
 
         /// <summary>
-        /// A new job starts QUEUED with progress 0, an empty hash and an empty speed graph, and
+        /// A new job starts as Starting with progress 0, an empty hash and an empty speed graph, and
         /// DateStart in Unix seconds. Per-drive counters are not touched here; that is
         /// IncrementTaskInDevicesInfo.
         /// </summary>
@@ -236,7 +236,7 @@ namespace SelmeZa.BL.Process
                     Type = type,
                     DateStart = DateTimeOffset.Now.ToUnixTimeSeconds(),
                     Progress = 0,
-                    Result = (int)ProcessStatus.QUEUED,
+                    Result = (int)ProcessStatus.Starting,
                     Settings = __SettingsSerializer.Serialize(settings),
                     Hash = "",
                     ClientType = clientType,
@@ -270,16 +270,16 @@ namespace SelmeZa.BL.Process
             
             switch (processEntity.Type)
             {
-                case ProcessType.CLONE:
+                case ProcessType.Clone:
                     deviceEntity.CloneCount += 1;
                     break;
-                case ProcessType.BACKUP:
+                case ProcessType.Backup:
                     deviceEntity.BackupCount += 1;
                     break;
-                case ProcessType.RESTORE:
+                case ProcessType.Restore:
                     deviceEntity.RestoreCount += 1;
                     break;
-                case ProcessType.ERASE:
+                case ProcessType.Erase:
                     deviceEntity.EraseCount += 1;
                     break;
             }

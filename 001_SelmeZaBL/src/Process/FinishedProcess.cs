@@ -1,5 +1,6 @@
 using SelmeZa.BL.Settings;
 using SelmeZa.Common;
+using SelmeZa.Common.Entities;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DataSource;
@@ -24,7 +25,7 @@ namespace SelmeZa.BL.Process
             // The entity must be set before Status is read on the next line, because Status is
             // read through the wrapped process.
             __Process.SetProcessEntity(entity);
-            IsCompleted = Status is ProcessStatus.COMPLETED or ProcessStatus.COMPLETED_CANCELED;
+            IsCompleted = Status is ProcessStatus.Success or ProcessStatus.Aborted;
 
             if (entity.Source != null)
             {
@@ -70,7 +71,7 @@ namespace SelmeZa.BL.Process
             // A completed job stores its final hash. Any other status stores a hex-encoded hash
             // state, and the hash is computed from that state while the state is kept so the job
             // can resume.
-            if (Status == ProcessStatus.COMPLETED)
+            if (Status == ProcessStatus.Success)
             {
                 hash = entity.Hash;
                 hashState = null;

@@ -14,7 +14,7 @@ namespace SelmeZa.BL.Process
 
         public static Preprocessing Empty() => new()
         {
-            PreprocessingType = PreprocessingType.NONE
+            PreprocessingType = PreprocessingType.None
         };
 
         public event Action<PreprocessingType>? PreprocessingTypeChanged;

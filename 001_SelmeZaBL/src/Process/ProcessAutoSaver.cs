@@ -75,7 +75,7 @@ namespace SelmeZa.BL.Process
                                 break;
                             }
 
-                            Save(new ProcessResult { Status = ProcessStatus.DATA_OPERATION });
+                            Save(new ProcessResult { Status = ProcessStatus.Running });
                         }
                         
                         try
@@ -103,7 +103,7 @@ namespace SelmeZa.BL.Process
         {
             lock (__SaveLock)
             {
-                Save(new ProcessResult { Status = ProcessStatus.STOPPED });
+                Save(new ProcessResult { Status = ProcessStatus.Stopped });
                 IsStarted = false;
             }
         }

@@ -118,7 +118,7 @@ public class ProcessSettingsValidator
 
         var request = new UserRequestModel()
         {
-            UserRequest = UserRequest.SourceBiggerThanTarget,
+            UserRequest = UserRequest.ContinueWithSmallTarget,
             ProcessType = processType,
             RequestData = new SourceTargetSizeRequestData()
             {
@@ -154,7 +154,7 @@ public class ProcessSettingsValidator
         // Partitions without a letter are skipped. A match means the file lives on the device
         // itself, so false is returned.
         if (deviceService
-            .GetDeviceInfo(device, GetDevicesRequest.AllDrives)
+            .GetDeviceInfo(device, GetDevicesRequest.QuickRequest)
             .Partitions
             .Where(p => p.Letter.Length > 0)
             .Any(p => Path.GetPathRoot(file.Path).StartsWith(p.Letter)))

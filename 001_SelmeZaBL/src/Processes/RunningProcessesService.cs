@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using SelmeZa.Common.Entities;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.Process;
+using SelmeZa.Domain.Entities;
 
 namespace SelmeZa.BL.Processes;
 
@@ -193,7 +194,7 @@ public class RunningProcessesService : IRunningProcessesService, IDisposable
     /// </summary>
     public bool ContainsProcessById(Guid? processId)
     {
-        return processId != null && __MutexService.IsLocked(GetMutexName(processId.Value));
+        return processId != null && __MutexService.IsLocked(GetMutexName(processId.Value)) != LockState.Unlocked;
     }
 
     private static string GetMutexName(Guid processId)

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SelmeZa.Common;
 using SelmeZa.Common.Entities;
-using SelmeZa.Common.Enums;
 using SelmeZa.Common.Exceptions;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
@@ -89,7 +88,7 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
     public override IDevice SetTarget()
     {
         var targetId = SourceTargetSettings.TargetId.FromNameId<DeviceId>();
-        var disk = DeviceService.GetDisk(targetId, OpenMode.Write);
+        var disk = DeviceService.GetDisk(targetId, OpenMode.ReadWrite);
         __Logger.LogInformation("Target set => success");
 
         return disk;
@@ -109,12 +108,12 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
         if (Settings.ForceIsZip || __FileInfoService.IsZip(sourceId.Path))
         {
             // Kept in a field so Dispose can release the archive behind the opened entry.
-            __Archive = __ZipService.OpenArchive(sourceId, OpenMode.Read);
+            __Archive = __ZipService.OpenArchive(sourceId, OpenMode.ReadOnly);
             source = __Archive.OpenEntryForRead();
         }
         else
         {
-            source = __FilesService.OpenFile(sourceId, OpenMode.Read);
+            source = __FilesService.OpenFile(sourceId, OpenMode.ReadOnly);
             if (Settings.ForceIsZstd || __FileInfoService.IsZstd(sourceId.Path))
             {
                 source = __ZstdFileOpener.Open(source);
@@ -154,7 +153,7 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
         long position = 0;
         int percent = -1;
 
-        __Preprocessing.PreprocessingType = PreprocessingType.Unzipping;
+        __Preprocessing.PreprocessingType = PreprocessingType.ReadingArchive;
 
         try
         {
@@ -195,7 +194,7 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
         finally
         {
             // Runs on error or cancellation too, so the preprocessing state never stays set.
-            __Preprocessing.PreprocessingType = PreprocessingType.Disabled;
+            __Preprocessing.PreprocessingType = PreprocessingType.None;
             __Preprocessing.ProgressText = null;
         }
     }
@@ -225,7 +224,7 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
     protected override bool RunValidation(IClient client)
     {
         // A zero BytesCount is filled in by the validator; false aborts the run.
-        if (!__ProcessSettingsValidator.SetRangeSettingBytesCountIfZero(Settings, Target, client))
+        if (!__ProcessSettingsValidator.SetRangeSettingBytesCountIfZero(Settings, Target, client, false))
         {
             return false;
         }
@@ -242,7 +241,7 @@ public class RestoreProcess : BaseProcess<RestoreSettings>
             };
         }
 
-        if (!__ProcessSettingsValidator.ValidateRangeSettings(Target, RangeSettings, Client))
+        if (!__ProcessSettingsValidator.ValidateRangeSettings(Target, RangeSettings, Client, false))
         {
             return false;
         }

@@ -23,8 +23,8 @@ public record BackupTargetFilesSettings
 	/// </summary>
 	public BackupTargetFilesSettings(CompressionMethod compressionFormat, long splitSize)
 	{
-		IsZip = compressionFormat == CompressionMethod.Zip;
-		IsZstd = compressionFormat == CompressionMethod.Zstd;
+		IsZip = compressionFormat == CompressionMethod.ZLIB;
+		IsZstd = compressionFormat == CompressionMethod.ZSTD;
 		SplitSize = splitSize;
 	}
 

@@ -29,7 +29,7 @@ public class BaseSettings : IBaseSettings
 	/// <summary>
 	/// Default for every job type: standard metrics and resumable, unless a derived type overrides.
 	/// </summary>
-	public virtual ProcessMetrics GetAvailableMetrics() => ProcessMetrics.StandardResumable;
+	public virtual ProcessMetrics GetAvailableMetrics() => ProcessMetrics.All;
 
 	public virtual bool CanResume() => true;
 }

@@ -64,7 +64,7 @@ public class DriveSnapshotService(
 			? await reader.Read(device)
 			: reader.FromDetails(device, details);
 
-		var snapshot = CreateSnapshot(reading, DriveSnapshotSource.Read);
+		var snapshot = CreateSnapshot(reading, DriveSnapshotSource.Manual);
 		snapshot.DuringProcessType = FindTaskOn(device.ToDeviceId());
 		return snapshot;
 	}
@@ -137,7 +137,7 @@ public class DriveSnapshotService(
 	{
 		try
 		{
-			var reading = await Read(drive, GetDevicesRequest.FORCE_REFRESH);
+			var reading = await Read(drive, GetDevicesRequest.LongRequest);
 			var snapshot = CreateSnapshot(reading, run);
 			repository.Add(snapshot);
 
@@ -155,7 +155,7 @@ public class DriveSnapshotService(
 	private static bool IsErasedDriveGone(DriveRunSnapshot run, DriveStateReading reading)
 		=> run.Source == DriveSnapshotSource.After
 			&& run.ProcessType == ProcessType.Erase
-			&& reading.Failure is DriveReadFailure.NoMedia or DriveReadFailure.NotReady or DriveReadFailure.NotFound;
+			&& reading.Failure is DriveReadFailure.DriveNotFound or DriveReadFailure.Timeout or DriveReadFailure.ReadError;
 
 	private async Task CompleteWhenDriveReturns(DeviceId drive, DriveSnapshotEntity snapshot)
 	{
@@ -168,7 +168,7 @@ public class DriveSnapshotService(
 			{
 				await Task.Delay(ReappearancePollInterval);
 
-				var reading = await Read(drive, GetDevicesRequest.FORCE_REAPPEARANCE);
+				var reading = await Read(drive, GetDevicesRequest.LongRequest);
 				if (reading.Failure != DriveReadFailure.None)
 					continue;
 
@@ -290,7 +290,7 @@ public class DriveSnapshotService(
 	private static DriveStateReading NotFound(DeviceId drive) => new()
 	{
 		ReadAtUtc = DateTime.UtcNow,
-		Failure = DriveReadFailure.NotFound,
+		Failure = DriveReadFailure.DriveNotFound,
 		Identity = new DriveIdentity
 		{
 			Model = drive.Model,

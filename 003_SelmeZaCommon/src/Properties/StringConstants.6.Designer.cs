@@ -421,9 +421,21 @@ namespace SelmeZa.Common.Properties {
             }
         }
         
+        public static string SeagateFarm_MatchTooltip {
+            get {
+                return ResourceManager.GetString("SeagateFarm_MatchTooltip", resourceCulture);
+            }
+        }
+        
         public static string SeagateFarm_Mismatch {
             get {
                 return ResourceManager.GetString("SeagateFarm_Mismatch", resourceCulture);
+            }
+        }
+        
+        public static string SeagateFarm_MismatchTooltip {
+            get {
+                return ResourceManager.GetString("SeagateFarm_MismatchTooltip", resourceCulture);
             }
         }
         

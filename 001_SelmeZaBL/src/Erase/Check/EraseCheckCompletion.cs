@@ -12,10 +12,10 @@ internal static class EraseCheckCompletion
     public static EraseCheckState Complete(EraseCheckState state, ProcessStatus status)
     {
         // A terminated run keeps a null status; a null state is passed back unchanged.
-        if (state != null && status != ProcessStatus.Terminated)
+        if (state != null && status != ProcessStatus.Stopped)
         {
-            // An existing status is kept; only a missing one becomes Skipped.
-            state.Status ??= EraseCheckStatus.Skipped;
+            // An existing status is kept; only a missing one becomes NotChecked.
+            state.Status ??= EraseCheckStatus.NotChecked;
         }
 
         return state;

@@ -61,7 +61,7 @@ public sealed class EraseSignatureCheck
         State.WriteErrorCount = 0;
         ClearResult();
 
-        return Run(PreprocessingType.EraseCheckWriteStarted, WriteSignature, token);
+        return Run(PreprocessingType.WritingSignature, WriteSignature, token);
     }
 
     /// <summary>
@@ -70,7 +70,7 @@ public sealed class EraseSignatureCheck
     public void SkipSignature()
     {
         ClearResult();
-        Finish(EraseCheckStatus.Skipped, true);
+        Finish(EraseCheckStatus.NotChecked, true);
     }
 
     /// <summary>
@@ -81,11 +81,11 @@ public sealed class EraseSignatureCheck
     {
         ClearResult();
 
-        // An empty plan marks the check Skipped instead of passing it with nothing read.
-        if (!__Plan.IsEmpty) return Run(PreprocessingType.EraseCheckVerifyStarted, VerifySignature, token);
+        // An empty plan marks the check NotChecked instead of passing it with nothing read.
+        if (!__Plan.IsEmpty) return Run(PreprocessingType.VerifyingSignature, VerifySignature, token);
 
-        Finish(EraseCheckStatus.Skipped, false);
-        return Task.FromResult(ProcessStatus.Done);
+        Finish(EraseCheckStatus.NotChecked, false);
+        return Task.FromResult(ProcessStatus.Success);
     }
 
     private void ClearResult()
@@ -101,7 +101,7 @@ public sealed class EraseSignatureCheck
         CancellationToken token)
     {
         // With an empty plan the preprocessing state is left untouched.
-        if (__Plan.IsEmpty) return ProcessStatus.Done;
+        if (__Plan.IsEmpty) return ProcessStatus.Success;
 
         __Preprocessing.PreprocessingType = type;
 
@@ -113,14 +113,14 @@ public sealed class EraseSignatureCheck
         finally
         {
             // The preprocessing display is reset even when the action throws.
-            __Preprocessing.PreprocessingType = PreprocessingType.Nothing;
+            __Preprocessing.PreprocessingType = PreprocessingType.None;
             __Preprocessing.ProgressText = null;
         }
     }
 
     private static bool IsDeviceGone(Exception exception)
     {
-        return exception is IOErrorException { ErrorType: IOErrorType.DeviceGone };
+        return exception is IOErrorException { ErrorType: IOErrorType.DeviceNotConnected };
     }
 
     private void ReportBlock(int number)
@@ -137,7 +137,7 @@ public sealed class EraseSignatureCheck
 
     /// <summary>
     /// Writes the signature into the group of sectors.
-    /// Returns Terminated on cancellation; stops at the first lost device.
+    /// Returns Stopped on cancellation; stops at the first lost device.
     /// </summary>
     private ProcessStatus WriteSignature(CancellationToken token)
     {
@@ -147,7 +147,7 @@ public sealed class EraseSignatureCheck
 
         for (var index = 0; index < __Plan.Sectors.Count; index++)
         {
-            if (token.IsCancellationRequested) return ProcessStatus.Terminated;
+            if (token.IsCancellationRequested) return ProcessStatus.Stopped;
 
             var number = __Plan.Sectors[index];
             ReportBlock(index + 1);
@@ -161,7 +161,7 @@ public sealed class EraseSignatureCheck
             }
             catch (OperationCanceledException) when (token.IsCancellationRequested)
             {
-                return ProcessStatus.Terminated;
+                return ProcessStatus.Stopped;
             }
             catch (Exception exception) when (IsDeviceGone(exception))
             {
@@ -180,12 +180,12 @@ public sealed class EraseSignatureCheck
             }
         }
 
-        return ProcessStatus.Done;
+        return ProcessStatus.Success;
     }
 
     /// <summary>
     /// Reads the group of sectors and looks for the signature.
-    /// Returns Terminated on cancellation.
+    /// Returns Stopped on cancellation.
     /// </summary>
     private ProcessStatus VerifySignature(CancellationToken token)
     {
@@ -200,7 +200,7 @@ public sealed class EraseSignatureCheck
             {
                 // A stopped check leaves no partial counts behind.
                 ClearResult();
-                return ProcessStatus.Terminated;
+                return ProcessStatus.Stopped;
             }
 
             var number = __Plan.Sectors[index];
@@ -215,7 +215,7 @@ public sealed class EraseSignatureCheck
             catch (OperationCanceledException) when (token.IsCancellationRequested)
             {
                 ClearResult();
-                return ProcessStatus.Terminated;
+                return ProcessStatus.Stopped;
             }
             catch (Exception exception) when (IsDeviceGone(exception))
             {
@@ -243,11 +243,11 @@ public sealed class EraseSignatureCheck
         }
 
         // Read errors on a detached drive mean the drive is gone, not that the erase failed, so
-        // the check ends as Skipped.
+        // the check ends as NotChecked.
         if (State.ReadErrorCount > 0 && (looksLost || !__Target.IsDeviceAttached()))
         {
             ClearResult();
-            Finish(EraseCheckStatus.Skipped, false);
+            Finish(EraseCheckStatus.NotChecked, false);
             throw new DeviceNotFoundException(Str.Get("Erase_CheckDeviceGone"));
         }
 
@@ -291,6 +291,6 @@ public sealed class EraseSignatureCheck
             __Logger.LogWarning("ERASE CHECK: {Status}. {Details}", status,
                 EraseCheckFormatter.Describe(State, isSanitizeFoundRunning));
 
-        return ProcessStatus.Done;
+        return ProcessStatus.Success;
     }
 }

@@ -1,6 +1,4 @@
 using SelmeZa.Common;
-using SelmeZa.Domain.Entities.DeviceInfo;
-using SelmeZa.Domain.Entities.HealthInfo;
 
 namespace SelmeZa.BL.Erase.FormatNvm
 {

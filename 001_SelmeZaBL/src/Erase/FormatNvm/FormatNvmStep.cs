@@ -64,7 +64,7 @@ public sealed partial class FormatNvmStep : FirmwareEraseStep<IFormatNvmDrive>
         CancellationToken token)
     {
         // Cancellation while waiting to enter the guard or while formatting is reported as
-        // Cancelled, not as a failure.
+        // Stopped, not as a failure.
         try
         {
             // The guard is held for the whole format and released when the result is returned or
@@ -75,19 +75,19 @@ public sealed partial class FormatNvmStep : FirmwareEraseStep<IFormatNvmDrive>
         catch (OperationCanceledException)
         {
             __Logger.LogInformation("FORMAT NVM: stopped before it was sent to TARGET => {Target}", __DeviceId.Representation);
-            return ProcessStatus.Cancelled;
+            return ProcessStatus.Stopped;
         }
     }
 
     /// <summary>
-    /// Any result other than NotStarted gets the not-finished message, so new result values fall
+    /// Any result other than NotSent gets the not-finished message, so new result values fall
     /// into it.
     /// </summary>
     private static string ErrorMessage(FormatNvmResult result, string modeName)
     {
         return result switch
         {
-            FormatNvmResult.NotStarted => Str.Get("Erase_FormatNvm_NotStarted", modeName),
+            FormatNvmResult.NotSent => Str.Get("Erase_FormatNvm_NotStarted", modeName),
 
             _ => Str.Get("Erase_FormatNvm_NotFinished", modeName),
         };

@@ -34,7 +34,7 @@ public sealed class EraseProgressExpectation
                 bool isNvme = target.BusType == StorageBusType.Nvme;
                 bool isKnown = mode switch
                 {
-                    EraseMode.SanitizeBlock or EraseMode.SanitizeBlockFull => !isNvme,
+                    EraseMode.SanitizeBlock => !isNvme,
                     _ when mode.IsSanitize() => target.DeviceType != DeviceType.Hdd || isNvme ||
                         __WinPeService.IsRunningInWinPE(),
 
@@ -52,7 +52,7 @@ public sealed class EraseProgressExpectation
     {
         try
         {
-            return __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.Disks);
+            return __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.QuickRequest);
         }
         catch (DeviceNotFoundException)
         {

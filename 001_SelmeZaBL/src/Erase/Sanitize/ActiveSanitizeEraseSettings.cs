@@ -24,8 +24,8 @@ __Logger = logger;
 public EraseSettings For(ActiveSanitize active)
 {
 DeviceId deviceId = active.Device.ToDeviceId();
-// A missing last operation, or one with an unknown action, is followed as SANITIZE_UNKNOWN.
-EraseMode mode = ModeOf(active.Status.LastOperation) ?? EraseMode.SANITIZE_UNKNOWN;
+// A missing last operation, or one with an unknown action, is followed as SanitizeUnknown.
+EraseMode mode = ModeOf(active.Status.LastOperation) ?? EraseMode.SanitizeUnknown;
 
 __Logger.LogInformation("SANITIZE: running on {Model}. Mode => {Mode}", active.Device.Model, mode);
 
@@ -35,8 +35,8 @@ var settings = new SelmeZa.BL.Settings.ProcessSettingsBuilder()
                .WithMountTargetSettings(false)
                .WithShutdownOnSuccess(false)
                .WithEraseMode(mode)
-               .WithErasePlanMode(ErasePlanMode.DEFAULT)
-               .BuildEraseSettings([]);
+               .WithErasePlanMode(ErasePlanMode.SinglePass)
+               .BuildEraseSettings([], FileSystemType.None);
 // This flag makes the run follow the sanitize already in progress, built with an empty pass list,
 // instead of starting a new erase.
 settings.TracksRunningSanitize = true;
@@ -46,9 +46,9 @@ return settings;
 /// <returns> <see langword="null"/> when no known operation is recorded. </returns>
 private static EraseMode? ModeOf(SanitizeOperation? operation) => operation?.Action switch
 {
-SanitizeAction.BLOCK   => EraseMode.SANITIZE,
-SanitizeAction.OVERWRITE => EraseMode.SANITIZE_OVERWRITE,
-SanitizeAction.CRYPTO  => EraseMode.SANITIZE_CRYPTO,
+SanitizeAction.BlockErase   => EraseMode.SanitizeBlock,
+SanitizeAction.Overwrite => EraseMode.SanitizeOverwrite,
+SanitizeAction.CryptoErase  => EraseMode.SanitizeCrypto,
 _                  => null,
 };
 }

@@ -1,5 +1,4 @@
 using SelmeZa.Common.Exceptions;
-using SelmeZa.Domain.Entities.DeviceInfo;
 
 namespace SelmeZa.BL.Erase.Sanitize
 {

@@ -80,7 +80,7 @@ public class SanitizeStatusPoller
 
             SanitizePollOutcome outcome = FinishedOutcome(currentStatus);
 
-            if (outcome.Status.State == SanitizeState.Completed)
+            if (outcome.Status.State == SanitizeState.Success)
             {
                 __Progress.Complete();
             }
@@ -119,8 +119,8 @@ public class SanitizeStatusPoller
     /// </summary>
     private bool IsInconclusive(SanitizeStatus status)
     {
-        return status.State == SanitizeState.Unavailable ||
-               (status.State == SanitizeState.NotRunning && !__WasInProgress);
+        return status.State == SanitizeState.Unknown ||
+               (status.State == SanitizeState.NeverSanitized && !__WasInProgress);
     }
 
     private SanitizePollOutcome FinishedOutcome(SanitizeStatus status)
@@ -129,12 +129,12 @@ public class SanitizeStatusPoller
         // followed operation that was seen running counts as finished rather than lost.
         SanitizePollOutcome outcome = status.State switch
         {
-            SanitizeState.Unavailable => UnreadableStatusOutcome(),
+            SanitizeState.Unknown => UnreadableStatusOutcome(),
 
-            SanitizeState.NotRunning when __WasInProgress => NoLongerInProgressOutcome(),
+            SanitizeState.NeverSanitized when __WasInProgress => NoLongerInProgressOutcome(),
 
-            SanitizeState.NotRunning when __IsAlreadyRunning => NotRunningOutcome(),
-            SanitizeState.NotRunning => SilentDriveOutcome(),
+            SanitizeState.NeverSanitized when __IsAlreadyRunning => NotRunningOutcome(),
+            SanitizeState.NeverSanitized => SilentDriveOutcome(),
 
             _ => SanitizePollOutcome.Completed(status)
         };
@@ -145,7 +145,7 @@ public class SanitizeStatusPoller
     private SanitizePollOutcome NoLongerInProgressOutcome()
     {
         __Logger.LogWarning("SANITIZE: no longer in progress and no result reported, treated as finished");
-        return SanitizePollOutcome.Completed(new SanitizeStatus(SanitizeState.Completed, 100, null));
+        return SanitizePollOutcome.Completed(new SanitizeStatus(SanitizeState.Success, 100, null));
     }
 
     private SanitizePollOutcome SilentDriveOutcome()
@@ -153,7 +153,7 @@ public class SanitizeStatusPoller
         // A drive that accepted the start but never reported running is taken as done, because
         // nothing else in its status tells success from failure.
         __Logger.LogWarning("SANITIZE: not reported in log page 81h, accepted command treated as finished");
-        return SanitizePollOutcome.Completed(new SanitizeStatus(SanitizeState.Completed, 100, null));
+        return SanitizePollOutcome.Completed(new SanitizeStatus(SanitizeState.Success, 100, null));
     }
 
     private SanitizePollOutcome NotRunningOutcome()

@@ -129,7 +129,7 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
             throw new SanitizeFailedException(Str.Get("Erase_Sanitize_AlreadyRunning", ModeName));
         }
 
-        bool isInFailureMode = currentStatus.State == SanitizeState.Failure;
+        bool isInFailureMode = currentStatus.State == SanitizeState.Failed;
         if (isInFailureMode)
         {
             __Logger.LogInformation("SANITIZE: TARGET => {Target} in failure mode, exiting before start",
@@ -141,7 +141,7 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
 
         // Marked unreadable before the start command, because the drive may stop answering reads
         // once sanitize begins.
-        __UnreadableDrives.Add(__DeviceInfo.DevicePath, UnreadableReason.StartingSanitize);
+        __UnreadableDrives.Add(__DeviceInfo.DevicePath, UnreadableReason.Sanitizing);
         SanitizeResult startResult = await Task.Run(() => drive.StartSanitize(action, __OverwritePattern), token);
 
         switch (startResult)
@@ -149,13 +149,13 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
             // Only these results certainly leave the drive untouched and readable; on other
             // non-started results the mark stays, as a sanitize may be in progress.
             case SanitizeResult.NotSupported:
-            case SanitizeResult.Locked:
+            case SanitizeResult.Frozen:
             case SanitizeResult.Failed:
-                __UnreadableDrives.Remove(__DeviceInfo.DevicePath, UnreadableReason.StartingSanitize);
+                __UnreadableDrives.Remove(__DeviceInfo.DevicePath, UnreadableReason.Sanitizing);
                 break;
         }
 
-        if (startResult != SanitizeResult.Started)
+        if (startResult != SanitizeResult.Success)
         {
             throw new SanitizeFailedException(StartErrorMessage(startResult, isInFailureMode, ModeName));
         }
@@ -167,7 +167,7 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
         // The mark stays on ProgressUnavailable, since the sanitize may still be running.
         ForgetIfFinished(outcome);
 
-        if (outcome.Status.State == SanitizeState.Failure)
+        if (outcome.Status.State == SanitizeState.Failed)
         {
             // A failed sanitize is cleared after polling so the drive is usable again; the failure
             // is still thrown from GetResult.
@@ -184,7 +184,7 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
             case SanitizePollResult.Completed:
             case SanitizePollResult.DeviceGone:
             case SanitizePollResult.NotRunning:
-                __UnreadableDrives.Remove(__DeviceInfo.DevicePath, UnreadableReason.StartingSanitize);
+                __UnreadableDrives.Remove(__DeviceInfo.DevicePath, UnreadableReason.Sanitizing);
                 break;
         }
     }
@@ -200,8 +200,8 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
     {
         return startResult switch
         {
-            SanitizeResult.AlreadyRunningOrCompleted => Str.Get("Erase_Sanitize_AlreadyRunning", modeName),
-            SanitizeResult.Locked => Str.Get("Erase_Sanitize_Frozen", modeName),
+            SanitizeResult.AlreadyRunning => Str.Get("Erase_Sanitize_AlreadyRunning", modeName),
+            SanitizeResult.Frozen => Str.Get("Erase_Sanitize_Frozen", modeName),
             _ when isInFailureMode => Str.Get("Erase_Sanitize_FailureMode", modeName),
             SanitizeResult.Failed => Str.Get("Erase_Sanitize_Failed", modeName),
             _ => Str.Get("Erase_Sanitize_NotStarted", modeName)
@@ -213,12 +213,12 @@ internal sealed class SanitizeStep : FirmwareEraseStep<ISanitizeDrive>
         switch (outcome.Result)
         {
             case SanitizePollResult.Completed:
-                if (outcome.Status.State == SanitizeState.Completed)
+                if (outcome.Status.State == SanitizeState.Success)
                 {
-                    return ProcessStatus.Done;
+                    return ProcessStatus.Success;
                 }
 
-                if (outcome.Status.State == SanitizeState.Failure)
+                if (outcome.Status.State == SanitizeState.Failed)
                 {
                     throw new SanitizeFailedException(Str.Get("Erase_Sanitize_Failed", modeName));
                 }

@@ -1,4 +1,3 @@
-using SelmeZa.Common.Devices;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.Devices;
@@ -18,7 +17,7 @@ public sealed class FrozenDriveCheck(ISecureEraseService secureEraseService, IWi
 	/// NVMe drives are never watched for the frozen state, and outside WinPE no watch is opened at
 	/// all.
 	/// </summary>
-	public bool IsNeeded(EraseMode mode, DeviceInfo deviceInfo) => mode.IsSecureErase() && deviceInfo.BusType != StorageBusType.NVME && winPeService.IsRunningInWinPE();
+	public bool IsNeeded(EraseMode mode, DeviceInfo deviceInfo) => mode.IsSecureErase() && deviceInfo.BusType != StorageBusType.Nvme && winPeService.IsRunningInWinPE();
 
 	/// <summary>
 	/// The watch is owned by the caller and is expected to be disposed once the erase no longer

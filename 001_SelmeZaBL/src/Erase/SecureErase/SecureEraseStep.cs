@@ -63,7 +63,7 @@ public sealed class SecureEraseStep : FirmwareEraseStep<ISecureEraseDrive>
 		catch (OperationCanceledException)
 		{
 			__Logger.LogInformation("STOP ERASE: SECURE ERASE on TARGET => {Target} stopped before it was sent", __DeviceId.Representation);
-			return ProcessStatus.CANCELLED;
+			return ProcessStatus.Stopped;
 		}
 		catch (Exception e) when (e is not SecureEraseFailedException)
 		{
@@ -99,21 +99,21 @@ public sealed class SecureEraseStep : FirmwareEraseStep<ISecureEraseDrive>
 		catch (OperationCanceledException)
 		{
 			__Logger.LogWarning("STOP ERASE: SECURE ERASE on TARGET => {Target} not interrupted, goes on without following as the app closes", __DeviceId.Representation);
-			return ProcessStatus.CANCELLED;
+			return ProcessStatus.Stopped;
 		}
 
 		// Awaiting here rethrows any exception from the command, which the outer catch turns into
 		// a secure erase failure.
 		SecureEraseResult result = await command;
 		// The && binds tighter than the pattern test, so the drive's presence is checked for both
-		// FAILED and COMMAND_FAILED results.
-		if (result is SecureEraseResult.FAILED or SecureEraseResult.COMMAND_FAILED && drive.IsGone)
+		// Failed and FailedWithPasswordSet results.
+		if (result is SecureEraseResult.Failed or SecureEraseResult.FailedWithPasswordSet && drive.IsGone)
 		{
 			// The device has left the drive's path partway through, so the command's failure is no
 			// account from the drive of how the erase ended.
 			throw new SecureEraseFailedException(Str.Get("Erase_SecureErase_DeviceGone", ModeName, drive.Password));
 		}
-		if (result != SecureEraseResult.SUCCESS)
+		if (result != SecureEraseResult.Success)
 		{
 			throw new SecureEraseFailedException(ErrorMessage(result, ModeName, drive.Password));
 		}
@@ -128,11 +128,11 @@ public sealed class SecureEraseStep : FirmwareEraseStep<ISecureEraseDrive>
 			// The command ran to its end with the stop raised; the run is reported as cancelled and
 			// the following steps are skipped.
 			__Logger.LogInformation("STOP ERASE: SECURE ERASE finished by drive on TARGET => {Target}, next steps skipped", __DeviceId.Representation);
-			return ProcessStatus.CANCELLED;
+			return ProcessStatus.Stopped;
 		}
 
 		context.MarkComplete();
-		return ProcessStatus.COMPLETED;
+		return ProcessStatus.Success;
 	}
 
 	/// <summary>
@@ -179,11 +179,11 @@ public sealed class SecureEraseStep : FirmwareEraseStep<ISecureEraseDrive>
 
 	private static string ErrorMessage(SecureEraseResult result, string modeName, string password) => result switch
 	{
-		SecureEraseResult.COMMAND_FAILED   => Str.Get("Erase_SecureErase_FailedWithPasswordSet", modeName, password),
-		SecureEraseResult.UNKNOWN          => Str.Get("Erase_SecureErase_Frozen", modeName),
-		SecureEraseResult.COMMAND_TIMED_OUT => Str.Get("Erase_SecureErase_CountExpired", modeName),
-		SecureEraseResult.PASSWORD_MISMATCH => Str.Get("Erase_SecureErase_Locked", modeName),
-		SecureEraseResult.NOT_ENABLED       => Str.Get("Erase_SecureErase_NotStarted", modeName),
+		SecureEraseResult.FailedWithPasswordSet   => Str.Get("Erase_SecureErase_FailedWithPasswordSet", modeName, password),
+		SecureEraseResult.SecurityFrozen          => Str.Get("Erase_SecureErase_Frozen", modeName),
+		SecureEraseResult.SecurityCountExpired => Str.Get("Erase_SecureErase_CountExpired", modeName),
+		SecureEraseResult.SecurityLocked => Str.Get("Erase_SecureErase_Locked", modeName),
+		SecureEraseResult.NotStarted       => Str.Get("Erase_SecureErase_NotStarted", modeName),
 		_                                  => Str.Get("Erase_SecureErase_Failed", modeName),
 	};
 }

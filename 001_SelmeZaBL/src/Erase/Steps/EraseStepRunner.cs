@@ -37,7 +37,7 @@ public sealed class EraseStepRunner(IProcessStatistics statistics)
 			}
 
 			if (token.IsCancellationRequested)
-				return ProcessStatus.Cancelled;
+				return ProcessStatus.Stopped;
 
 			// Only the step that was interrupted resumes partway through; every later step starts
 			// at offset zero.

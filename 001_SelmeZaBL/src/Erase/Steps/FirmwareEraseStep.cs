@@ -1,4 +1,3 @@
-using SelmeZa.BL.Preprocessing;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.Devices.Erase;
 using SelmeZa.Domain.Entities;

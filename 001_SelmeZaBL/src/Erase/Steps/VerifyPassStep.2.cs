@@ -9,6 +9,8 @@ internal sealed partial class VerifyPassStep : IEraseStep
     // Exposes an IStrictReadable as an IReadable: every read goes through ReadStrict.
     private sealed partial class StrictReadable : IReadable
     {
+        private readonly IStrictReadable __Source;
+
         public StrictReadable(IStrictReadable source)
         {
             __Source = source;

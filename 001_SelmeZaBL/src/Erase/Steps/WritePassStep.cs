@@ -1,7 +1,6 @@
 using SelmeZa.BL.Process;
 using SelmeZa.Common.Interfaces.DataSource;
 using SelmeZa.Common.Interfaces.Process;
-using SelmeZa.Common.Process;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Erase;
 using SelmeZa.Domain.Entities.Imaging;

@@ -1,3 +1,4 @@
+using SelmeZa.Common.Entities;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DataSource;
@@ -129,7 +130,7 @@ public class ProcessOperationTelemetry
         var evn = new TelemetryEvent($"{__ProcessType.ToString()}_{actionName}");
         if (telemetryModel != null)
         {
-            if (telemetryModel.Metrics.HasFlag(ProcessMetrics.Bytes))
+            if (telemetryModel.Metrics.HasFlag(ProcessMetrics.ProcessedBytes))
             {
                 // Erase reports erased bytes; clone, restore and backup report copied bytes.
                 var bytesProperty = __ProcessType == ProcessType.Erase

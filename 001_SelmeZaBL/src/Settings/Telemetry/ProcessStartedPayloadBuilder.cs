@@ -7,6 +7,7 @@ using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Interfaces.Process;
 using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Entities.Erase;
 using SelmeZa.Domain.Entities.Snapshots;
 using SelmeZa.Domain.Enums;
 
@@ -106,19 +107,19 @@ public class ProcessStartedPayloadBuilder
             { MOUNT_ENABLED, settings.MountTargetSettings.IsMountTarget.ToString() },
         };
 
-        // Overwrite modes report range and pass plan. TrimOnly reports only an optional pattern,
+        // Overwrite modes report range and pass plan. a sanitize overwrite reports only its optional pattern,
         // and other modes add nothing.
         if (settings.Mode.IsOverwrite())
         {
             AddRangeSettings(payload, settings.RangeSettings);
             AddPassPlan(payload, settings);
         }
-        else if (settings.Mode == EraseMode.TrimOnly)
+        else if (settings.Mode == EraseMode.SanitizeOverwrite)
         {
-            if (settings.Pattern is { } trimPattern)
+            if (settings.Pattern is { } overwritePattern)
             {
                 // Add throws if the erase context already holds Options_Pattern.
-                payload.Add(ERASE_PATTERN, trimPattern);
+                payload.Add(ERASE_PATTERN, overwritePattern);
             }
         }
 
@@ -184,7 +185,7 @@ public class ProcessStartedPayloadBuilder
     private static string IsHashEnabled(HashSettings hashSettings)
     {
         // Hashing counts as enabled for any digest other than NONE.
-        return (hashSettings.HashType != DigestType.NONE).ToString();
+        return (hashSettings.HashType != DigestType.None).ToString();
     }
 
     private static void AddRangeSettings(Dictionary<string, string> payload, RangeSettings rangeSettings)

@@ -1,0 +1,11 @@
+using SelmeZa.Common;
+using SelmeZa.Common.Interfaces.Process;
+
+namespace SelmeZa.BL.Settings;
+
+/// <summary>
+/// Settings of a job: its range, metrics, resumability and source/target.
+/// </summary>
+public interface IBaseSettings : IProcessSettings, IWithSourceTargetSettings
+{
+}
