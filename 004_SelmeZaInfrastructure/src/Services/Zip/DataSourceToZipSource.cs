@@ -47,7 +47,7 @@ namespace SelmeZa.Infrastructure.Services.Zip
             if (!FilesService.IsFileExist(fileZ01NameId, false))
                 return 0;
 
-            IFile z01File = FilesService.OpenFile(fileZ01NameId, OpenMode.ReadWrite);
+            IFile z01File = FilesService.OpenFile(fileZ01NameId, OpenMode.ReadOnly);
             long segmentSize = z01File.SizeInBytes;
             z01File.Dispose();
 
