@@ -43,7 +43,7 @@ public static class Program
         {
             if (!PlatformVersionHelper.IsWindows10OrWindows11())
             {
-                AnsiConsole.MarkupInterpolated($"[red] Error: {ConstLib.PROJECT_NAME} requires Windows 10 or later. [/]");
+                AnsiConsole.MarkupLineInterpolated($"[red] Error: {ConstLib.PROJECT_NAME} requires Windows 10 or later. [/]");
                 return 1;
             }
 
@@ -75,6 +75,8 @@ public static class Program
                 // below instead of being printed by Spectre.Console.Cli, so exit codes and
                 // messages stay under this method's control.
                 config.PropagateExceptions();
+                // An option the command does not know is an error, not silently ignored.
+                config.UseStrictParsing();
 
                 config.SetApplicationVersion(Assembly.GetEntryAssembly().GetName().Version.ToString(3));
                 config.SetApplicationName($"{ConstLib.PROJECT_EXE}.exe");
@@ -167,23 +169,23 @@ public static class Program
         }
         catch (ApplicationException e)
         {
-            AnsiConsole.MarkupInterpolated($":red_circle: [red] Error: [/]{e.Message}");
+            AnsiConsole.MarkupLineInterpolated($":red_circle: [red] Error: [/]{e.Message}");
             AnsiConsole.WriteException(e);
             return ConstLib.GENERAL_ERROR_EXIT_CODE;
         }
         catch (FileNotFoundException e)
         {
-            AnsiConsole.MarkupInterpolated($" [red] Error: File {e.Message} not found[/]");
+            AnsiConsole.MarkupLineInterpolated($" [red] Error: File {e.Message} not found[/]");
             return ConstLib.GENERAL_ERROR_EXIT_CODE;
         }
         catch (Exception e) when (e is DeviceNotFoundException or DeviceLockedException or ParseBytesException)
         {
-            AnsiConsole.MarkupInterpolated($"[red]Error: [/]{e.Message}");
+            AnsiConsole.MarkupLineInterpolated($"[red]Error: [/]{e.Message}");
             return ConstLib.GENERAL_ERROR_EXIT_CODE;
         }
         catch (Exception e)
         {
-            AnsiConsole.MarkupInterpolated($":red_circle: [red] Global error: [/] {e.Message}");
+            AnsiConsole.MarkupLineInterpolated($":red_circle: [red] Global error: [/] {e.Message}");
             return ConstLib.GENERAL_ERROR_EXIT_CODE;
         }
     }
@@ -361,7 +363,7 @@ public static class Program
         Log.Logger = SerilogConfiguration.GetSerilogLogger(directoriesService, ClientType.CLI);
     }
 
-    private static ServiceCollection SetupServices()
+    internal static ServiceCollection SetupServices()
     {
         ServiceCollection services = new();
 

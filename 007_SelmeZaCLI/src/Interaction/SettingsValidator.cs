@@ -1,4 +1,5 @@
 using FluentValidation;
+using Spectre.Console;
 using Spectre.Console.Cli;
 
 namespace SelmeZa.CLI.Interaction;

@@ -1,14 +1,17 @@
 using Microsoft.Extensions.DependencyInjection;
+using SelmeZa.BL;
 using SelmeZa.Common;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Startup;
+using SelmeZa.Domain.Entities;
 using SelmeZa.Infrastructure;
 
 namespace SelmeZa.Tests.Infrastructure;
 
 /// <summary>
-/// The program's own registrations (AddInfrastructure) over a temp folder: the data folder service
-/// refuses non-Windows, so that one service is swapped for a temp-folder one.
+/// The program's own registrations (AddInfrastructure, AddBL and the rest the hosts add) over a
+/// temp folder: the data folder service refuses non-Windows, so that one service is swapped for a
+/// temp-folder one. The client kind, which each host supplies, is Test.
 /// </summary>
 internal sealed class InfrastructureHost : IDisposable
 {
@@ -21,8 +24,13 @@ internal sealed class InfrastructureHost : IDisposable
         var services = new ServiceCollection()
             .AddLogging()
             .AddCommonServices()
-            .AddInfrastructure();
+            .AddInfrastructure()
+            .AddBL()
+            .AddTelemetryBL()
+            .AddUser()
+            .AddMiddlewareServices();
         services.AddSingleton<IStartupArguments>(arguments);
+        services.AddSingleton<IClientResolver, TestClientResolver>();
         services.AddSingleton<IDirectoriesService>(new TempDirectories(Folder));
         Services = services.BuildServiceProvider();
     }
@@ -35,6 +43,11 @@ internal sealed class InfrastructureHost : IDisposable
     public string PathOf(string name) => Path.Combine(Folder, name);
 
     public void Dispose() => Services.Dispose();
+
+    private sealed class TestClientResolver : IClientResolver
+    {
+        public ClientType GetClientType() => ClientType.Test;
+    }
 
     private sealed class TempDirectories(string folder) : IDirectoriesService
     {

@@ -1,4 +1,4 @@
-using Microsoft.Extensions.Logging;
+using SelmeZa.Common.Interfaces.DB;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB;
 using SelmeZa.Infrastructure.Services.LiteDB;
@@ -25,8 +25,7 @@ public class LiteDbRepositoryTests
 
         using (var host = new InfrastructureHost(folder))
         {
-            // ProcessesRepository's settings serializer is only used to list finished processes.
-            var repository = new ProcessesRepository(host.Get<ILogger<ProcessesRepository>>(), host.Get<DatabaseContext>(), null);
+            var repository = host.Get<IProcessesRepository>();
             repository.AddDataSource(source);
             repository.AddDataSource(target);
             repository.Add(process);
@@ -34,7 +33,7 @@ public class LiteDbRepositoryTests
 
         using (var host = new InfrastructureHost(folder))
         {
-            var repository = new ProcessesRepository(host.Get<ILogger<ProcessesRepository>>(), host.Get<DatabaseContext>(), null);
+            var repository = host.Get<IProcessesRepository>();
             var read = repository.FindProcessByGuid(process.Id);
             Assert.Equal(ProcessType.Clone, read.Type);
             Assert.Equal(process.Settings, read.Settings);

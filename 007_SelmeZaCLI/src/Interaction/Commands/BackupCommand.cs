@@ -200,7 +200,7 @@ namespace SelmeZa.CLI.Interaction.Commands
 
             if (backupSettings.BackupTargetFilesSettings.IsCompressed())
             {
-                var deviceInfo = __DeviceService.GetDeviceInfo(sourceId, GetDevicesRequest.Complete);
+                var deviceInfo = __DeviceService.GetDeviceInfo(sourceId, GetDevicesRequest.LongRequest);
 
                 // A count of 0 means "to the end of the device", so the full size is scanned; e.g.
                 // offset 0, count 0 on a 500 GB disk scans all 500 GB.
@@ -208,12 +208,12 @@ namespace SelmeZa.CLI.Interaction.Commands
                 var encryptionRate = __EncryptionDetectionService.GetEncryptedSpacePercentage(deviceInfo, byteOffset, localByteCount);
 
                 // Encrypted data barely compresses, so above 70% the user is asked; any answer
-                // except Skip cancels.
+                // except Yes cancels.
                 if (encryptionRate > 70 && __Client.Request(new UserRequestModel()
                 {
-                    UserRequest = UserRequest.HighEncryptionProbability,
+                    UserRequest = UserRequest.BitlockerBackup,
                     ProcessType = ProcessType.Backup,
-                }) != UserAnswer.Skip)
+                }) != UserAnswer.Yes)
                 {
                     return 1;
                 }
@@ -241,19 +241,19 @@ namespace SelmeZa.CLI.Interaction.Commands
         /// </summary>
         private CompressionMethod? GetCompressionMethod(BackupCommandSettings settings, FileId targetId)
         {
-            CompressionMethod compressionMethod = CompressionMethod.None;
+            CompressionMethod compressionMethod = CompressionMethod.NO_COMPRESSION;
 
             if (settings.IsZip)
             {
-                compressionMethod = CompressionMethod.Zip;
+                compressionMethod = CompressionMethod.ZLIB;
             }
             else if (settings.IsZstd)
             {
-                compressionMethod = CompressionMethod.Zstd;
+                compressionMethod = CompressionMethod.ZSTD;
             }
             else if (__FileInfoService.IsZip(targetId.Path))
             {
-                compressionMethod = CompressionMethod.Zip;
+                compressionMethod = CompressionMethod.ZLIB;
             }
             else if (__FileInfoService.IsZstd(targetId.Path))
             {
@@ -265,7 +265,7 @@ namespace SelmeZa.CLI.Interaction.Commands
                     return null;
                 }
 
-                compressionMethod = CompressionMethod.Zstd;
+                compressionMethod = CompressionMethod.ZSTD;
             }
 
             return compressionMethod;

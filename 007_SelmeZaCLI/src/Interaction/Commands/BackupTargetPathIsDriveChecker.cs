@@ -26,7 +26,7 @@ public class BackupTargetPathIsDriveChecker
 		// Check if the given path is a device disk
 		var confirmOverWriteToDiskRes = false;
 
-		var devices = __DeviceService.GetDevices(GetDevicesRequest.All).ToList();
+		var devices = __DeviceService.GetDevices(GetDevicesRequest.LongRequest).ToList();
 
 		// Short IDs are tested first, so a path matching both kinds of ID gets only the short ID
 		// warning.
@@ -34,14 +34,14 @@ public class BackupTargetPathIsDriveChecker
 		{
 			confirmOverWriteToDiskRes = true;
 			client.Message(MessageType.Warning,
-				Str.Get("CLI_BackupTargetIsShortID", "[aquamarine3]", path)
+				Str.Get("CLI_PathExpected_ActualShortID", "[aquamarine3]", path)
 			);
 		}
 		else if (devices.Any(x => x.SystemId == path))
 		{
 			confirmOverWriteToDiskRes = true;
 			client.Message(MessageType.Warning,
-				Str.Get("CLI_BackupTargetIsSystemID", "[aquamarine3]", path)
+				Str.Get("CLI_PathExpected_ActualSystemID", "[aquamarine3]", path)
 			);
 		}
 
@@ -51,9 +51,9 @@ public class BackupTargetPathIsDriveChecker
 		if (confirmOverWriteToDiskRes)
 			return (client.Request(new UserRequestModel()
 			{
-				UserRequest = UserRequest.YesNo,
+				UserRequest = UserRequest.BackupTargetIsDrive,
 			})
-			!= UserAnswer.Accepted);
+			!= UserAnswer.Yes);
 
 		else
 			return false;

@@ -69,7 +69,7 @@ public abstract class CLICommand<T> : Command<T>
         if (following is null)
             return 1;
 
-        var process = GetProcess(__Client, ProcessType.Sanitize, following);
+        var process = GetProcess(__Client, ProcessType.Erase, following);
         __Client.WaitProcess(process, target, null);
 
         return 1;
@@ -127,13 +127,13 @@ public abstract class CLICommand<T> : Command<T>
     public override int Execute(CommandContext context, T settings,
                                 CancellationToken cancellationToken)
     {
-        __DeviceService.GetDevices(GetDevicesRequest.Part).ToList();
+        __DeviceService.GetDevices(GetDevicesRequest.QuickRequest).ToList();
 
         return 0;
     }
 
     private bool IsPartOfSystemId(string id)
-        => __DeviceService.GetDevices(GetDevicesRequest.Entirely)
+        => __DeviceService.GetDevices(GetDevicesRequest.LongRequest)
                           .ToList()
                           .Any(x => x.SystemId.Split('&')[0] == id);
 
@@ -165,7 +165,7 @@ public abstract class CLICommand<T> : Command<T>
     /// </summary>
     protected string ResolveTargetDisplayId(DeviceId target, string? selectedTargetId)
     {
-        var devInfo = __DeviceService.GetDeviceInfo(target, GetDevicesRequest.Entirely);
+        var devInfo = __DeviceService.GetDeviceInfo(target, GetDevicesRequest.LongRequest);
 
         if (devInfo is null)
             return selectedTargetId?.Trim()!;

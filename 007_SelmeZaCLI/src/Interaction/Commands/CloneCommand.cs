@@ -8,6 +8,7 @@ using SelmeZa.BL.Erase;
 using SelmeZa.BL.Settings;
 using SelmeZa.Common;
 using SelmeZa.Common.Emulators;
+using SelmeZa.Common.Entities;
 using SelmeZa.Common.Exceptions;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
@@ -117,7 +118,7 @@ public class CloneCommand(ProcessFactory processFactory,
             throw new ArgumentException("Wrong target parameter", "Target");
         }
 
-        if (__DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.Entirely)?.IsBoot ?? false)
+        if (__DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.LongRequest)?.IsBoot ?? false)
         {
             __Client.Message( MessageType.Error,
                 Str.Get( "BootDevice_CannotBeErased" ) );
@@ -157,7 +158,7 @@ public class CloneCommand(ProcessFactory processFactory,
 
         SetClientForceSettings( __Client, settings );
 
-        var sourceDeviceInfo = __DeviceService.GetDeviceInfo(sourceId, GetDevicesRequest.Entirely);
+        var sourceDeviceInfo = __DeviceService.GetDeviceInfo(sourceId, GetDevicesRequest.LongRequest);
 
         // Если источник (Source) является диском, с которого загружена ОС,
         // запрашивается подтверждение необходимой перезагрузки:
@@ -165,7 +166,7 @@ public class CloneCommand(ProcessFactory processFactory,
         {
             var requestModel = new UserRequestModel
             {
-                UserRequest = UserRequest.RestartIsRequired,
+                UserRequest = UserRequest.UnplugBootDriveClone,
                 ProcessType = ProcessType.Clone
             };
 

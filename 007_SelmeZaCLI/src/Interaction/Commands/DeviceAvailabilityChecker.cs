@@ -38,7 +38,7 @@ public class DeviceAvailabilityChecker(
         if (deviceId is null)
             return false;
 
-        var devInfo = __DeviceService.GetDevices(GetDevicesRequest.Entirely)
+        var devInfo = __DeviceService.GetDevices(GetDevicesRequest.LongRequest)
                                       .ToList()
                                       .FirstOrDefault( x => x.ToDeviceId() == deviceId );
 
@@ -57,7 +57,7 @@ public class DeviceAvailabilityChecker(
     public bool CheckDeviceAtaLocked(DeviceId deviceId, IClient client)
     {
         var isLocked = deviceId is not null &&
-                       ( __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.Entirely )?.SecurityLock is SecurityLock.Enhanced );
+                       ( __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.LongRequest )?.SecurityLock is SecurityLock.Ata );
 
         if (!isLocked)
             return false;
@@ -73,7 +73,7 @@ public class DeviceAvailabilityChecker(
         if (mode.IsOverwrite())
             return false;
 
-        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.Entirely);
+        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.LongRequest);
         var message = devInfo is not null ? __EraseModeAvailabilityCheck.UnavailableMessage(mode, devInfo) : null;
 
         if (message is null)
@@ -85,7 +85,7 @@ public class DeviceAvailabilityChecker(
 
     public bool CheckDeviceFrozen(DeviceId deviceId, EraseMode mode, IClient client)
     {
-        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.Entirely );
+        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.LongRequest );
         if (devInfo is null || !__FrozenDriveCheck.IsNeeded( mode, devInfo ))
             return false;
 
@@ -105,7 +105,7 @@ public class DeviceAvailabilityChecker(
     {
         following = null;
 
-        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.Entirely );
+        var devInfo = deviceId is null ? null : __DeviceService.GetDeviceInfo( deviceId, GetDevicesRequest.LongRequest );
 
         SanitizeStatus? status;
         if (devInfo is null || (status = __FoundRunningSanitizes.Of( devInfo )) is null)
@@ -118,7 +118,7 @@ public class DeviceAvailabilityChecker(
         if (!forceYes && client.Request(new UserRequestModel
                 {
                     UserRequest = UserRequest.RunningSanitize,
-                    ProcessType = ProcessType.Sanitize,
+                    ProcessType = ProcessType.Erase,
                     RequestData = new RunningSanitizeRequestData
                     {
                         Model = deviceId.Model,
@@ -147,7 +147,7 @@ public class DeviceAvailabilityChecker(
         try
         {
             using var stream = new FileStream(
-                    filePath, FileMode.Open, OpenMode.Read.GetFileAccess(), OpenMode.Read.GetFileShare()
+                    filePath, FileMode.Open, OpenMode.ReadOnly.GetFileAccess(), OpenMode.ReadOnly.GetFileShare()
                 );
         }
         catch (IOException)

@@ -9,15 +9,12 @@ using SelmeZa.CLI.Interaction.Settings;
 using SelmeZa.Common;
 using SelmeZa.Common.Emulators;
 using SelmeZa.Common.Entities;
-using SelmeZa.Common.Exceptions.Device;
-using SelmeZa.Common.Exceptions.Main;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DataSource;
 using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Interfaces.Process;
 using SelmeZa.Common.Models;
-using SelmeZa.Common.Services;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Erase;
 using SelmeZa.Domain.Entities.UserInteraction;
@@ -100,7 +97,7 @@ public class EraseCommand : CLICommand<EraseCommandSettings>
 
 		// When no device info is returned, the null-coalescing false lets the drive pass this boot
 		// check.
-		if (__DeviceService.GetDeviceInfo(target, GetDevicesRequest.BasicInfo)?.IsBoot ?? false)
+		if (__DeviceService.GetDeviceInfo(target, GetDevicesRequest.QuickRequest)?.IsBoot ?? false)
 		{
 			__Client.Message(MessageType.Error, LocalStr.Get("BootDevice_CannotBeErased"));
 			__Logger.LogError("Boot device can't be selected as target.");
@@ -204,14 +201,14 @@ public class EraseCommand : CLICommand<EraseCommandSettings>
 	{
 		if (string.IsNullOrEmpty(settings.FileSystemAfterErase))
 		{
-			return FileSystemType.NoFileSystem;
+			return FileSystemType.None;
 		}
 
 		return settings.FileSystemAfterErase.ToLower() switch
 		{
 			"ntfs" => FileSystemType.NTFS,
 			"exfat" => FileSystemType.exFAT,
-			_ => FileSystemType.NoFileSystem,
+			_ => FileSystemType.None,
 		};
 	}
 }

@@ -64,14 +64,14 @@ public class InfoCommand : AsyncCommand<InfoCommandSettings>
         __Logger.LogInformation("Drive info for {Drive}, ID data: {IsIdData}, JSON: {IsJson}",
             settings.Drive, settings.IsIdData, settings.IsJson);
 
-        var devices = __DeviceService.GetDevices(GetDevicesRequest.FullInfo).ToList();
+        var devices = __DeviceService.GetDevices(GetDevicesRequest.LongRequest).ToList();
         var deviceId = __DeviceService.GetDeviceIdFromId(settings.Drive);
-        var device = __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.FullInfo);
+        var device = __DeviceService.GetDeviceInfo(deviceId, GetDevicesRequest.LongRequest);
 
         // A drive counts as erasing if another process is erasing it with a firmware command, or
         // if it was marked unreadable for that reason.
         var isErasing = __FirmwareErasingDrives.IsBeingErasedByAnotherProcess(device.SystemId) ||
-                        __UnreadableDrives.ReasonOf(device.DevicePath) == UnreadableReason.FirmwareErasing;
+                        __UnreadableDrives.ReasonOf(device.DevicePath) == UnreadableReason.Sanitizing;
 
         if (isErasing)
         {
@@ -179,10 +179,10 @@ public class InfoCommand : AsyncCommand<InfoCommandSettings>
                 : new DriveTaskCounts(entity.CloneCount, entity.BackupCount, entity.RestoreCount, entity.EraseCount),
             PartitionsState = __UnreadableDrives.ReasonOf(device.DevicePath) switch
             {
-                UnreadableReason.NotMountable => DrivePartitionsState.NotMountable,
-                UnreadableReason.FirmwareErasing => DrivePartitionsState.FirmwareErasing,
+                UnreadableReason.AtaLocked => DrivePartitionsState.Locked,
+                UnreadableReason.Sanitizing => DrivePartitionsState.Sanitizing,
                 _ when isErasing => DrivePartitionsState.Erasing,
-                _ => DrivePartitionsState.Known,
+                _ => DrivePartitionsState.Readable,
             },
             IsDriveBeingErased = isErasing,
         };

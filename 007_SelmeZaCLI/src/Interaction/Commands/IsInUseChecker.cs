@@ -20,7 +20,7 @@ public class IsInUseChecker
     {
         if (deviceId == null) { return false; }
 
-        var device = __DeviceService.GetDevices(GetDevicesRequest.Refresh)
+        var device = __DeviceService.GetDevices(GetDevicesRequest.LongRequest)
                                     .ToList()
                                     .FirstOrDefault(x => x.ToDeviceId() == deviceId);
 
@@ -31,7 +31,7 @@ public class IsInUseChecker
         }
 
         // Any lock state other than Free counts as in use.
-        if (device.LockState != LockState.Free)
+        if (device.LockState != LockState.Unlocked)
         {
             client.Notify(new NotifyRequest.DeviceInUseByAnotherProcess(deviceId.Model, deviceId.Serial));
 
@@ -47,8 +47,8 @@ public class IsInUseChecker
         {
             using var fs = File.Open(filePath,
                                      FileMode.Open,
-                                     OpenMode.Read.GetFileAccess(),
-                                     OpenMode.Read.GetFileShare());
+                                     OpenMode.ReadOnly.GetFileAccess(),
+                                     OpenMode.ReadOnly.GetFileShare());
         }
         catch (IOException)
         {

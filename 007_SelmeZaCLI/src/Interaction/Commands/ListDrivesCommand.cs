@@ -49,7 +49,7 @@ public class ListDrivesCommand : Command
 		table.AddColumn(LocalStr.Get("Partitions"));
 		table.AddColumn(LocalStr.Get("SystemID"));
 
-		foreach (var device in __DeviceService.GetDevices(GetDevicesRequest.FullInfo))
+		foreach (var device in __DeviceService.GetDevices(GetDevicesRequest.LongRequest))
 		{
 			// Only partitions that have a drive letter are listed, sorted and joined with spaces;
 			// a drive with none shows an empty cell.

@@ -1,4 +1,3 @@
-using SelmeZa.BL.Input;
 using SelmeZa.Common;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.Devices;
@@ -31,16 +30,16 @@ public class PathIsDriveChecker
 			ProcessType.Clone or ProcessType.Erase => throw new NotSupportedException(
 				"This checker is not meant to be used for Clone or Erase processes."),
 
-			ProcessType.Backup => UserRequest.BackupSourcePathIsNotDrive,
-			ProcessType.Restore => UserRequest.RestoreTargetPathIsNotDrive,
-			_ => UserRequest.BackupSourcePathIsNotDrive,
+			ProcessType.Backup => UserRequest.BackupTargetIsDrive,
+			ProcessType.Restore => UserRequest.RestoreSourceIsDrive,
+			_ => UserRequest.BackupTargetIsDrive,
 		};
 
 		string? propertyToUse = null;
 
 		// The first drive matching either ID stops the search, and the short ID is checked before
 		// the system ID.
-		foreach (var driveInfo in __DeviceService.GetDevices(GetDevicesRequest.BasicInfo))
+		foreach (var driveInfo in __DeviceService.GetDevices(GetDevicesRequest.QuickRequest))
 		{
 			if (driveInfo.CliShortId == path)
 			{

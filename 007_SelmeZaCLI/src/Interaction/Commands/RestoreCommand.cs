@@ -129,7 +129,7 @@ namespace SelmeZa.CLI.Interaction.Commands
 
             // A missing device info counts as not boot, so only a confirmed boot device is refused
             // here.
-            if (__DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.DisplayDevice)?.IsBoot ?? false)
+            if (__DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.LongRequest)?.IsBoot ?? false)
             {
                 __Client.Message(MessageType.Error, Str.Get("BootDevice_CannotBeErased"));
                 __Logger.LogError("Boot device can't be selected as target.");
@@ -164,6 +164,10 @@ namespace SelmeZa.CLI.Interaction.Commands
                 return 1;
             }
 
+            // Force settings are applied to the client before its first question below (split set,
+            // size mismatch, unmounting).
+            SetClientForceSettings(__Client, settings);
+
             if (!__FilesService.IsFileExist(source, false))
             {
                 // When the plain path is missing but a split set exists, the user may switch to
@@ -175,7 +179,7 @@ namespace SelmeZa.CLI.Interaction.Commands
                     if (__Client.Request(new UserRequestModel()
                     {
                         ProcessType = ProcessType.Restore,
-                        UserRequest = UserRequest.UseFirstPartOfSplitFile,
+                        UserRequest = UserRequest.RestoreSplitFileExist,
                         RequestData = new string[] { source.Path, firstPartPath }
                     }) == UserAnswer.Yes)
                     {
@@ -203,7 +207,7 @@ namespace SelmeZa.CLI.Interaction.Commands
             var isZip = settings.IsZip || __FileInfoService.IsZip(source.Path);
             var isZstd = settings.IsZstd || __FileInfoService.IsZstd(source.Path);
             var sourceSizeBytes = GetSourceSize(source, isZip, isZstd);
-            var targetSizeBytes = __DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.DisplayDevice).SizeInBytes;
+            var targetSizeBytes = __DeviceService.GetDeviceInfo(targetId, GetDevicesRequest.LongRequest).SizeInBytes;
             var byteOffset = SizeHelper.GetByteSize(settings.ByteOffset);
             var byteCount = SizeHelper.GetByteSize(settings.ByteCount);
 
@@ -233,7 +237,7 @@ namespace SelmeZa.CLI.Interaction.Commands
                 if (__Client.Request(new UserRequestModel()
                 {
                     ProcessType = ProcessType.Restore,
-                    UserRequest = UserRequest.SourceDestinationSizeMismatch,
+                    UserRequest = UserRequest.ContinueRestoreWithRangeOrSmallTarget,
                     RequestData = new SourceTargetSizeRequestData()
                     {
                         SourceSizeInBytes = sourceSizeBytes,
@@ -253,8 +257,6 @@ namespace SelmeZa.CLI.Interaction.Commands
                 .WithMountTargetSettings(settings.IsMount)
                 .BuildRestoreSettings(isZip, isZstd);
 
-            // Force settings are applied to the client before unmounting and starting the process.
-            SetClientForceSettings(__Client, settings);
 
             // Получение и запуск задачи восстановления образа диска
             var targetDisplayId = ResolveTargetDisplayId(targetId, settings.Target);
@@ -285,19 +287,19 @@ namespace SelmeZa.CLI.Interaction.Commands
         {
             if (isZip || __FileInfoService.IsZip(source.Path))
             {
-                using var archive = __ZipService.OpenArchive(source, OpenMode.Read);
+                using var archive = __ZipService.OpenArchive(source, OpenMode.ReadOnly);
                 using var entry = archive.OpenEntryForRead();
                 return entry.SizeInBytes;
             }
             else if (isZstd || __FileInfoService.IsZstd(source.Path))
             {
-                using var file = __FilesService.OpenFile(source, OpenMode.Read);
+                using var file = __FilesService.OpenFile(source, OpenMode.ReadOnly);
                 using var zstdStream = __ZstdFileOpener.Open(file);
                 return zstdStream.SizeInBytes;
             }
             else
             {
-                using var file = __FilesService.OpenFile(source, OpenMode.Read);
+                using var file = __FilesService.OpenFile(source, OpenMode.ReadOnly);
                 return file.SizeInBytes;
             }
         }

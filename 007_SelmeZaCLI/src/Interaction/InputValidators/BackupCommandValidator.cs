@@ -39,7 +39,7 @@ public class BackupCommandValidator : RangeCommandValidator<BackupCommandSetting
             // see a non-empty value instead of reporting it missing. This is a side effect on the
             // settings being validated.
             if (settings.Target != null && settings.Target.IsEmpty()
-                && source.Length > 2 && deviceService.GetDevices()
+                && source.Length > 2 && deviceService.GetDevices(GetDevicesRequest.QuickRequest)
                     .Any(d => d.SystemId.Split('&')[0] == source))
             {
                 // Approach work with shell tab completion
@@ -59,7 +59,7 @@ public class BackupCommandValidator : RangeCommandValidator<BackupCommandSetting
             {
                 // Mixing '/' and '\' in one path is rejected. The scan stops as soon as both kinds
                 // have been seen.
-                var hasForward = false, hasBack = false;
+                bool hasForward = false, hasBack = false;
                 var span = target.AsSpan();
                 foreach (var c in span)
                 {

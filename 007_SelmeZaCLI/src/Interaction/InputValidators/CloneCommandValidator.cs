@@ -37,7 +37,7 @@ public class CloneCommandValidator : RangeCommandValidator<CloneCommandSettings>
             // When the source matches a device and the target is empty, the target argument is set
             // to "_" so that the NotEmpty rule on Target passes.
             if (settings.Target != null && settings.Target.IsEmpty()
-                && source.Length > 2 && deviceService.GetDevices()
+                && source.Length > 2 && deviceService.GetDevices(GetDevicesRequest.QuickRequest)
                     .Any(d => d.SystemId.Split('&')[0] == source))
             {
                 // Approach work with shell tab completion

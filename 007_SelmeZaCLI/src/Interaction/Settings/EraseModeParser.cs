@@ -22,7 +22,7 @@ public static class EraseModeParser
 
     private static readonly Dictionary<string, EraseMode> __Modes = new(StringComparer.OrdinalIgnoreCase)
     {
-        { OVERWRITE, EraseMode.Pattern },
+        { OVERWRITE, EraseMode.Overwrite },
         { FORMAT_NVM, EraseMode.FormatNvm },
         { FORMAT_NVM_CRYPTO, EraseMode.FormatNvmCrypto },
         { SECURE_ERASE, EraseMode.SecureErase },
@@ -62,6 +62,6 @@ public static class EraseModeParser
     {
         // Unknown or empty names fall back to Pattern instead of failing, so callers that need to
         // reject bad input must check IsSupported first.
-        return !IsSupported(mode) ? EraseMode.Pattern : __Modes[mode];
+        return !IsSupported(mode) ? EraseMode.Overwrite : __Modes[mode];
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SelmeZa.Common;
+using SelmeZa.Common.Extensions;
 using SelmeZa.Domain.Entities.Erase;
 using SelmeZa.Domain.Enums;
 
@@ -47,7 +48,7 @@ public static class ErasePassPlanParser
         if (settings.NumberedPassPatterns is not { Length: > 0 })
         {
             var pass = ErasePass.Hex(settings.Pattern ?? "00");
-            return ErasePassPlan.Of([pass], ErasePlanMode.Single);
+            return ErasePassPlan.Of([pass], ErasePlanMode.SinglePass);
         }
 
         // Checked after the empty case, so '--pattern' alone stays valid.
@@ -84,7 +85,7 @@ public static class ErasePassPlanParser
             .Select(pass => ErasePass.Hex(pass.Value))
             .ToArray();
 
-        return Build(writePasses, settings.IsVerify, ErasePlanMode.PerPass);
+        return Build(writePasses, settings.IsVerify, ErasePlanMode.MultiPass);
     }
 
     private static string? AddPass(Dictionary<int, string> patternsByNumber, string numberedPass)

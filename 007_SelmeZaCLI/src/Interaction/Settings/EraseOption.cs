@@ -1,0 +1,12 @@
+namespace SelmeZa.CLI.Interaction.Settings;
+
+public enum EraseOption
+{
+    Pattern,
+    PassPatterns,
+    Verify,
+    ByteOffset,
+    ByteCount,
+    Format,
+    Mount,
+}
