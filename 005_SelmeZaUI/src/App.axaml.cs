@@ -31,7 +31,7 @@ using SelmeZa.Common.Interfaces;
 
 namespace SelmeZa.UI
 {
-    public class App : Application
+    public partial class App : Application
     {
         public IHost GlobalHost { get; private set; }
 

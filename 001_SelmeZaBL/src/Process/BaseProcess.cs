@@ -467,6 +467,13 @@ public abstract class BaseProcess<T> : IProcess
         {
             CompleteResult(result);
 
+            // Pause marks the request and Stop cancels the run, whose steps report Stopped; such
+            // a run ends Paused.
+            if (Status == ProcessStatus.Pausing && result.Status == ProcessStatus.Stopped)
+            {
+                result.Status = ProcessStatus.Paused;
+            }
+
             /*
              * Save result to the database.
              * */
@@ -595,20 +602,21 @@ public abstract class BaseProcess<T> : IProcess
             return AddNewProcess();
         }
 
-        // Only a Paused run, or one that stopped while Running, can be resumed. Any other result,
-        // or settings that CanResumeLastSession rejects, starts a new process.
+        // Only a Paused or Stopped run, or one that ended while Running, can be resumed (a stop
+        // that cannot resume is Aborted). Any other result, or settings that CanResumeLastSession
+        // rejects, starts a new process.
         var lastResult = (ProcessStatus)lastProcess.Result;
         __Logger.LogInformation("Found previous process for the same source and target. Status => {Status}",
             lastResult);
 
-        if (lastResult is not (ProcessStatus.Paused or ProcessStatus.Running)
+        if (lastResult is not (ProcessStatus.Paused or ProcessStatus.Stopped or ProcessStatus.Running)
             || !CanResumeLastSession(__SettingsSerializer.Deserialize<T>(lastProcess.Settings)))
         {
             return AddNewProcess();
         }
 
         /*
-         * The last session ended with Paused or aborted (Running).
+         * The last session ended with Paused, Stopped or aborted (Running).
          * Ask a user if need to resume the last session or start a new one.
          * */
         return GetProcessEntityBasedOnUserDecision(lastProcess);

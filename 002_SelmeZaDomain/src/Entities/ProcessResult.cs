@@ -5,9 +5,9 @@ namespace SelmeZa.Domain.Entities;
 public class ProcessResult
 {
     /// <summary>
-    /// Status is fixed at creation; messages and timings may be set afterwards.
+    /// Set at creation; a run stopped by a pause turns Stopped into Paused when it ends.
     /// </summary>
-    public ProcessStatus Status { get; init; }
+    public ProcessStatus Status { get; set; }
 
     public string ErrorMessage { get; set; } = string.Empty;
 

@@ -1,5 +1,6 @@
 using Avalonia.Input;
 
+using SelmeZa.UI.ApplicationNavigation.Interfaces;
 using SelmeZa.UI.Controls.Modal.BasePopups;
 using SelmeZa.UI.Services;
 using SelmeZa.UI.Views.Base;

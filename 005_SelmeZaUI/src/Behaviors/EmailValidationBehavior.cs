@@ -35,7 +35,7 @@ public class EmailValidationBehavior : Behavior<RichTextBox>
         }
     }
 
-    private void OnGotFocus(object? sender, FocusChangedEventArgs e)
+    private void OnGotFocus(object? sender, GotFocusEventArgs e)
     {
         if (AssociatedObject is null)
             return;

@@ -60,7 +60,7 @@ class HexTextBoxBehavior : Behavior<TextBox>
         Helper.DisposeAll(__Disposables);
     }
 
-    private void TextBox_GotFocus(object? sender, FocusChangedEventArgs? e)
+    private void TextBox_GotFocus(object? sender, GotFocusEventArgs? e)
     {
         _ = Dispatcher.UIThread.InvokeAsync(() =>
         {

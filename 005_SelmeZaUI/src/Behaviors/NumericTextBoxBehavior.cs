@@ -97,7 +97,7 @@ internal class NumericTextBoxBehavior : Behavior<TextBox>
         __Disposables.DisposeAll();
     }
 
-    void TextBox_GotFocus(object sender, FocusChangedEventArgs e)
+    void TextBox_GotFocus(object sender, GotFocusEventArgs e)
     {
         // Deferred to the dispatcher so the selection is applied after focus handling finishes and
         // sets its own caret.

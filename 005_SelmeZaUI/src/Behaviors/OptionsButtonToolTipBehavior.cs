@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Xaml.Interactivity;
 using SelmeZa.Common;
+using SelmeZa.Common.Properties;
 
 namespace SelmeZa.UI.Behaviors;
 
@@ -43,7 +44,7 @@ public class OptionsButtonToolTipBehavior : Behavior<Control>
     public static readonly StyledProperty<string> DefaultToolTipKeyProperty =
         AvaloniaProperty.Register<OptionsButtonToolTipBehavior, string>(
             nameof(DefaultToolTipKey),
-            nameof(Str.Options_SaveRange_ToolTip));
+            nameof(StringConstants.Options_SaveRange_ToolTip));
 
     protected override void OnAttached()
     {

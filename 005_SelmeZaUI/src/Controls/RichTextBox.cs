@@ -31,6 +31,8 @@ public class RichTextBox : TextBox, IValidationTextBox
 
     private readonly List<IDisposable> __Disposables = new List<IDisposable>();
 
+    protected override Type StyleKeyOverride => typeof(TextBox);
+
     public RichTextBox()
     {
     }

@@ -20,7 +20,6 @@ using SelmeZa.Domain.Entities.DB;
 using SelmeZa.Domain.Enums;
 using SelmeZa.UI.Controls.DeviceBox;
 using SelmeZa.UI.Controls.Flyout;
-using SelmeZa.UI.Extensions;
 using SelmeZa.UI.Services;
 using SelmeZa.UI.Styles.Theme;
 using SelmeZa.UI.Views.BaseViewModels;
@@ -335,7 +334,7 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 			LockState = IsLocked(device),
 			IsManuallyDisabled = __ManuallyDisabled[device.ToDeviceId()].Item1,
 			IsDisabled = device.SystemId == __DisabledSource?.DeviceInfo.SystemId,
-			IsAtaLocked = device.SecurityLock == SecurityLock.UserPasswordSet,
+			IsAtaLocked = device.SecurityLock == SecurityLock.Ata,
 			PostCreationActions = box =>
 			{
 				box.IsSelectedChanged += OnSourceSelectionChanged;
@@ -370,7 +369,7 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 			LockState = IsLocked(device),
 			IsManuallyDisabled = __ManuallyDisabled[device.ToDeviceId()].Item2,
 			IsDisabled = device.SystemId == __DisabledTarget?.DeviceInfo.SystemId || device.IsBoot,
-			IsAtaLocked = device.SecurityLock == SecurityLock.UserPasswordSet,
+			IsAtaLocked = device.SecurityLock == SecurityLock.Ata,
 			PostCreationActions = box =>
 			{
 				box.IsSelectedChanged += OnTargetSelectionChanged;
@@ -433,7 +432,7 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 
 		if (box.IsInUse)
 		{
-			if (box.LockState == LockState.LockedByUs)
+			if (box.LockState == LockState.InProcessLock)
 			{
 				box.TooltipContent = Str.Get("DeviceBox_Tooltip_InUse");
 				return;
@@ -461,14 +460,14 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 	{
 		if (box.IsInUse)
 		{
-			MoonAvaloniaTheme.Current.TryGetResource("DeviceBoxIconTextColor", Application.Current?.ActualThemeVariant, out Color textColor);
+			MoonAvaloniaTheme.Current.TryGetResource("DeviceBoxIconTextColor", Application.Current?.ActualThemeVariant, out object textColor);
 
 			box.SpecialInformation = Str.Get("DeviceBox_SpecialInfo_INUSE");
 			box.SpecialInformationColor = Brush.Parse(textColor.ToString());
 		}
 		else if (box.DeviceInfo.IsBoot)
 		{
-			MoonAvaloniaTheme.Current.TryGetResource("DeviceBoxIconTextColor", Application.Current?.ActualThemeVariant, out Color textColor);
+			MoonAvaloniaTheme.Current.TryGetResource("DeviceBoxIconTextColor", Application.Current?.ActualThemeVariant, out object textColor);
 
 			box.SpecialInformation = Str.Get("DeviceBox_SpecialInfo_BOOT");
 			box.SpecialInformationColor = Brush.Parse(textColor.ToString());

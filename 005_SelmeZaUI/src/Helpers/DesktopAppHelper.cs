@@ -57,7 +57,7 @@ internal static class DesktopAppHelper
     /// SortMemberPath wins. If it is empty, the path of a Binding or compiled binding on a bound
     /// column is used. Other columns can still get null or empty.
     /// </summary>
-    public static string GetSortPropertyPath(DataGridColumn column)
+    public static string GetSortPropertyPath(this DataGridColumn column)
     {
         var propertyName = column.SortMemberPath;
         if (string.IsNullOrEmpty(propertyName) && column is DataGridBoundColumn dataGridBoundColumn)
@@ -94,7 +94,7 @@ internal static class DesktopAppHelper
     /// <summary>
     /// Left counts only with no modifiers. Tab counts only with Shift alone.
     /// </summary>
-    public static bool IsShiftTabOrLeft(KeyEventArgs e)
+    public static bool IsShiftTabOrLeft(this KeyEventArgs e)
     {
         // Shift + Tab
         return e.Key == Key.Tab && e.KeyModifiers == KeyModifiers.Shift ||
@@ -102,7 +102,7 @@ internal static class DesktopAppHelper
                e.Key == Key.Left && e.KeyModifiers == KeyModifiers.None;
     }
 
-    public static bool IsTabOrRight(KeyEventArgs e)
+    public static bool IsTabOrRight(this KeyEventArgs e)
     {
         // Tab
         return e.Key == Key.Tab && e.KeyModifiers == KeyModifiers.None ||

@@ -59,7 +59,7 @@ internal sealed class OpacityAwareSvgImage : SvgImage, IImage
 
         public void Render(ImmediateDrawingContext context)
         {
-            var leaseFeature = context.TryGetFeature<ISkiaSharpApiLeaseFeature>();
+            var leaseFeature = context.TryGetFeature(typeof(ISkiaSharpApiLeaseFeature)) as ISkiaSharpApiLeaseFeature;
             using var lease = leaseFeature?.Lease();
             var canvas = lease?.SkCanvas;
             if (canvas is null)

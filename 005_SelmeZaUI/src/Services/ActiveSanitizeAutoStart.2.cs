@@ -8,7 +8,7 @@ namespace SelmeZa.UI.Services;
 /// <summary>
 /// Catches the already-running sanitize operations and resumes the auto-erase process
 /// </summary>
-public sealed class ActiveSanitizeAutoStart : IRunningSanitizeHandler
+public sealed partial class ActiveSanitizeAutoStart : IRunningSanitizeHandler
 {
     /// <summary>
     /// A headless client that does not have anything to show - to provide to the handler

@@ -48,7 +48,7 @@ public sealed partial class ActiveSanitizeAutoStart( ILogger<ActiveSanitizeAutoS
     {
       // Path match ignores case, since device paths may be reported with different casing.
       var connected = services.GetRequiredService<IDeviceService>()
-                              .GetDevices( GetDevicesRequest.OnlyHardDisks )
+                              .GetDevices( GetDevicesRequest.LongRequest )
                               .FirstOrDefault( it => string.Equals( it.DevicePath,
                                                                     devicePath,
                                                                     StringComparison.OrdinalIgnoreCase ) );
@@ -61,7 +61,7 @@ public sealed partial class ActiveSanitizeAutoStart( ILogger<ActiveSanitizeAutoS
 
       // Only a non-locked drive is followed; a drive held by another process is skipped, not
       // retried.
-      if ( connected.LockState != LockState.NonLocked )
+      if ( connected.LockState != LockState.Unlocked )
       {
         logger.LogInformation( "AUTO ERASE: {Model} used by another process, skipped",
                                connected.Model );
@@ -98,7 +98,7 @@ public sealed partial class ActiveSanitizeAutoStart( ILogger<ActiveSanitizeAutoS
       // __Starting covers the gap before GetRunningOrStart registers the process; without it a
       // second Found for the same drive would pass the GetProcess check.
       if ( __Starting.Contains( targetId )
-           || runningService.GetProcess( targetId: targetId ) is not null )
+           || runningService.GetProcess( targetNameId: targetId ) is not null )
       {
         logger.LogInformation( "AUTO ERASE: {Model} already in running process, skipped",
                                active.Device.Model );
@@ -110,7 +110,7 @@ public sealed partial class ActiveSanitizeAutoStart( ILogger<ActiveSanitizeAutoS
                         .GetProcess( new ProcessFactoryParams<EraseSettings>
                                      {
                                        Client = new BackgroundClient( logger ),
-                                       ProcessType = ProcessType.EraseHardDisk,
+                                       ProcessType = ProcessType.Erase,
                                        ProcessSettings = settings,
                                      } );
       // A drive is marked only when a process exists; on null nothing is added, so no entry is

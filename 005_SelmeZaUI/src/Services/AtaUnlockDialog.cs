@@ -4,6 +4,7 @@ using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Properties;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Enums;
+using SelmeZa.UI.Controls.Modal;
 using SelmeZa.UI.Controls.Modal.BasePopups;
 using SelmeZa.UI.Controls.Modal.ViewModels;
 
@@ -69,13 +70,13 @@ public sealed class AtaUnlockDialog( ILogger<AtaUnlockDialog> logger,
   {
     // The drive is looked up again by identity, since the passed DeviceInfo may be stale.
     var connected = deviceObserverService.GetDevices()
-                                         .FirstOrDefault( it => it.IsSameDrive( deviceInfo ) );
+                                         .FirstOrDefault( it => it.IsSameDrive( deviceInfo.Model, deviceInfo.Serial ) );
 
     if ( connected is null )
     {
       logger.LogError( "ATA UNLOCK: {Model} is not connected",
                        deviceInfo.Model );
-      return AtaUnlockOutcome.ToolFailed;
+      return AtaUnlockOutcome.Failed;
     }
 
     // Unlock runs on a background thread so the dialog stays responsive.
@@ -93,7 +94,7 @@ public sealed class AtaUnlockDialog( ILogger<AtaUnlockDialog> logger,
     // Waits for the drive to appear again with a security lock other than Locked, not just for any
     // entry.
     while ( !deviceObserverService.GetDevices()
-                                  .Any( it => it.IsSameDrive( deviceInfo ) && it.SecurityLock != SecurityLock.Locked ) )
+                                  .Any( it => it.IsSameDrive( deviceInfo.Model, deviceInfo.Serial ) && it.SecurityLock != SecurityLock.Ata ) )
     {
       if ( DateTime.UtcNow >= deadline )
       {

@@ -36,7 +36,7 @@ namespace SelmeZa.UI.Services
 
             // A non-overwrite mode other than Sanitize becomes a zero fill, using the single
             // descriptor "00".
-            string text = mode == EraseMode.Sanitize ? sanitizePattern : "00";
+            string text = mode == EraseMode.SanitizeOverwrite ? sanitizePattern : "00";
 
             // A single descriptor gives a one-pass plan.
             IReadOnlyList<string> descriptors = [text];
@@ -49,7 +49,7 @@ namespace SelmeZa.UI.Services
                 .WithMountTargetSettings(options.IsMountTarget)
                 .WithShutdownOnSuccess(options.ShutdownOnSuccess)
                 .WithEraseMode(mode)
-                .WithErasePlanMode(ErasePlanMode.Append)
+                .WithErasePlanMode(ErasePlanMode.SinglePass)
                 .BuildEraseSettings(ErasePlan.FromDescriptors(descriptors), options.SelectedFileSystemForWholeDrive);
 
             return processSettings;

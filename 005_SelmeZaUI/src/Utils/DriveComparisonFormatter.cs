@@ -42,21 +42,21 @@ public static class DriveComparisonFormatter
         ComparisonField.PowerOnHours => "Power On Hours",
         ComparisonField.PowerCycles => "Power Cycles",
         ComparisonField.UnsafeShutdowns => "Unsafe Shutdowns",
-        ComparisonField.MediaAndDataIntegrityErrors => "Media and Data Integrity Errors",
-        ComparisonField.NumberOfErrorInformationLogEntries => "Number of Error Information Log Entries",
-        ComparisonField.WarningCompositeTemperatureTime => "Warning Composite Temperature Time",
-        ComparisonField.CriticalCompositeTemperatureTime => "Critical Composite Temperature Time",
-        ComparisonField.ThermalManagementTemperature1TransitionCount => "Thermal Management Temperature 1 Transition Count",
-        ComparisonField.ThermalManagementTemperature2TransitionCount => "Thermal Management Temperature 2 Transition Count",
-        ComparisonField.TotalTimeForThermalManagementTemperature1 => "Total Time For Thermal Management Temperature 1",
-        ComparisonField.TotalTimeForThermalManagementTemperature2 => "Total Time For Thermal Management Temperature 2",
+        ComparisonField.MediaErrors => "Media and Data Integrity Errors",
+        ComparisonField.ErrorLogEntries => "Number of Error Information Log Entries",
+        ComparisonField.WarningTemperatureTime => "Warning Composite Temperature Time",
+        ComparisonField.CriticalTemperatureTime => "Critical Composite Temperature Time",
+        ComparisonField.ThermalTransitions1 => "Thermal Management Temperature 1 Transition Count",
+        ComparisonField.ThermalTransitions2 => "Thermal Management Temperature 2 Transition Count",
+        ComparisonField.ThermalTime1 => "Total Time For Thermal Management Temperature 1",
+        ComparisonField.ThermalTime2 => "Total Time For Thermal Management Temperature 2",
 
-        ComparisonField.WriteProtection => StringConstants.DriveDetails_WriteProtection,
-        ComparisonField.Capacity => StringConstants.Report_Capacity,
-        ComparisonField.LinkConnection => StringConstants.DriveDetails_LinkConnection,
+        ComparisonField.UsbWriteProtection => StringConstants.DriveDetails_WriteProtection,
+        ComparisonField.UsbCapacity => StringConstants.Report_Capacity,
+        ComparisonField.UsbConnection => StringConstants.DriveDetails_LinkConnection,
         ComparisonField.UsbPort => StringConstants.DriveDetails_UsbPort,
         ComparisonField.UsbVidPid => StringConstants.DriveDetails_UsbVidPid,
-        ComparisonField.ScsiRevision => StringConstants.DriveDetails_ScsiRevision,
+        ComparisonField.UsbScsiRevision => StringConstants.DriveDetails_ScsiRevision,
         ComparisonField.FarmPowerOnHours => StringConstants.DriveCompare_FarmPowerOnHours,
         ComparisonField.FarmPowerCycles => StringConstants.DriveCompare_FarmPowerCycles,
         ComparisonField.FarmCheck => StringConstants.DriveCompare_FarmCheck,
@@ -75,12 +75,12 @@ public static class DriveComparisonFormatter
 
         return row.Unit switch
         {
-            ComparisonUnit.HexByte        => $"0x{(byte)value.Value:X2}",
-            ComparisonUnit.WriteProtection => value.Value == 0 ? StringConstants.DriveDetails_WriteProtectionOff : StringConstants.DriveDetails_WriteProtectionOn,
-            ComparisonUnit.FarmVerdict    => value.Value == 0 ? StringConstants.SeagateFarm_Mismatch : StringConstants.SeagateFarm_Consistent,
+            ComparisonUnit.Flags        => $"0x{(byte)value.Value:X2}",
+            ComparisonUnit.OnOff => value.Value == 0 ? StringConstants.DriveDetails_WriteProtectionOff : StringConstants.DriveDetails_WriteProtectionOn,
+            ComparisonUnit.Consistency    => value.Value == 0 ? StringConstants.SeagateFarm_Mismatch : StringConstants.SeagateFarm_Consistent,
             ComparisonUnit.UsbSpeed       => UsbDetailsFormatter.FormatGeneration((UsbSpeed)(int)value.Value) ?? StringConstants.DriveCompare_NotAvailable,
             ComparisonUnit.UsbPort        => FormatPort((int)(value.Value >> 16), (int)(value.Value & 0xFFFF)),
-            ComparisonUnit.UsbIdPair      => $"{(int)(value.Value >> 16):X4}:{(int)(value.Value & 0xFFFF):X4}",
+            ComparisonUnit.VidPid      => $"{(int)(value.Value >> 16):X4}:{(int)(value.Value & 0xFFFF):X4}",
 
             _ => WithUnit(row.Unit, value.Value)
         };
@@ -98,11 +98,11 @@ public static class DriveComparisonFormatter
     /// </summary>
     public static string FormatChange(ComparisonRow row) => row.Change switch
     {
-        ComparisonChange.Appeared   => StringConstants.DriveCompare_NotAvailable,
-        ComparisonChange.Reset      => StringConstants.DriveCompare_CounterReset,
+        ComparisonChange.NotAvailable   => StringConstants.DriveCompare_NotAvailable,
+        ComparisonChange.CounterReset      => StringConstants.DriveCompare_CounterReset,
         ComparisonChange.RolledBack => string.Format(StringConstants.DriveCompare_RolledBack, FormatDelta(row)),
 
-        _ when row.Unit is ComparisonUnit.HexByte => FormatFlags(row),
+        _ when row.Unit is ComparisonUnit.Flags => FormatFlags(row),
         _ when !row.Delta.HasValue              => row.IsChanged ? FormatValue(row, row.A, row.TextA) + " → " + FormatValue(row, row.B, row.TextB) : string.Empty,
         _ => FormatDelta(row)
     };
@@ -111,7 +111,7 @@ public static class DriveComparisonFormatter
     {
         // A changed row that has no delta and is not a flag row gets no table text. An unchanged
         // row gets text only when its resolution exceeds 1, which shows the step note.
-        if (row.Delta.HasValue || row.Unit is ComparisonUnit.HexByte || row.Change != ComparisonChange.Changed)
+        if (row.Delta.HasValue || row.Unit is ComparisonUnit.Flags || row.Change != ComparisonChange.Changed)
         {
             if (row.Change != ComparisonChange.Unchanged || row.Resolution > 1)
                 return FormatChange(row);
@@ -132,7 +132,7 @@ public static class DriveComparisonFormatter
 
         var measured = row.Unit switch
         {
-            ComparisonUnit.Percentage => sign + magnitude.ToString(COUNTER_FORMAT, CultureInfo.CurrentCulture) + " pp",
+            ComparisonUnit.Percent => sign + magnitude.ToString(COUNTER_FORMAT, CultureInfo.CurrentCulture) + " pp",
             _ => sign + WithUnit(row.Unit, magnitude, isDifference: true)
         };
 
@@ -174,12 +174,12 @@ public static class DriveComparisonFormatter
 
         return unit switch
         {
-            ComparisonUnit.ByteSize    => value < 0 ? number : SizeHelper.ByteSizeToString((UInt128)value),
+            ComparisonUnit.Bytes    => value < 0 ? number : SizeHelper.ByteSizeToString((long)value),
             ComparisonUnit.Seconds     => number + " s",
             ComparisonUnit.Minutes     => number + " min",
             ComparisonUnit.Hours       => number + " h",
-            ComparisonUnit.Percentage  => number + "%",
-            ComparisonUnit.Temperature => isDifference
+            ComparisonUnit.Percent  => number + "%",
+            ComparisonUnit.Celsius => isDifference
                 ? Temperatures.FormatDifference((double)value, Temperatures.UserScale)
                 : Temperatures.Format((double)value, Temperatures.UserScale),
 

@@ -59,7 +59,7 @@ public static class ErasePlanFormatter
         var name = settings.Mode.GetName(deviceType);
 
         // The pattern is uppercased, so "ab" gives "Name: 0xAB".
-        return settings.Mode is EraseMode.Pattern && settings.Pattern is { } pattern
+        return settings.Mode is EraseMode.SanitizeOverwrite && settings.Pattern is { } pattern
             ? name + MODE_SEPARATOR + "0x" + pattern.ToUpperInvariant()
             : name;
     }
@@ -71,7 +71,7 @@ public static class ErasePlanFormatter
 
     private static string FormatPass(ErasePass pass) => pass.Kind switch
     {
-        ErasePassKind.RandomByte => Str.Get("ErasePass_RandomByte"),
+        ErasePassKind.Random => Str.Get("ErasePass_RandomByte"),
         ErasePassKind.Verify     => Str.Get("ErasePass_Verify"),
 
         _ => "0x" + pass.Pattern.ToUpperInvariant()

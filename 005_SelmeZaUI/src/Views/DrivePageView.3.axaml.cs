@@ -3,7 +3,6 @@ using Avalonia.Data;
 using Avalonia.Media;
 using SelmeZa.UI.Behaviors;
 using SelmeZa.UI.Controls;
-using SelmeZa.UI.Managers.Interfaces;
 using SelmeZa.UI.Views.Base;
 
 namespace SelmeZa.UI.Views;
@@ -12,6 +11,16 @@ public partial class DrivePageView : ViewBase
 {
     public DrivePageView()
     {
+        // The code-built templates the layout names through DynamicResource.
+        Resources["CapabilityRowTemplate"] = CreateCapabilityTemplate();
+        Resources["CapabilityListTemplate"] = CreateCapabilityListTemplate();
+        Resources["HealthCounterTemplate"] = CreateHealthCounterTemplate();
+        Resources["CounterColumnTemplate"] = CreateCounterColumnTemplate();
+        Resources["CounterColumnsPanel"] = CreateCounterColumnsPanel();
+        Resources["SmartNameTemplate"] = CreateSmartNameTemplate();
+        Resources["SmartFlaggedValueTemplate"] = CreateSmartFlaggedValueTemplate();
+        Resources["NvmeNameTemplate"] = CreateNvmeNameTemplate();
+        Resources["SmartAttributeDescriptionConverter"] = new Converters.SmartAttributeDescriptionConverter();
         InitializeComponent();
     }
 

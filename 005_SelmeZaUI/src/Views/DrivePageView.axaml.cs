@@ -20,17 +20,12 @@ namespace SelmeZa.UI.Views
     {
         private void OnSaveTxt(object? sender, RoutedEventArgs e)
         {
-            SaveReport(DriveReportFormat.Txt);
+            SaveReport(DriveReportFormat.Text);
         }
 
-        private void OnSaveHtml(object? sender, RoutedEventArgs e)
+        private void OnSaveJson(object? sender, RoutedEventArgs e)
         {
-            SaveReport(DriveReportFormat.Html);
-        }
-
-        private void OnSavePdf(object? sender, RoutedEventArgs e)
-        {
-            SaveReport(DriveReportFormat.Pdf);
+            SaveReport(DriveReportFormat.Json);
         }
 
         private async void SaveReport(DriveReportFormat format)

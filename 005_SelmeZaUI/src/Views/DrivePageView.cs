@@ -12,14 +12,11 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Humanizer;
 using Microsoft.Extensions.Localization;
-using SelmeZa.Common.Localization;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Details;
 using SelmeZa.UI.Controls;
 using SelmeZa.UI.Converters;
 using SelmeZa.UI.Utils;
-using SelmeZa.UI.ViewModels;
-using SelmeZa.UI.ViewModels.Details;
 using SelmeZa.UI.Views.Base;
 
 namespace SelmeZa.UI.Views;

@@ -20,7 +20,7 @@ public partial class DrivePageView : ViewBase {
 
     // This ensures the menu appears in the correct position and is interactive
     ctx.PlacementTarget = textBlock;
-    ctx.IsOpen = true;
+    ctx.Open(textBlock);
     // Marking the event handled stops it from bubbling further, so parent handlers such as the
     // row's own click handling do not also react to this press.
     e.Handled = true;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using SelmeZa.BL;
-using SelmeZa.BL.Configuration;
 using SelmeZa.BL.DriveDetails;
 using SelmeZa.BL.Erase;
 using SelmeZa.Common.Extensions;
@@ -11,13 +10,11 @@ using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Interfaces.Process;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Details;
-using SelmeZa.Domain.Entities.DiskEntity.Base;
 using SelmeZa.Domain.Entities.Health;
 using SelmeZa.Domain.Entities.Snapshots;
 using SelmeZa.Domain.Enums;
 using SelmeZa.Domain.Services;
 using SelmeZa.UI.Converters;
-using SelmeZa.UI.Messages;
 using SelmeZa.UI.Views.Base;
 using SelmeZa.UI.Views.DriveHistory;
 using System;
@@ -79,7 +76,7 @@ public partial class DrivePageViewModel : NavigationBase
             // as local time still yields the right age.
             var age = DateTime.UtcNow - ViewedSnapshot.ReadAtUtc.ToUniversalTime();
             var ago = string.Format(CommonStrings.DriveHistory_Ago,
-                SecondsToReadableStringConverter.Humanize(age < TimeSpan.Zero ? TimeSpan.Zero : age));
+                SecondsToReadableStringConverter.Humanize(DateTimeOffset.Now - (age < TimeSpan.Zero ? TimeSpan.Zero : age)));
             var when = DriveHistoryFormatter.FormatDate(ViewedSnapshot.ReadAtUtc) + " · " + ago;
             return IsPreviewingLastSnapshot ? when + " · " + CommonStrings.DriveHistory_ReadingDrive : when;
         }
@@ -111,8 +108,8 @@ public partial class DrivePageViewModel : NavigationBase
     /// Both failures are treated as SMART being absent, which on a USB flash card is expected
     /// rather than a defect.
     /// </summary>
-    private static bool IsMissingSmart(DriveReadFailure failure) =>
-        failure == DriveReadFailure.DeviceNotFound || failure == DriveReadFailure.SmartMalformed;
+    private static bool IsMissingSmart(DriveReadFailure? failure) =>
+        failure == DriveReadFailure.SmartNotSupported || failure == DriveReadFailure.BridgeWithoutSmart;
 
     /// <summary>Raised after the page has switched between the live read and a snapshot preview.</summary>
     public event EventHandler? SnapshotShown;
@@ -123,7 +120,7 @@ public partial class DrivePageViewModel : NavigationBase
     public bool ShowsHistory => !IsEmulatorDevice && !IsEmptyAdapter;
 
     /// <summary>True when this is a locked ATA drive that supports an in-page unlock.</summary>
-    public bool ShowsUnlock => DeviceInfo?.SecurityLock == SelmeZa.Domain.Enums.SecurityLock.Locked;
+    public bool ShowsUnlock => DeviceInfo?.SecurityLock == SelmeZa.Domain.Enums.SecurityLock.Ata;
 
     public string UnlockTooltip => AreDetailsStale
         ? CommonStrings.DriveDetails_BusyActionTooltip
@@ -157,7 +154,7 @@ public partial class DrivePageViewModel : NavigationBase
 
     public bool AreDetailsStale => IsFirmwareEraseRunning || __IsReadingFreedDrive;
 
-    bool ArePartitionsLocked => UnreadableReasonOfDevice == UnreadableReason.Locked;
+    bool ArePartitionsLocked => UnreadableReasonOfDevice == UnreadableReason.AtaLocked;
 
     bool IsSanitizeReported => UnreadableReasonOfDevice == UnreadableReason.Sanitizing;
 
@@ -371,7 +368,7 @@ public partial class DrivePageViewModel : NavigationBase
     public System.Collections.Generic.IReadOnlyList<HealthReasonView> HealthReasons =>
         HealthReasonFormatter.Format(
             HasSmartStatus
-                ? HealthAssessment.Reasons.Where(it => it.Code != SelmeZa.Domain.Entities.Health.HealthReasonCode.SmartFailing).ToList()
+                ? HealthAssessment.Reasons.Where(it => it.Code != SelmeZa.Domain.Entities.Health.HealthReasonCode.AtaSmartStatusFailed).ToList()
                 : HealthAssessment.Reasons,
             Temperatures.UserScale);
 
@@ -448,9 +445,9 @@ public partial class DrivePageViewModel : NavigationBase
     /// <summary>
     /// Wearing and attention map to the Warning and Critical states; any other state sets neither.
     /// </summary>
-    public bool IsEnduranceWearing => EnduranceState == HealthState.Warning;
+    public bool IsEnduranceWearing => EnduranceState == HealthState.Wearing;
 
-    public bool IsEnduranceAttention => EnduranceState == HealthState.Critical;
+    public bool IsEnduranceAttention => EnduranceState == HealthState.Attention;
 
     /// <summary>
     /// Only ATA reports which attribute the wear figure came from; NVMe leaves it empty so the

@@ -7,34 +7,21 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
-using SelmeZa.BL.Drive.Backup;
-using SelmeZa.BL.Drive.Backup.LogicalSectors;
-using SelmeZa.BL.Drive.Erase;
-using SelmeZa.BL.Drive.Ata;
-using SelmeZa.BL.Drive.Ata.LinkDown;
-using SelmeZa.BL.Drive.Restore;
 using SelmeZa.BL.DriveDetails;
 using SelmeZa.Common;
 using SelmeZa.Common.Entities;
-using SelmeZa.Common.Enums;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Helpers;
-using SelmeZa.Common.Interfaces.Dialog;
-using SelmeZa.Common.Interfaces.Drive;
 using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Interfaces.Process;
-using SelmeZa.Common.Interfaces.Shutdown;
 using SelmeZa.Common.Properties;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB;
 using SelmeZa.Domain.Entities.DB.Snapshots;
 using SelmeZa.Domain.Entities.Details;
-using SelmeZa.Domain.Entities.Process;
-using SelmeZa.Domain.Entities.Settings;
 using SelmeZa.Domain.Models;
 using SelmeZa.Domain.Enums;
 using SelmeZa.UI.Helpers;
-using SelmeZa.UI.Interfaces.Navigation;
 using SelmeZa.UI.Models;
 using SelmeZa.UI.Models.Dashboard;
 using SelmeZa.UI.Controls.Selectors;
@@ -70,9 +57,9 @@ public partial class DrivePageViewModel : NavigationBase
 
     private HealthState TemperatureState => ShowsNvmeDetails ? DeviceDetailsFormatter.GetTemperatureState(Details) : AtaDetailsFormatter.GetTemperatureState(Details);
 
-    public bool IsTemperatureWarm => TemperatureState == HealthState.Warm;
+    public bool IsTemperatureWarm => TemperatureState == HealthState.Wearing;
 
-    public bool IsTemperatureHot => TemperatureState == HealthState.Hot;
+    public bool IsTemperatureHot => TemperatureState == HealthState.Attention;
 
     public IReadOnlyList<IReadOnlyList<HealthCounterView>> HealthCounters => DeviceDetailsFormatter.GetHealthCounterGroups(Details);
 
@@ -107,7 +94,7 @@ public partial class DrivePageViewModel : NavigationBase
 
     public bool IsEmptyAdapter => DeviceInfo?.IsEmptyUsbAdapter ?? false;
 
-    public bool ShowsTimeoutNote => Details?.LimitationReason == LimitationReason.CommunicationTimeout;
+    public bool ShowsTimeoutNote => Details?.LimitationReason == LimitationReason.Timeout;
 
     public string BridgeTitle => DeviceDetailsFormatter.FormatBridgeTitle(Details);
 
@@ -160,7 +147,7 @@ public partial class DrivePageViewModel : NavigationBase
     /// up. NVMe links and USB devices are excluded.
     /// </summary>
     public bool ShowsSpinUp => !AreDetailsStale && !IsViewingSnapshot && !IsSpunUp && Details?.Ata?.IsAwaitingSpinUp == true
-                               && Details.Link != null && Details.Link.Kind != LinkKind.Nvme && Details.Usb == null;
+                               && Details.Link != null && Details.Link.Kind != LinkKind.Pcie && Details.Usb == null;
 
     public string? SpinUpText => IsSpinningUp ? StringConstants.DriveDetails_SpinningUp : StringConstants.DriveDetails_SpinUp;
 
@@ -221,7 +208,7 @@ public partial class DrivePageViewModel : NavigationBase
                                             && !IsEmulatorDevice
                                             && !IsDeviceOnlineLoading
                                             && !IsDeviceBeingWritten
-                                            && UnreadableReasonOfDevice == UnreadableReason.READABLE;
+                                            && UnreadableReasonOfDevice == UnreadableReason.None;
 
     /// <summary>
     /// Tooltip order: boot drive first, then locked, then erased, then a running task. No tooltip
@@ -231,8 +218,8 @@ public partial class DrivePageViewModel : NavigationBase
         ? StringConstants.DriveDetails_ToggleDiskState_DisabledForBoot
         : UnreadableReasonOfDevice switch
         {
-            UnreadableReason.LOCKED => StringConstants.DriveDetails_ToggleDiskState_DisabledForLocked,
-            UnreadableReason.ERASED => StringConstants.DriveDetails_ToggleDiskState_DisabledForSanitize,
+            UnreadableReason.AtaLocked => StringConstants.DriveDetails_ToggleDiskState_DisabledForLocked,
+            UnreadableReason.Sanitizing => StringConstants.DriveDetails_ToggleDiskState_DisabledForSanitize,
             _ => IsDeviceBeingWritten
                 ? StringConstants.DriveDetails_ToggleDiskState_DisabledForTask
                 : IsDeviceOnlineLoading || IsEmulatorDevice
@@ -366,7 +353,7 @@ public partial class DrivePageViewModel : NavigationBase
 
             // Unlocking changes what the observer reports for the drive, so prefer its fresh
             // entry. Fall back to the old one if the drive is not listed.
-            var unlockedDevice = __DeviceObserverService.GetDevices().FirstOrDefault(it => it.IsSameDrive(lockedDevice));
+            var unlockedDevice = __DeviceObserverService.GetDevices().FirstOrDefault(it => it.IsSameDrive(lockedDevice.Model, lockedDevice.Serial));
             ReloadDevice(unlockedDevice ?? lockedDevice);
         }
         catch (Exception ex)

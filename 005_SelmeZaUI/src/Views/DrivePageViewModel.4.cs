@@ -21,6 +21,7 @@ using SelmeZa.Domain.Entities.Details;
 using SelmeZa.Domain.Enums;
 using SelmeZa.Domain.Services;
 using SelmeZa.UI.Controls.FilePicker;
+using SelmeZa.UI.Controls.Modal;
 using SelmeZa.UI.Controls.Modal.BasePopups;
 using SelmeZa.UI.Controls.Modal.PopupsInnerContent;
 using SelmeZa.UI.Helpers;
@@ -325,7 +326,7 @@ namespace SelmeZa.UI.Views
             // In WinPE the page is shown as a QR code instead of being opened in a browser.
             if (isRunningInWinPE)
             {
-                await ata.ShowQrCode(new QrCodePopupContent
+                await ShowQrCode(new QrCodePopupContent
                 {
                     Caption = StringConstants.DriveDetails_HealthStatusHelpTooltip,
                     Description = StringConstants.WinPE_HealthStatusHelp,
@@ -375,11 +376,11 @@ namespace SelmeZa.UI.Views
             // The dialog is closed in finally so it goes away even if showing it throws.
             try
             {
-                await ata.ShowDialog(popup);
+                await __DialogService.ShowDialog(popup);
             }
             finally
             {
-                ata.CloseDialog();
+                __DialogService.CloseDialog();
             }
         }
 
@@ -429,8 +430,8 @@ namespace SelmeZa.UI.Views
             {
                 bitmap.Save(filePath);
                 DataObject dataObject = new();
-                dataObject.Set(DataFormats.Files, new[] { new FilesPath(new Uri(filePath)) });
-                await SetToClipboardFormatsAsync(dataObject);
+                dataObject.Set(DataFormats.Files, new[] { await topLevel.StorageProvider.TryGetFileFromPathAsync(new Uri(filePath)) });
+                await topLevel.Clipboard.SetDataObjectAsync(dataObject);
                 __TelemetryService.FireEvent(DriveTelemetry.Create("Drive_Screenshot_Copy", DeviceInfo));
                 return true;
             }
@@ -481,7 +482,7 @@ namespace SelmeZa.UI.Views
             catch (Exception ex)
             {
                 __Logger.LogWarning(ex, "Can't save the screenshot to {Path}", path);
-                await ata.ShowError(string.Format(StringConstants.DriveScreenshot_SaveFailed, ex.Message));
+                await __DialogService.ShowError(string.Format(StringConstants.DriveScreenshot_SaveFailed, ex.Message));
             }
         }
 
@@ -512,11 +513,11 @@ namespace SelmeZa.UI.Views
 
             try
             {
-                await ata.ShowDialog(popup);
+                await __DialogService.ShowDialog(popup);
             }
             finally
             {
-                ata.CloseDialog();
+                __DialogService.CloseDialog();
             }
         }
 
@@ -546,9 +547,9 @@ namespace SelmeZa.UI.Views
                 TaskCounts = new DriveTaskCounts(CloneCount, BackupCount, RestoreCount, EraseCount),
                 Note = CanHaveNote ? NoteText : null,
                 PartitionsState = ArePartitionsLocked ? DrivePartitionsState.Locked :
-                    IsDeviceBeingWritten ? (IsEraseRunning ? DrivePartitionsState.ErasedByMulti : DrivePartitionsState.TaskRunning) :
-                    IsSanitizeReported ? DrivePartitionsState.SanitizedByDevice :
-                    DrivePartitionsState.None,
+                    IsDeviceBeingWritten ? (IsEraseRunning ? DrivePartitionsState.Erasing : DrivePartitionsState.Overwritten) :
+                    IsSanitizeReported ? DrivePartitionsState.Sanitizing :
+                    DrivePartitionsState.Readable,
                 IsDriveBeingErased = IsFirmwareEraseRunning
             };
             var options = new DriveReportOptions(IsEraseExpanded, IsSmartExpanded,
@@ -567,7 +568,7 @@ namespace SelmeZa.UI.Views
             catch (Exception ex)
             {
                 __Logger.LogWarning(ex, "Can't save the drive report to {Path}", path);
-                await ata.ShowError(string.Format(StringConstants.Report_SaveFailed, ex.Message));
+                await __DialogService.ShowError(string.Format(StringConstants.Report_SaveFailed, ex.Message));
             }
         }
 
@@ -614,14 +615,14 @@ namespace SelmeZa.UI.Views
 
             if (!IsDeviceConnected)
             {
-                await ata.ShowError(StringConstants.DriveDetails_ToggleDiskState_Error);
+                await __DialogService.ShowError(StringConstants.DriveDetails_ToggleDiskState_Error);
                 return;
             }
 
             //the boot disk can't be taken offline.
             if (DeviceInfo.IsBoot)
             {
-                await ata.ShowError(StringConstants.DriveDetails_ToggleDiskState_DisabledForBoot);
+                await __DialogService.ShowError(StringConstants.DriveDetails_ToggleDiskState_DisabledForBoot);
                 return;
             }
 
@@ -674,7 +675,7 @@ namespace SelmeZa.UI.Views
                 __Logger.LogWarning(ex, "Failed to toggle disk online state.");
                 FireStateTelemetry(action, false);
 
-                await ata.ShowError(StringConstants.DriveDetails_ToggleDiskState_Error);
+                await __DialogService.ShowError(StringConstants.DriveDetails_ToggleDiskState_Error);
             }
         }
 
@@ -695,7 +696,7 @@ namespace SelmeZa.UI.Views
             if (letters.Count == 0)
                 return true;
 
-            return await ata.ShowConfirmation(caption,
+            return await __DialogService.ShowConfirmation(caption,
                 string.Format(messageFormat, " (" + string.Join(", ", letters) + ")"),
                 confirmButton,
                 StringConstants.Cancel) == DialogResult.Yes;

@@ -18,52 +18,6 @@ namespace SelmeZa.UI.Views;
 
 public partial class DrivePageViewModel : NavigationBase
 {
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsViewingSnapshot))]
-    [NotifyPropertyChangedFor(nameof(ShowsDeviceSwitcher))]
-    [NotifyPropertyChangedFor(nameof(ViewedSnapshotRow))]
-    [NotifyPropertyChangedFor(nameof(SnapshotTitle))]
-    [NotifyPropertyChangedFor(nameof(SnapshotMetaText))]
-    [NotifyPropertyChangedFor(nameof(SnapshotFailureText))]
-    [NotifyPropertyChangedFor(nameof(EnduranceDetails))]
-    [NotifyPropertyChangedFor(nameof(HasEnduranceDetails))]
-    [NotifyPropertyChangedFor(nameof(ShowsBusyNote))]
-    [NotifyPropertyChangedFor(nameof(ShowsHealthSection))]
-    [NotifyPropertyChangedFor(nameof(ShowsSmartSection))]
-    [NotifyPropertyChangedFor(nameof(ShowsFarmSection))]
-    [NotifyCanExecuteChangedFor(nameof(OpenOlderSnapshotCommand))]
-    [NotifyCanExecuteChangedFor(nameof(OpenNewerSnapshotCommand))]
-    DriveSnapshotEntity _viewedSnapshot;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(SnapshotMetaText))]
-    [NotifyPropertyChangedFor(nameof(ShowsBackToCurrent))]
-    bool _isPreviewingLastSnapshot;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasChangedSince))]
-    [NotifyPropertyChangedFor(nameof(HasNoChangesSince))]
-    [NotifyPropertyChangedFor(nameof(ChangedSinceText))]
-    int? _changedSinceCount;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(OnlineButtonText))]
-    [NotifyPropertyChangedFor(nameof(ToggleDiskStateTooltip))]
-    bool _isDeviceOnline;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(OnlineButtonText))]
-    [NotifyPropertyChangedFor(nameof(ToggleDiskStateTooltip))]
-    [NotifyPropertyChangedFor(nameof(ShowsOnlineState))]
-    [NotifyPropertyChangedFor(nameof(ShowsToggleDiskState))]
-    bool _isRemovableMedia;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(OnlineButtonText))]
-    [NotifyPropertyChangedFor(nameof(IsToggleDiskStateEnabled))]
-    [NotifyPropertyChangedFor(nameof(ToggleDiskStateTooltip))]
-    [NotifyPropertyChangedFor(nameof(ShowsOnlineState))]
-    bool _isDeviceOnlineLoading;
 
     async Task LoadDeviceOnlineState()
     {
@@ -88,7 +42,7 @@ public partial class DrivePageViewModel : NavigationBase
         IsDeviceOnlineLoading = true;
         try
         {
-            var isRemovableMedia = await Task.Run(() => _removableMediaService.IsRemovableMedia(deviceNumber));
+            var isRemovableMedia = await Task.Run(() => __RemovableMediaService.IsRemovableMedia(deviceNumber));
             // The row can have moved to another drive while Windows answered, and then its state is not ours.
             if (DeviceInfo?.DevicePath != devicePath)
                 return;
@@ -99,10 +53,10 @@ public partial class DrivePageViewModel : NavigationBase
 
             // A null answer leaves IsDeviceOnline at whatever it was before; only the loading flag
             // is cleared, in the finally block.
-            var isOnline = await Task.Run(() => _diskOnlineStateService.IsOnline(deviceNumber));
+            var isOnline = await Task.Run(() => __DiskOnlineStateService.IsOnline(deviceNumber));
             if (isOnline == null)
             {
-                _logger.LogWarning("Windows did not report whether disk {DeviceNumber} is online.", deviceNumber);
+                __Logger.LogWarning("Windows did not report whether disk {DeviceNumber} is online.", deviceNumber);
                 return;
             }
 
@@ -111,7 +65,7 @@ public partial class DrivePageViewModel : NavigationBase
         }
         catch (Exception e)
         {
-            _logger.LogWarning(e, "Failed to read disk online state.");
+            __Logger.LogWarning(e, "Failed to read disk online state.");
         }
         finally
         {
@@ -126,7 +80,7 @@ public partial class DrivePageViewModel : NavigationBase
     {
         // The generation is captured before any await, so the history load below is skipped if the
         // page moved to another drive meanwhile.
-        var generation = _deviceGeneration;
+        var generation = __DeviceGeneration;
         var device = DeviceInfo?.Model;
 
         try
@@ -140,27 +94,27 @@ public partial class DrivePageViewModel : NavigationBase
         }
         catch (Exception e)
         {
-            _logger.LogError(e, "Drive page of {Model}: online state or details failed to load", device);
+            __Logger.LogError(e, "Drive page of {Model}: online state or details failed to load", device);
         }
 
-        if (ShowsHistory && generation == _deviceGeneration)
+        if (ShowsHistory && generation == __DeviceGeneration)
             await History.Load();
     }
 
     /// <summary>The local SelmeZa process that is writing this drive, or null.</summary>
-    IProcess ProcessOnDevice => _deviceId == null
+    IProcess ProcessOnDevice => __DeviceId == null
         ? null
-        : _runningProcessesService.GetProcess(null, _deviceId);
+        : __RunningProcessesService.GetProcess(null, __DeviceId);
 
     /// <summary>
     /// True while something is writing the drive: this program's process on it, or an erase that another
     /// `SelmeZaCLI` process on this machine is running.
     /// </summary>
-    bool IsDeviceBeingWritten => ProcessOnDevice != null || _isFirmwareEraseRunningInAnotherProcess;
+    bool IsDeviceBeingWritten => ProcessOnDevice != null || __IsFirmwareEraseRunningInAnotherProcess;
 
     /// <summary>True while the running writing is an erase, of any kind.</summary>
-    bool IsEraseRunning => ProcessOnDevice?.Type == ProcessType.SanitizeDevice ||
-                           _isFirmwareEraseRunningInAnotherProcess;
+    bool IsEraseRunning => ProcessOnDevice?.Type == ProcessType.Erase ||
+                           __IsFirmwareEraseRunningInAnotherProcess;
 
     /// <summary>Why the drive does not answer, in the drive's own words.</summary>
     public string PartitionsUnreadableText => !ArePartitionsLocked
@@ -185,7 +139,7 @@ public partial class DrivePageViewModel : NavigationBase
     public bool ShowsProgressLink => ProcessToOpen != null;
 
     /// <summary>True while a top banner explains an erase's progress is read from another process.</summary>
-    public bool ShowsErasedByCliNote => _isFirmwareEraseRunningInAnotherProcess;
+    public bool ShowsErasedByCliNote => __IsFirmwareEraseRunningInAnotherProcess;
 
     void OnRunningProcessesUpdated(object sender, IEnumerable<IProcess> processes) =>
         PostInUIThread(() =>
@@ -200,9 +154,9 @@ public partial class DrivePageViewModel : NavigationBase
         // Each read replaces the last one: cancelling it stops its late details and its snapshot
         // preview from landing on this read.
         CancelDetailsLoading();
-        _detailsCancellation = new CancellationTokenSource();
-        var token = _detailsCancellation.Token;
-        var generation = _deviceGeneration;
+        __DetailsCancellation = new CancellationTokenSource();
+        var token = __DetailsCancellation.Token;
+        var generation = __DeviceGeneration;
 
         // The erase writes the drive itself, so the drive is not read while it runs.
         if (IsFirmwareEraseRunning)
@@ -219,13 +173,13 @@ public partial class DrivePageViewModel : NavigationBase
         try
         {
             // The service can answer before everything is read, and keeps reading the rest on a background task.
-            var details = await _deviceDetailsService.GetDetails(DeviceInfo, token);
+            var details = await __DeviceDetailsService.GetDetails(DeviceInfo, token);
             if (!token.IsCancellationRequested)
             {
                 ApplyLiveDetails(details);
                 // Busy or partial answers get a second, late apply, so the page fills in without
                 // the user reading the drive again.
-                if (details.LimitationReason == LimitationReason.Busy || details.IsReadingMore)
+                if (details.LimitationReason == LimitationReason.DriveBusy || details.IsReadingMore)
                     LoadLateDetails(DeviceInfo, generation, token);
             }
         }
@@ -234,9 +188,9 @@ public partial class DrivePageViewModel : NavigationBase
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read drive details. Error => {e}");
+            __Logger.LogWarning($"Can't read drive details. Error => {e}");
             if (!token.IsCancellationRequested)
-                ApplyLiveDetails(DeviceDetails.Unavailable(LimitationReason.ReadError));
+                ApplyLiveDetails(DeviceDetails.Unavailable(LimitationReason.FetchFailed));
         }
         finally
         {
@@ -254,10 +208,10 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var details = await _deviceDetailsService.WaitForDetails(device, token);
+            var details = await __DeviceDetailsService.WaitForDetails(device, token);
             // Both checks are needed: the token covers a replaced read, and the generation covers
             // a drive switch on the same read.
-            if (!token.IsCancellationRequested && generation == _deviceGeneration)
+            if (!token.IsCancellationRequested && generation == __DeviceGeneration)
                 ApplyLiveDetails(details);
         }
         catch (OperationCanceledException)
@@ -265,7 +219,7 @@ public partial class DrivePageViewModel : NavigationBase
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read drive details. Error => {e}");
+            __Logger.LogWarning($"Can't read drive details. Error => {e}");
         }
     }
 
@@ -276,12 +230,12 @@ public partial class DrivePageViewModel : NavigationBase
 
         // A busy answer does not replace a previewed snapshot, because the snapshot holds more
         // than the busy drive can report now.
-        var rememberPastMoment = IsPreviewingLastSnapshot && details.LimitationReason == LimitationReason.Busy;
+        var rememberPastMoment = IsPreviewingLastSnapshot && details.LimitationReason == LimitationReason.DriveBusy;
         // && binds tighter than ||, so this means "a snapshot picked by the user" or "a preview to
         // keep". In both cases the live details are held aside and the page is left alone.
         if (ViewedSnapshot != null && !IsPreviewingLastSnapshot || rememberPastMoment)
         {
-            _currentDetails = details;
+            __CurrentDetails = details;
             CountChangedSince();
         }
         else
@@ -311,7 +265,7 @@ public partial class DrivePageViewModel : NavigationBase
 
         // Each condition means the preview is not wanted: there is no history, live details
         // already came, a snapshot is already shown, or the drive changed.
-        if (!ShowsHistory || Details != null || ViewedSnapshot != null || generation != _deviceGeneration)
+        if (!ShowsHistory || Details != null || ViewedSnapshot != null || generation != __DeviceGeneration)
             return;
 
         // Failed reads are skipped so the preview always shows a complete reading; MaxBy returns
@@ -324,10 +278,10 @@ public partial class DrivePageViewModel : NavigationBase
 
         // Clearing this makes GetLiveDetails read the drive again instead of using details from
         // before the preview.
-        _currentDetails = null;
+        __CurrentDetails = null;
         IsPreviewingLastSnapshot = true;
         ViewedSnapshot = latest;
-        Details = SnapshotDetails.Apply(latest);
+        Details = SnapshotDetails.Apply(latest, __CurrentDetails);
     }
 
     /// <summary>Shows the details a drive already has, without switching anything on it.</summary>
@@ -336,7 +290,7 @@ public partial class DrivePageViewModel : NavigationBase
         DeviceDetails details;
         try
         {
-            details = await _deviceDetailsService.GetKnownDetails(DeviceInfo, token);
+            details = await __DeviceDetailsService.GetKnownDetails(DeviceInfo, token);
         }
         catch (OperationCanceledException)
         {
@@ -344,10 +298,10 @@ public partial class DrivePageViewModel : NavigationBase
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't show the known details of a busy drive. Error => {e}");
+            __Logger.LogWarning($"Can't show the known details of a busy drive. Error => {e}");
             // A failed lookup still gives the page a value, so it does not stay blank while the
             // erase runs.
-            details = DeviceDetails.Unavailable(LimitationReason.Unsupported);
+            details = DeviceDetails.Unavailable(LimitationReason.FetchFailed);
         }
 
         if (token.IsCancellationRequested)
@@ -356,7 +310,7 @@ public partial class DrivePageViewModel : NavigationBase
         // A snapshot the user picked stays on screen; only a preview gives way to the known
         // details.
         if (IsViewingSnapshot && !IsPreviewingLastSnapshot)
-            _currentDetails = details;
+            __CurrentDetails = details;
         else
         {
             IsPreviewingLastSnapshot = false;
@@ -370,12 +324,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         var device = DeviceInfo;
         // While a snapshot is shown, Details holds the snapshot, so the live copy is taken from
-        // _currentDetails.
-        var live = ViewedSnapshot != null ? _currentDetails : Details;
-        live ??= await _deviceDetailsService.GetDetails(device);
+        // __CurrentDetails.
+        var live = ViewedSnapshot != null ? __CurrentDetails : Details;
+        live ??= await __DeviceDetailsService.GetDetails(device);
         // A partial answer is never returned; the caller waits for the full read.
         return live.IsReadingMore
-            ? await _deviceDetailsService.WaitForDetails(device)
+            ? await __DeviceDetailsService.WaitForDetails(device)
             : live;
     }
 
@@ -383,12 +337,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveEraseCapabilitiesExpanded;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the erase section state. Error => {e}");
+            __Logger.LogWarning($"Can't read the erase section state. Error => {e}");
             return false;
         }
     }
@@ -397,12 +351,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveSelfTestsExpanded;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the self-tests section state. Error => {e}");
+            __Logger.LogWarning($"Can't read the self-tests section state. Error => {e}");
             return false;
         }
     }
@@ -412,12 +366,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveSeagateFarmExpanded;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the Seagate FARM section state. Error => {e}");
+            __Logger.LogWarning($"Can't read the Seagate FARM section state. Error => {e}");
             // FARM and USB fall back to expanded when settings can't be read; the other sections
             // fall back to collapsed.
             return true;
@@ -428,12 +382,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveUsbDetailsExpanded;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the USB details section state. Error => {e}");
+            __Logger.LogWarning($"Can't read the USB details section state. Error => {e}");
             return true;
         }
     }
@@ -443,12 +397,12 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveSmartExpanded;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the SMART section state. Error => {e}");
+            __Logger.LogWarning($"Can't read the SMART section state. Error => {e}");
             return false;
         }
     }
@@ -457,26 +411,26 @@ public partial class DrivePageViewModel : NavigationBase
     {
         try
         {
-            var settings = _applicationSettingsRepository.FindLastOrCreate();
+            var settings = __ApplicationSettingsRepository.FindLastOrCreate();
             return settings.IsDriveSerialVisible;
         }
         catch (Exception e)
         {
-            _logger.LogWarning($"Can't read the serial visibility. Error => {e}");
+            __Logger.LogWarning($"Can't read the serial visibility. Error => {e}");
             return false;
         }
     }
 
     void CancelDetailsLoading()
     {
-        if (_detailsCancellation == null)
+        if (__DetailsCancellation == null)
             return;
 
         // The source is cancelled before it is disposed, so pending awaits on its token stop and
         // cannot run later.
-        _detailsCancellation.Cancel();
-        _detailsCancellation.Dispose();
-        _detailsCancellation = null;
+        __DetailsCancellation.Cancel();
+        __DetailsCancellation.Dispose();
+        __DetailsCancellation = null;
     }
 
     protected override void Dispose(bool disposing)
@@ -485,7 +439,7 @@ public partial class DrivePageViewModel : NavigationBase
         {
             // The handler is unsubscribed first so a process update cannot post work to a page
             // that is being disposed.
-            _runningProcessesService.ProcessesUpdated -= OnRunningProcessesUpdated;
+            __RunningProcessesService.ProcessesUpdated -= OnRunningProcessesUpdated;
             CancelDetailsLoading();
         }
 
@@ -496,7 +450,7 @@ public partial class DrivePageViewModel : NavigationBase
     public int NoteMaxLength => 2000;
 
     /// <summary>True when this drive can have a note.</summary>
-    public bool CanHaveNote => _noteService.CanHaveNote(DeviceInfo);
+    public bool CanHaveNote => __NoteService.CanHaveNote(DeviceInfo);
 
     /// <summary>True while the note section shows on this drive - not on an empty adapter.</summary>
     public bool ShowsNoteSection => !IsEmptyAdapter;
@@ -522,34 +476,34 @@ public partial class DrivePageViewModel : NavigationBase
     {
         // A delayed save that is still waiting is cancelled, so the same text is not written a
         // second time.
-        _noteSaveDelay?.Cancel();
-        _noteSaveDelay = null;
+        __NoteSaveDelay?.Cancel();
+        __NoteSaveDelay = null;
 
         // The note is saved to the drive it was loaded for, not to DeviceInfo, which may already
         // point at another drive.
-        if (_noteDevice != null)
-            _noteService.SetNote(_noteDevice, NoteText);
+        if (__NoteDevice != null)
+            __NoteService.SetNote(__NoteDevice, NoteText);
     }
 
     /// <summary>Shows this drive's saved note, saving the one being edited first, on its own drive.</summary>
     void LoadNote()
     {
-        // A pending edit is flushed before _noteDevice changes, or the text would be saved on the
+        // A pending edit is flushed before __NoteDevice changes, or the text would be saved on the
         // new drive.
-        if (_noteSaveDelay != null)
+        if (__NoteSaveDelay != null)
             SaveNote();
 
-        _noteDevice = CanHaveNote ? DeviceInfo : null;
+        __NoteDevice = CanHaveNote ? DeviceInfo : null;
         // The flag marks this text change as a load, not a user edit.
-        _isLoadingNote = true;
+        __IsLoadingNote = true;
         try
         {
             // A drive with no saved note shows an empty box, not null.
-            NoteText = _noteService.GetNote(_noteDevice) ?? string.Empty;
+            NoteText = __NoteService.GetNote(__NoteDevice) ?? string.Empty;
         }
         finally
         {
-            _isLoadingNote = false;
+            __IsLoadingNote = false;
         }
 
         OnPropertyChanged(nameof(CanHaveNote));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Input.Platform;
+using Avalonia.Controls;
 using Avalonia.Media.Imaging;
 using Microsoft.Extensions.Logging;
 using SelmeZa.BL.DriveReports;
@@ -26,7 +27,7 @@ public partial class DrivePageViewModel : NavigationBase
     /// Asks the user for a target path, then writes the bitmap as a PNG. An empty path means the
     /// dialog was cancelled, and nothing is saved or recorded.
     /// </summary>
-    private async Task SaveScreenshotAsPngAsync(Bitmap bitmap)
+    private async Task SaveScreenshotAsPngAsync(Bitmap bitmap, TopLevel topLevel)
     {
         var path = await SaveFileDialogHelper.PickAsync(topLevel,
             __WinPEService,
@@ -50,11 +51,11 @@ public partial class DrivePageViewModel : NavigationBase
         catch (Exception e)
         {
             __Logger.LogWarning(e, "Can't save the screenshot to {Path}", path);
-            await ata.ShowError(string.Format(StringConstants.DriveScreenshot_SaveFailed, e.Message));
+            await __DialogService.ShowError(string.Format(StringConstants.DriveScreenshot_SaveFailed, e.Message));
         }
     }
 
-    private async Task<bool> CopyScreenshotToClipboardAsync(Bitmap bitmap)
+    private async Task<bool> CopyScreenshotToClipboardAsync(Bitmap bitmap, TopLevel topLevel)
     {
         // There is no clipboard without a top-level window; returning false lets the caller react
         // without an exception.
@@ -77,7 +78,7 @@ public partial class DrivePageViewModel : NavigationBase
         }
     }
 
-    private async Task SaveReportAsync(DriveReportFormat format)
+    private async Task SaveReportAsync(DriveReportFormat format, TopLevel topLevel)
     {
         // With no device selected there is nothing to describe, so no dialog is shown.
         if (DeviceInfo is null)
@@ -108,8 +109,8 @@ public partial class DrivePageViewModel : NavigationBase
             PartitionsState = ArePartitionsLocked
                 ? DrivePartitionsState.Locked
                 : !IsDeviceBeingWritten
-                    ? IsSanitizeReported ? DrivePartitionsState.Sanitized : DrivePartitionsState.Normal
-                    : IsEraseRunning ? DrivePartitionsState.Erasing : DrivePartitionsState.BeingWritten,
+                    ? IsSanitizeReported ? DrivePartitionsState.Sanitizing : DrivePartitionsState.Readable
+                    : IsEraseRunning ? DrivePartitionsState.Erasing : DrivePartitionsState.Overwritten,
             IsDriveBeingErased = IsFirmwareEraseRunning
         };
         // Sections follow what is expanded on the page; history counts only when it is both shown
@@ -131,7 +132,7 @@ public partial class DrivePageViewModel : NavigationBase
         catch (Exception e)
         {
             __Logger.LogWarning(e, "Can't save the drive report to {Path}", path);
-            await ata.ShowError(string.Format(StringConstants.Report_SaveFailed, e.Message));
+            await __DialogService.ShowError(string.Format(StringConstants.Report_SaveFailed, e.Message));
         }
     }
 }

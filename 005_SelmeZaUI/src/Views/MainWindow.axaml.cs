@@ -234,7 +234,7 @@ public partial class MainWindow : Window
         }
         else
         {
-            WindowDecorations = WindowDecorations.BorderOnly;
+            SystemDecorations = SystemDecorations.BorderOnly;
             // -1 keeps the platform's default title bar height while content extends under the
             // decorations for the custom title bar.
             ExtendClientAreaTitleBarHeightHint = -1;

@@ -308,9 +308,9 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
                 return (UserAnswer.Cancel);
                 
             if (dialogResult == DialogResult.Ok || dialogResult == DialogResult.Yes)
-                return (UserAnswer.Ok);
+                return (UserAnswer.Yes);
 
-            return UserAnswer.Deny;
+            return UserAnswer.No;
         }
         
         catch (Exception e)
@@ -349,6 +349,29 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
                 dialogResult = await App.ShowError(message);
             }).GetAwaiter().GetResult();
         }
+    }
+
+    /// <summary>
+    /// [Client] Asks the user for a line of text, e.g. a network share's user name or password;
+    /// a cancelled prompt gives empty text.
+    /// </summary>
+    public string RequestInput(string prompt, bool secure)
+    {
+        string? input = null;
+
+        if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
+        {
+            input = __DialogService.ShowInput(prompt, secure).GetAwaiter().GetResult();
+        }
+        else
+        {
+            global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () =>
+            {
+                input = await __DialogService.ShowInput(prompt, secure);
+            }).GetAwaiter().GetResult();
+        }
+
+        return input ?? string.Empty;
     }
     #endregion
     

@@ -155,6 +155,7 @@ public class SpectreConsoleClient : ICLIClient, IForceSettingsClient
         {
             e.Cancel = true;
             process.Pause();
+            process.Stop();
         };
         Console.CancelKeyPress += onCancel;
 

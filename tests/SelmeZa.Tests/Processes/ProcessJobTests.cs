@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using SelmeZa.BL;
 using SelmeZa.BL.Backup;
 using SelmeZa.BL.Clone;
@@ -12,6 +13,7 @@ using SelmeZa.Common.Interfaces.Devices;
 using SelmeZa.Common.Interfaces.Process;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Erase;
+using SelmeZa.Domain.Entities.Imaging;
 using SelmeZa.Domain.Entities.UserInteraction;
 using SelmeZa.Domain.Enums;
 using SelmeZa.Tests.Infrastructure;
@@ -91,6 +93,34 @@ public class ProcessJobTests : IDisposable
         Assert.Equal(Content(Drive("e1")), Content(Drive("e8")));
     }
 
+    [Theory]
+    [InlineData(0, "disk.zip")]
+    [InlineData(1_000_000, "disk.zip.001")]
+    public async Task ZipBackup_RestoredOntoAnotherDrive_GivesTheSameBytes(long splitSize, string restoreFrom)
+    {
+        var backup = Builder().WithSourceTarget(Drive("e1"), new FileId(__Host.PathOf("disk.zip"))).WithHashSettings(DigestType.None)
+                              .WithBackupTargetFilesSettings(CompressionMethod.ZLIB, splitSize).WithFileInfoService(__Host.Get<IFileInfoService>())
+                              .BuildBackupSettings();
+        Assert.Equal(ProcessStatus.Success, (await Run(ProcessType.Backup, backup)).Status);
+        var parts = Directory.GetFiles(__Host.Folder, "disk.zip*");
+        Assert.Equal(splitSize > 0, parts.Length > 1);
+        Assert.All(parts, it => Assert.InRange(new FileInfo(it).Length, 1, splitSize > 0 ? splitSize : long.MaxValue));
+
+        var restore = Builder().WithSourceTarget(new FileId(__Host.PathOf(restoreFrom)), Drive("e8")).WithHashSettings(DigestType.None)
+                               .WithMountTargetSettings(false).BuildRestoreSettings();
+        Assert.Equal(ProcessStatus.Success, (await Run(ProcessType.Restore, restore)).Status);
+        Assert.Equal(Content(Drive("e1")), Content(Drive("e8")));
+    }
+
+    [Fact]
+    public async Task HashedClone_ReportsTheHashOfTheSourceBytes()
+    {
+        var settings = Builder().WithSourceTarget(Drive("e1"), Drive("e8")).WithHashSettings(DigestType.SHA256)
+                                .WithMountTargetSettings(false).BuildCloneSettings();
+        var result = Assert.IsType<ImagingResult>(await Run(ProcessType.Clone, settings));
+        Assert.Equal(Convert.ToHexString(SHA256.HashData(Content(Drive("e1")))), result.HashResult.Hash, ignoreCase: true);
+    }
+
     private EraseSettings Erase(string target, params ErasePass[] passes) =>
         Builder().WithTarget(Drive(target)).WithMountTargetSettings(false).WithEraseMode(EraseMode.Overwrite)
                  .WithErasePlanMode(ErasePlanMode.MultiPass).BuildEraseSettings(passes, FileSystemType.None);
@@ -109,9 +139,50 @@ public class ProcessJobTests : IDisposable
         Assert.Equal(Str.Get("Erase_VerificationFailed", 0L, "AA", "00"), failed.ErrorMessage);
     }
 
+    [Theory]
+    [InlineData(true, ProcessStatus.Paused)]
+    [InlineData(false, ProcessStatus.Stopped)]
+    public async Task PausedOrStoppedClone_ResumesWhereItStopped(bool pause, ProcessStatus ended)
+    {
+        var slow = __Host.Get<IEmulatorService>().AddEmulator("Slow Source", 512, 16L << 20, EmulatorType.RepeatableRandom, readTimeMs: 200);
+        CloneSettings Settings() => Builder().WithSourceTarget(slow.NameId, Drive("e8")).WithHashSettings(DigestType.MD5)
+                                             .WithMountTargetSettings(false).BuildCloneSettings();
+
+        var first = Process(ProcessType.Clone, Settings());
+        var run = first.Run();
+        while (first.Statistics.ProcessedBytes == 0 && !run.IsCompleted)
+            await Task.Delay(10);
+        // The app pauses by marking the pause, then stopping the run.
+        if (pause)
+            first.Pause();
+        first.Stop();
+        Assert.Equal(ended, (await run).Status);
+        var stoppedAt = first.Statistics.ProcessedBytes;
+
+        var client = new YesClient();
+        var second = __Host.Get<ProcessFactory>().GetProcess(new ProcessFactoryParams<CloneSettings> { Client = client, ProcessType = ProcessType.Clone, ProcessSettings = Settings() });
+        Assert.Equal([UserRequest.ContinueLastSession], client.Requests);
+        Assert.Equal(first.Id, second.Id);
+        var resumed = second.Run();
+        while (second.Statistics.ProcessedBytes == 0 && !resumed.IsCompleted)
+            await Task.Delay(10);
+        Assert.InRange(second.Statistics.ProcessedBytes, stoppedAt, slow.SizeInBytes);
+        // The hash goes on from the state the first run stored.
+        var result = Assert.IsType<ImagingResult>(await resumed);
+        Assert.Equal(ProcessStatus.Success, result.Status);
+        Assert.Equal(Content(slow.NameId), Content(Drive("e8")));
+        Assert.Equal(Convert.ToHexString(MD5.HashData(Content(slow.NameId))), result.HashResult.Hash, ignoreCase: true);
+    }
+
     private sealed class YesClient : IClient
     {
-        public UserAnswer Request(UserRequestModel request) => UserAnswer.Yes;
+        public List<UserRequest> Requests { get; } = [];
+
+        public UserAnswer Request(UserRequestModel request)
+        {
+            Requests.Add(request.UserRequest);
+            return UserAnswer.Yes;
+        }
 
         public void Notify(NotifyRequest request) { }
         public void Message(MessageType type, string message) { }

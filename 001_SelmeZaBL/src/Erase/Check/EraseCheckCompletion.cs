@@ -7,12 +7,12 @@ namespace SelmeZa.BL.Erase.Check;
 internal static class EraseCheckCompletion
 {
     /// <summary>
-    /// A run that did not stop and has no check result counts as a skipped check.
+    /// A run that did not stop or pause and has no check result counts as a skipped check.
     /// </summary>
     public static EraseCheckState Complete(EraseCheckState state, ProcessStatus status)
     {
         // A terminated run keeps a null status; a null state is passed back unchanged.
-        if (state != null && status != ProcessStatus.Stopped)
+        if (state != null && status is not (ProcessStatus.Stopped or ProcessStatus.Paused))
         {
             // An existing status is kept; only a missing one becomes NotChecked.
             state.Status ??= EraseCheckStatus.NotChecked;

@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Input;
 using SelmeZa.UI.Utils;
 
 namespace SelmeZa.UI.Controls.Buttons;

@@ -76,9 +76,9 @@ public static class EraseVerifyTimeline
                 ? 0
                 : Math.Min(MARKER_COUNT, (int)((t - SIGN_START) / MARKER_STEP) + 1);
             return new EraseVerifyFrame(
-                EraseVerifyStage.Sign,
+                EraseVerifyStage.Before,
                 eraseCells,
-                signingMarker < 0 ? EraseVerifyTagKind.Signed : EraseVerifyTagKind.Signing,
+                signingMarker < 0 ? EraseVerifyTagKind.Signature : EraseVerifyTagKind.Signature,
                 signingMarker < 0 ? MARKER_COUNT - 1 : signingMarker,
                 signed,
                 0.0);

@@ -6,7 +6,6 @@ using SelmeZa.Common;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Properties;
-using SelmeZa.UI.Controls.Modal.BasePopups;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +13,6 @@ using System.Threading.Tasks;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB.ProcessSettings;
 using SelmeZa.Infrastructure.Services.LiteDB;
-using SelmeZa.UI.Utilities;
 
 namespace SelmeZa.UI.Controls.FilePicker;
 
@@ -32,24 +30,24 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
 
     public bool IsZip
     {
-        get { return __SelectedFormat == CompressionMethod.zip; }
-        set { if (value) SelectedFormat = CompressionMethod.zip; }
+        get { return __SelectedFormat == CompressionMethod.ZLIB; }
+        set { if (value) SelectedFormat = CompressionMethod.ZLIB; }
     }
 
     public bool IsZstd
     {
-        get { return __SelectedFormat == CompressionMethod.zstd; }
-        set { if (value) SelectedFormat = CompressionMethod.zstd; }
+        get { return __SelectedFormat == CompressionMethod.ZSTD; }
+        set { if (value) SelectedFormat = CompressionMethod.ZSTD; }
     }
     public string SplitTooltip => IsZstd ? StringConstants.Backup_Split_Zstd_Tooltip : StringConstants.Backup_Split_Tooltip;
 
     public bool IsRaw
     {
-        get { return __SelectedFormat == CompressionMethod.none; }
-        set { if (value) SelectedFormat = CompressionMethod.none; }
+        get { return __SelectedFormat == CompressionMethod.NO_COMPRESSION; }
+        set { if (value) SelectedFormat = CompressionMethod.NO_COMPRESSION; }
     }
 
-    private CompressionMethod __SelectedFormat = CompressionMethod.zip;
+    private CompressionMethod __SelectedFormat = CompressionMethod.ZLIB;
     private CompressionMethod SelectedFormat
     {
         get => __SelectedFormat;
@@ -60,7 +58,7 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
             if (__SelectedFormat == value) return;
 
             __SelectedFormat = value;
-            if (__SelectedFormat == CompressionMethod.zstd && IsSplit)
+            if (__SelectedFormat == CompressionMethod.ZSTD && IsSplit)
                 IsSplit = false;
             OnPropertyChanged(nameof(IsZip));
             OnPropertyChanged(nameof(IsZstd));
@@ -82,7 +80,7 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
         __FileOperation = fileOperation;
         var settings = __RecentSettingsRepository.Get()!.BackupProcessSettings;
         // Zip is checked first, so it wins if both stored flags are set.
-        SelectedFormat = settings.IsZip ? CompressionMethod.zip : settings.IsZstd ? CompressionMethod.zstd : CompressionMethod.none;
+        SelectedFormat = settings.IsZip ? CompressionMethod.ZLIB : settings.IsZstd ? CompressionMethod.ZSTD : CompressionMethod.NO_COMPRESSION;
         IsSplit = settings.IsSplit;
         SplitSize = settings.SplitSize;
         SplitSizeSuffix = startupArguments.NumericMultiplier > 0 ? SizeHelper.GetByteSuffix(startupArguments.NumericMultiplier) : "GB";
@@ -109,8 +107,8 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
     {
         var newExConst = SelectedFormat switch
         {
-            CompressionMethod.zip => ".zip",
-            CompressionMethod.zstd => ".zst",
+            CompressionMethod.ZLIB => ".zip",
+            CompressionMethod.ZSTD => ".zst",
             _ => ".raw"
         };
 
@@ -200,7 +198,7 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
         catch (Exception e)
         {
             __Logger.LogWarning("Custom selector failed: {Message}", e.Message);
-            await __PopupService.ShowError("Failed to select a backup location.");
+            await __DialogService.ShowError("Failed to select a backup location.");
         }
     }
 
@@ -240,7 +238,7 @@ public partial class BackupTargetPickerViewModel : SourceTargetFilePickerBase
         }
         catch (Exception ex)
         {
-            await __PopupService.ShowError($"Error processing selected location: {ex.Message}");
+            await __DialogService.ShowError($"Error processing selected location: {ex.Message}");
         }
     }
 

@@ -14,10 +14,6 @@ using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB.ProcessSettings;
 using SelmeZa.Infrastructure.Services.LiteDB;
 using SelmeZa.UI.Controls.Modal.BasePopups;
-using SelmeZa.UI.Controls.Modal.DialogPopups;
-using SelmeZa.UI.Controls.Modal.OtherPopups;
-using SelmeZa.UI.Controls.Modal.OtherPopups.MountPopups;
-using SelmeZa.UI.Controls.Modal.PopupResult;
 using System.Linq;
 
 namespace SelmeZa.UI.Controls.FilePicker;
@@ -227,7 +223,7 @@ public partial class RestoreSourcePickerViewModel : SourceTargetFilePickerBase
                     return GetZstdSizes(chosenFile).ImageFileSize;
                 else
                 {
-                    using var baseStream = __FilesService.OpenFile(chosenFile, OpenMode.Read);
+                    using var baseStream = __FilesService.OpenFile(chosenFile, OpenMode.ReadOnly);
                     return baseStream.SizeInBytes;
                 }
             }
@@ -240,14 +236,14 @@ public partial class RestoreSourcePickerViewModel : SourceTargetFilePickerBase
 
     public (long ImageFileSize, long CompressedSize) GetZipSizes(FileId source)
     {
-        using (var archive = __ZipService.OpenArchive(source, OpenMode.Read))
+        using (var archive = __ZipService.OpenArchive(source, OpenMode.ReadOnly))
         using (var uncompressedBlockDeviceFile = archive.OpenEntryForRead())
             return (uncompressedBlockDeviceFile.SizeInBytes, uncompressedBlockDeviceFile.CompressedSize);
     }
 
     public (long ImageFileSize, long CompressedSize) GetZstdSizes(FileId source)
     {
-        using (var baseStream = __FilesService.OpenRawFile(source, OpenMode.Read))
+        using (var baseStream = __FilesService.OpenRawFile(source, OpenMode.ReadOnly))
         {
             // For zstd the compressed size is the length of the whole file on disk, read before
             // the decoder wraps the stream.

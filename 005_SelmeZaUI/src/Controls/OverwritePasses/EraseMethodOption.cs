@@ -24,10 +24,10 @@ public sealed record EraseMethodOption(
         new(ErasePlanMode.SinglePass, null,
             Str.Get("ErasePassMode_Single"),
             Str.Get("ErasePassMode_Single_Subtitle")),
-        new(ErasePlanMode.PassProfile, ErasePlanPreset.Dod,
+        new(ErasePlanMode.MultiPass, ErasePlanPreset.Dod,
             Str.Get("ErasePreset_Dod"),
             Str.Get("ErasePreset_Dod_Subtitle")),
-        new(ErasePlanMode.PassProfile, ErasePlanPreset.Custom,
+        new(ErasePlanMode.MultiPass, ErasePlanPreset.Custom,
             Str.Get("ErasePreset_Custom"),
             Str.Get("ErasePreset_Custom_Subtitle")),
     ];

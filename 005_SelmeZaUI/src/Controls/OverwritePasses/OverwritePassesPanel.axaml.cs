@@ -335,6 +335,17 @@ public partial class OverwritePassesPanel : UserControl
     /// The pass may be the single pass or one in the list. The reveal is posted so that it runs
     /// after layout has settled.
     /// </summary>
+    /// <summary>
+    /// After the command has added a row, the new row is brought into view and focused.
+    /// </summary>
+    private void OnAddPassClick(object? sender, RoutedEventArgs e)
+    {
+        if (DataContext is OverwritePassesViewModel { Passes.Count: > 0 } viewModel)
+        {
+            Dispatcher.UIThread.Post(() => Reveal(viewModel.Passes[^1]), DispatcherPriority.Background);
+        }
+    }
+
     private void OnErrorRevealRequested(object? sender, ErasePassViewModel pass)
     {
         // Background priority runs the reveal after pending layout, so a field that was just shown

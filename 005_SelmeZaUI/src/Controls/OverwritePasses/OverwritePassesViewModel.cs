@@ -181,7 +181,7 @@ public partial class OverwritePassesViewModel : ObservableObject
         }
 
         // New rows start as a zero pass; subscription and numbering happen in OnPassesChanged.
-        Passes.Add(ErasePassViewModel.Of(ErasePassKind.Zero));
+        Passes.Add(ErasePassViewModel.Of(ErasePassKind.Pattern));
     }
 
     /// Reorders the row at <paramref name="fromIndex"/> onto <paramref name="toIndex"/>.

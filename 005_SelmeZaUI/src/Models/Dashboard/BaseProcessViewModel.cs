@@ -31,19 +31,9 @@ public abstract class BaseProcessViewModel : ObservableObject
     public string TargetSerial => Target?.Serial ?? string.Empty;
 
     /// <summary>
-    /// The NVMe power-on-hours and sanitize jobs act on the source drive, so its serial is shown;
-    /// every other type shows the target's.
+    /// Every job type shows its target drive's serial.
     /// </summary>
-    public string DashboardSerial
-    {
-        get
-        {
-            return (Type == ProcessType.NvmePowerOnHours 
-                   || Type == ProcessType.NvmeSanitizeDisk 
-                   ? Source 
-                   : Target)?.Serial ?? string.Empty;
-        }
-    }
+    public string DashboardSerial => Target?.Serial ?? string.Empty;
 
     /// <summary>
     /// Hidden unless a subclass enables it and the chosen drive has a non-blank serial.

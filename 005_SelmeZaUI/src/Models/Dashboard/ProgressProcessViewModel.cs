@@ -214,14 +214,14 @@ public class ProgressProcessViewModel : BaseProcessViewModel, IDisposable
 		OnPropertyChanged(nameof(TimeSortValue));
 	}
 
-	public override T? GetSettings<T>()
+	public override T GetSettings<T>()
 	{
 		return __Model.GetSettings<T>();
 	}
 
 	private bool IsSpeedNotAvailable()
 	{
-		return __Model.AvailableMetrics.HasFlag(ProcessMetrics.ProcessSpeed) == false;
+		return __Model.AvailableMetrics.HasFlag(ProcessMetrics.Speed) == false;
 	}
 
 	private string GetNameForView()

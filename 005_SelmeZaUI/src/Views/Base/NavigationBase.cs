@@ -36,11 +36,11 @@ public class NavigationBase : ViewModelBase
             };
         }
 
-        // Clone, Image and SmartByte jobs reopen with both source and target. All other job types
+        // Clone, Backup and Restore jobs reopen with both source and target. All other job types
         // carry only a target.
         BaseNavigationModel navigationModel = process.Type switch
         {
-            ProcessType.Clone or ProcessType.Image or ProcessType.SmartByte => new SourceTargetNavigationModel
+            ProcessType.Clone or ProcessType.Backup or ProcessType.Restore => new SourceTargetNavigationModel
             {
                 Target   = process.Target,
                 Source = process.Source,

@@ -12,6 +12,7 @@ using SelmeZa.BL.Erase;
 using SelmeZa.BL.Process;
 using SelmeZa.BL.Settings;
 using SelmeZa.Common;
+using SelmeZa.Common.Properties;
 using SelmeZa.Common.Entities;
 using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Interfaces;
@@ -129,7 +130,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
         __WinPEService = ApplicationServiceLocator.GetService<IWinPEService>();
         __UnmountService = ApplicationServiceLocator.GetService<IUnmountService>();
 
-        ActionButtonContent = Str.Get(nameof(Translations.Pause));
+        ActionButtonContent = Str.Get(nameof(StringConstants.Pause));
     }
 
     protected abstract ProcessType ProcessType { get; }
@@ -256,9 +257,9 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                                      (!type.IsAfterMainTask() || IsMainTaskCompletionShown);
                 ProcessStatisticsViewModel.IsPreprocessingPending = hasSignatureTitle && !phaseCompleted;
 
-                if (preprocessing.PreprocessingType == PreprocessingType.Input)
+                if (preprocessing.PreprocessingType == PreprocessingType.ReadingArchive)
                 {
-                    ProcessStatisticsViewModel.PreProcessingLabel = Str.Get(nameof(Translations.ReadingArchiveFile));
+                    ProcessStatisticsViewModel.PreProcessingLabel = Str.Get(nameof(StringConstants.ReadingArchiveFile));
                     ProcessStatisticsViewModel.IsPreProcessingLoaderShown = false;
                     ProcessStatisticsViewModel.PreProcessingValue = preprocessing.ProgressText;
                 }
@@ -308,7 +309,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
             }
 
             ProcessStatisticsViewModel.IsIndeterminate = CurrentProcess.IsMainTaskIndeterminate();
-            ProcessStatisticsViewModel.IsPreparing = (lastStatus is ProcessStatus.New || lastStatus is ProcessStatus.Start) && !CurrentProcess.IsMainTaskRunning;
+            ProcessStatisticsViewModel.IsPreparing = (lastStatus is ProcessStatus.Starting) && !CurrentProcess.IsMainTaskRunning;
 
             // This is a throttle. The text fields, progress and status are refreshed only when
             // more than 500 ms have passed since the last timestamp. A value of 0 always counts as
@@ -340,7 +341,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                 ProcessStatisticsViewModel.TimeLeft =
                     !lastStatistics.IsProgressKnown ? "" + -1 : "" + lastStatistics.TimeLeft;
                 ProcessStatisticsViewModel.OverEstimateText = (RequiresTimeLeftEstimate && lastStatistics.IsOverEstimate)
-                    ? Str.Get(nameof(Translations.Stats_Time_Left_Over), __TimeConverter.Convert(lastStatistics.EstimatedTime, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture))
+                    ? Str.Get(nameof(StringConstants.Stats_Time_Left_Over), __TimeConverter.Convert(lastStatistics.EstimatedTime, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture))
                     : null;
 
                 // Snapping is turned on only for the first progress value, so the bar jumps
@@ -438,7 +439,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                            // the posted action.
                            FillProcessStats(processResult!);
                            CurrentProcess = null;
-                           IsReadWriteErrorHelpVisible = processResult?.Status is ProcessStatus.ReadWriteErrors;
+                           IsReadWriteErrorHelpVisible = processResult?.Status is ProcessStatus.Failed;
                            TryShowCompletedBanner(processResult!);
                        });
 
@@ -539,7 +540,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                         SetResume(false);
                     }
 
-                    IsReadWriteErrorHelpVisible = processResult?.Status is ProcessStatus.ReadWriteErrors;
+                    IsReadWriteErrorHelpVisible = processResult?.Status is ProcessStatus.Failed;
 
                     // Resetting these fields makes the next statistics update rebuild the graph
                     // from scratch, for example after a later resume.
@@ -595,7 +596,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
             // If the unmount step reports Unmounted or FailSilently, the process is not set up and
             // the button goes back to Resume.
             var unmountResult = __UnmountService.UnmountResumedTarget(CurrentProcess!.Target?.NameId, this, ProcessType);
-            if (unmountResult is UnmountResult.Unmounted or UnmountResult.FailSilently)
+            if (unmountResult is UnmountResult.Cancelled or UnmountResult.Failed)
             {
                 PostInUIThread(() => SetResume(false));
                 return;
@@ -631,7 +632,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
 
                     // Waits on the UI thread until the new process reaches Start before forcing
                     // the first statistics refresh.
-                    while (CurrentProcess.Status != ProcessStatus.Start)
+                    while (CurrentProcess.Status != ProcessStatus.Starting)
                     {
                         await Task.Delay(50);
                     }
@@ -682,7 +683,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
 
             while (!__StopPolling)
             {
-                if (CurrentProcess?.Status == ProcessStatus.Start)
+                if (CurrentProcess?.Status == ProcessStatus.Starting)
                 {
                     DoUpdateStatistics(false);
                 }
@@ -693,7 +694,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                     {
                         SetResume(true);
                         IsFormatting = true;
-                        ActionButtonToolTip = Str.Get(nameof(Translations.EraseProgress_FormattingPauseHint));
+                        ActionButtonToolTip = Str.Get(nameof(StringConstants.EraseProgress_FormattingPauseHint));
                     }
 
                     await Task.Delay(500);
@@ -720,7 +721,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
 
         // A resume is offered only after read/write errors or a user stop, and only if the
         // subclass allows resuming that status. Every other result disables the button.
-        if (processResult is {Status: ProcessStatus.ReadWriteErrors or ProcessStatus.StoppedByUser} && CanResumeFinished(processResult.Status))
+        if (processResult is {Status: ProcessStatus.Failed or ProcessStatus.Stopped} && CanResumeFinished(processResult.Status))
         {
             PostInUIThread(() => SetResume(false));
         }
@@ -755,7 +756,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
         }
         else
         {
-            ActionButtonContent = Str.Get(nameof(Translations.Resume));
+            ActionButtonContent = Str.Get(nameof(StringConstants.Resume));
             ActionButtonToolTip = null;
         }
     }
@@ -764,7 +765,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
     {
     }
 
-    protected virtual string PauseButtonText => Str.Get(nameof(Translations.Pause));
+    protected virtual string PauseButtonText => Str.Get(nameof(StringConstants.Pause));
 
     protected virtual string? PauseButtonToolTip => null;
 
@@ -871,13 +872,9 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
     {
         if (__WinPEService.IsRunningInWinPE())
         {
-            await ShowQrCode(new QrCodePopupContent
-                             {
-                                 Caption = Str.Get(nameof(Translations.ProcessInProgress_ReadWriteErrorHelp)),
-                                 Description = Str.Get(nameof(Translations.WinPE_ReadWriteErrorHelp)),
-                                 Address = "support.example/errors",
-                                 QrCodeGeometryKey = "ReadWriteErrorsQrCodeGeometry"
-                             });
+            await __DialogService.ShowInformation(Str.Get(nameof(StringConstants.ProcessInProgress_ReadWriteErrorHelp)),
+                Str.Get(nameof(StringConstants.WinPE_ReadWriteErrorHelp)) + Environment.NewLine + "support.example/errors",
+                Avalonia.Media.TextAlignment.Center);
             return;
         }
 
@@ -913,6 +910,8 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
     public void Notify(NotifyRequest request) => __Client.Notify(request);
 
     public void Message(MessageType type, string message) => __Client.Message(type, message);
+
+    public string RequestInput(string prompt, bool secure) => __Client.RequestInput(prompt, secure);
 
     public void Loading(LoadingParameter<T> parameter) => __Client.Loading<T>(parameter);
 
@@ -957,9 +956,9 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
         // The success banner is shown only if this job's in-progress view is still the current one
         // and the status is Completed.
         if (__NavigationService.CurrentView == ProcessType.GetViewInProgressFromProcessType() && 
-            processResult.Status == ProcessStatus.Completed)
+            processResult.Status == ProcessStatus.Success)
         {
-            ProcessCompletedBanner.Text = Str.Get(nameof(Translations.ProcessInProgress_CompletedSuccessfully),  Str.Get(ProcessType.ToString()));
+            ProcessCompletedBanner.Text = Str.Get(nameof(StringConstants.ProcessInProgress_CompletedSuccessfully),  Str.Get(ProcessType.ToString()));
         }    
     }
 }

@@ -11,7 +11,6 @@ using SelmeZa.Common.Interfaces.Process;
 using SelmeZa.Domain.Entities;
 using SelmeZa.UI.Controls.Charts.SpeedChart;
 using SelmeZa.UI.Controls.Widgets;
-using SelmeZa.UI.Legacy;
 using SelmeZa.UI.Models;
 using SelmeZa.UI.Services;
 using SelmeZa.UI.Views.BaseViewModels;

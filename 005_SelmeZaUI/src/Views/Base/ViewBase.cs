@@ -1,5 +1,6 @@
 #region
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using SelmeZa.UI.Helpers;

@@ -141,7 +141,7 @@ public partial class ProcessStatisticsViewModel : ObservableObject
     /// reason. With no EraseCheck the condition is true, so a failed run still shows its reason.
     /// </summary>
     public bool ShowFailureReason
-        => IsFailed && EraseCheck?.Status != EraseCheckStatus.WithErrors;
+        => IsFailed && EraseCheck?.Status != EraseCheckStatus.Failed;
 
     public bool IsRunning
         => ProcessStatus.IsRunning();
@@ -150,7 +150,7 @@ public partial class ProcessStatisticsViewModel : ObservableObject
         => IsRunning && !IsProgressKnown;
 
     public bool HasStarted
-        => ProcessStatus != ProcessStatus.NotStarted;
+        => ProcessStatus != ProcessStatus.Starting;
 
     public bool ShowHash
         => !StringExtensions.IsEmpty(HashType) && HashType != DigestType.None.ToString() && !IsFailed;

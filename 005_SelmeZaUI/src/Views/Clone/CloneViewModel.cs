@@ -216,9 +216,9 @@ public partial class CloneViewModel : ViewModelBase, IViewModelWithSaveRange
         // before the target is unmounted.
         if (sourceDevice.DeviceInfo.IsBoot)
         {
-            var shouldContinue = await ata.ShowDialog(new UserRequestModel
+            var shouldContinue = await App.ShowDialog(new UserRequestModel
             {
-                UserRequest   = UserRequest.CloneSourceIsBootDevice,
+                UserRequest   = UserRequest.UnplugBootDriveClone,
                 ProcessType = ProcessType.Clone
             });
             if (shouldContinue != DialogResult.Yes)
@@ -239,8 +239,8 @@ public partial class CloneViewModel : ViewModelBase, IViewModelWithSaveRange
 
                 __NavigationService.Navigate(ApplicationView.CloneInProgress, cloneSettingsModel);
                 break;
-            case UnmountResult.Fail:
-                await ata.ShowError(Str.Get("Unmount_Target_Device_Error"));
+            case UnmountResult.Failed:
+                await App.ShowError(Str.Get("Unmount_Target_Device_Error"));
                 break;
             default:
                 return;
@@ -262,7 +262,7 @@ public partial class CloneViewModel : ViewModelBase, IViewModelWithSaveRange
             var clonedOptions     = __ImageOptions.Clone();
             var actionRequestData = new UserRequestModel<BaseRequestData>
             {
-                UserActionRequest = UserActionRequest.CloneOptions,
+                UserActionRequest = UserActionRequest.ShowImageOptions,
                 RequestData       = CreateBaseRequestData(diskRange),
                 ViewModel         = clonedOptions,
                 ProcessType       = ProcessType.Clone

@@ -89,7 +89,7 @@ public partial class DriveComparisonViewModel : ObservableObject
             // is reported first.
             var problem = new[] { __Comparison.A, __Comparison.B }.FirstOrDefault(
                 it => it.Failure != DriveReadFailure.None && (!__Comparison.IsUsbStorage ||
-                    it.Failure is not (DriveReadFailure.InterfaceNotSupported or DriveReadFailure.BlockedByDevice)));
+                    it.Failure is not (DriveReadFailure.BridgeWithoutSmart or DriveReadFailure.SmartNotSupported)));
             return problem is null
                 ? string.Empty
                 : string.Format(StringConstants.DriveCompare_NoData, DriveHistoryFormatter.FormatFailure(problem));

@@ -21,7 +21,9 @@ using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Details;
 using SelmeZa.Domain.Entities.DB.Snapshots;
 
+using SelmeZa.UI.Controls.Modal;
 using SelmeZa.UI.Controls.Modal.BasePopups;
+using SelmeZa.Domain.Services;
 using SelmeZa.UI.Services;
 
 namespace SelmeZa.UI.Views.DriveHistory;
@@ -523,6 +525,33 @@ public partial class DriveHistoryViewModel : ObservableObject
         // The command runs only while both marks are set, so neither Snapshot access meets a null
         // row.
         return ShowComparison(MarkedA.Snapshot, MarkedB.Snapshot);
+    }
+
+    /// <summary>
+    /// Shows the comparison of two readings in a popup; a current reading that is not stored yet can
+    /// be saved from there.
+    /// </summary>
+    private async Task ShowComparison(DriveSnapshotEntity a, DriveSnapshotEntity b, DriveSnapshotEntity current = null)
+    {
+        var popup = new PopupBuilder()
+            .WithCaption(StringConstants.DriveCompare_Caption)
+            .WithSecondaryButtonName(StringConstants.DriveCompare_Close)
+            .WithInnerTemplateName("DriveComparisonPopupTemplate")
+            .WithViewModel(new DriveComparisonViewModel(DriveSnapshotComparer.Compare(a, b), current, it =>
+            {
+                __SnapshotService.Save(it);
+                Refresh();
+            }))
+            .BuildActionPopup<DriveComparisonViewModel>();
+
+        try
+        {
+            await App.ShowDialog(popup);
+        }
+        finally
+        {
+            App.CloseDialog();
+        }
     }
 
     // Reports a comparison, telling whether the snapshot was compared with another snapshot or the current state.

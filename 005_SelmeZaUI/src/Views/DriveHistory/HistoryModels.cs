@@ -7,6 +7,7 @@ using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.Details;
 using SelmeZa.Domain.Entities.DB.Snapshots;
 using SelmeZa.Infrastructure.Native.NVMe;
+using SelmeZa.Infrastructure.Services.Devices.Details;
 
 namespace SelmeZa.UI.Views.DriveHistory;
 
@@ -78,8 +79,8 @@ public partial class HistorySnapshotRowViewModel(DriveSnapshotEntity snapshot,
     public bool HasTask => DriveHistoryFormatter.HasTask(Snapshot);
 
     public ProcessStatus BadgeStatus => HasTask
-        ? ProcessStatus.Processing
-        : ProcessStatus.None;
+        ? ProcessStatus.Running
+        : ProcessStatus.Success;
 
     public string TimeText => DriveHistoryFormatter.FormatTime(Snapshot.CreatedAtUtc);
 

@@ -10,9 +10,9 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using SelmeZa.Domain.Entities.Details;
-using SelmeZa.UI.Abstractions;
 using SelmeZa.UI.Controls;
 using SelmeZa.UI.Converters;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace SelmeZa.UI.Views.DriveScreenshot;
 
@@ -40,6 +40,14 @@ public partial class DriveScreenshotView : UserControl
         if (DataContext is DriveScreenshotViewModel vm)
             using (var bitmap = RenderCard())
                 await vm.Page.SaveScreenshot(bitmap, TopLevel.GetTopLevel(this));
+    }
+
+    /// <summary>The card as it is drawn on screen, at its own size.</summary>
+    private RenderTargetBitmap RenderCard()
+    {
+        var bitmap = new RenderTargetBitmap(new PixelSize(Math.Max(1, (int)Bounds.Width), Math.Max(1, (int)Bounds.Height)));
+        bitmap.Render(this);
+        return bitmap;
     }
 
     private static void AddConverterResources(IResourceDictionary resources)
@@ -92,7 +100,7 @@ public partial class DriveScreenshotView : UserControl
             text.Classes.Add("smartCell");
             // The "warning" class is toggled by IsCritical for the Id cell, while the value cell
             // below uses HasWarning on the whole attribute.
-            StyledElementExtensions.BindClass(text, "warning", new Binding(nameof(SmartAttributeInfo.IsCritical)), null);
+            StyledElementExtensions.BindClass(text, "warning", new Binding(nameof(SmartAttributeInfo.IsWarning)), null);
             text.Bind(TextBlock.TextProperty, new Binding(nameof(SmartAttributeInfo.Id)));
             return text;
         });

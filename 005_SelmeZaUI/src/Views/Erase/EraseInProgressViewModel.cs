@@ -216,7 +216,7 @@ public partial class EraseInProgressViewModel : ProcessInProgressViewModel<Erase
         // Any mode that is not an overwrite counts as a firmware erase here, which drives the
         // map-following progress, the time-left estimate and the hidden throughput.
         IsFirmwareErase = !mode.IsOverwrite();
-        MapStyle = mode.IsCryptoErase() ? EraseMapStyle.Crypto : EraseMapStyle.General;
+        MapStyle = mode.IsCryptoErase() ? EraseMapStyle.Crypto : EraseMapStyle.Front;
         HasProgressData = hasProgressData;
         StatisticsCardViewModel.ShowsProgress = hasProgressData;
         // A firmware erase overwrites nothing, so there is no throughput to speak of.
@@ -231,9 +231,9 @@ public partial class EraseInProgressViewModel : ProcessInProgressViewModel<Erase
             : __ProcessesRepository.FindDataSource(id)?.DeviceType ?? DeviceType.Unknown;
     }
 
-    protected override bool IsPauseAllowed => Mode.GetInterruption() != EraseInterruption.UnInterruptible;
+    protected override bool IsPauseAllowed => Mode.GetInterruption() != EraseInterruption.None;
     protected override bool CanResumeFinished(ProcessStatus status) =>
-        status != ProcessStatus.Completed && (status != ProcessStatus.Error || GetSettings().CanResume());
+        status != ProcessStatus.Success && (status != ProcessStatus.Failed || GetSettings().CanResume());
 
     /// <summary>
     /// Only firmware erases ask for a time-left estimate.
@@ -327,7 +327,7 @@ public partial class EraseInProgressViewModel : ProcessInProgressViewModel<Erase
             // The null-forgiving operator assumes a target id here; a null id throws and lands in
             // the catch, like a device that is gone.
             return __DeviceService.GetDeviceInfo(NavigationModel.Target.Id!.FromNameId<DeviceId>(),
-                GetDevicesRequest.DataDevices)?.LogicalSectorSize ?? 0;
+                GetDevicesRequest.Cached)?.LogicalSectorSize ?? 0;
         }
         catch (Exception e)
         {

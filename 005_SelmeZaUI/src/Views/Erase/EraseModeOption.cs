@@ -91,7 +91,7 @@ public partial class EraseModeOption : ObservableObject
     /// <summary>
     /// True only for the Pattern mode.
     /// </summary>
-    public bool ShowsPattern => Mode == EraseMode.Pattern;
+    public bool ShowsPattern => Mode == EraseMode.SanitizeOverwrite;
 
     /// <summary>Inverse of IsEnabled, for data binding.</summary>
     public bool IsDisabled => !IsEnabled;

@@ -101,7 +101,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
 
         // Starts with no device: only the overwrite tab is shown and the options carry their
         // device-neutral titles, before anything is selected.
-        Apply(DeviceType.None, EraseAvailability.None);
+        Apply(DeviceType.Unknown, EraseAvailability.None);
         SelectDefault();
     }
 
@@ -135,7 +135,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// <summary>
     /// The mode of the selected option; overwrite when none is selected.
     /// </summary>
-    public EraseMode Mode => SelectedOption?.Mode ?? EraseMode.OverwriteZeros;
+    public EraseMode Mode => SelectedOption?.Mode ?? EraseMode.Overwrite;
 
     /// <summary>
     /// True when the overwrite tab is selected, or none is: only overwrite applies to a range.
@@ -161,7 +161,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     public bool IsModeReady =>
         SelectedOption is { } option
         && option.IsSelectable
-        && (option.Mode == EraseMode.OverwriteZeros || IsAvailabilityLoaded);
+        && (option.Mode == EraseMode.Overwrite || IsAvailabilityLoaded);
 
     /// <summary>
     /// True with a usable option: for overwrite, only with valid passes; for sanitize overwrite,
@@ -183,7 +183,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
             // and every other mode only needs the device to have answered.
             return option.Mode switch
             {
-                EraseMode.OverwriteZeros => Passes.IsValid,
+                EraseMode.Overwrite => Passes.IsValid,
                 EraseMode.SanitizeOverwrite => IsAvailabilityLoaded && IsSanitizePatternValid,
                 _ => IsAvailabilityLoaded
             };
@@ -203,7 +203,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
 
         // Only the error belonging to the selected mode is revealed; an invalid pattern stays
         // hidden while overwrite is selected.
-        if (Mode == EraseMode.OverwriteZeros && !Passes.IsValid)
+        if (Mode == EraseMode.Overwrite && !Passes.IsValid)
         {
             Passes.RevealFirstError();
         }
@@ -287,7 +287,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     public void ShowNeutral()
     {
         StopLineAnimation();
-        Apply(DeviceType.None, EraseAvailability.None);
+        Apply(DeviceType.Unknown, EraseAvailability.None);
         // Reset after Apply, so the window treats the neutral state as not yet known and keeps
         // modes other than overwrite invalid.
         IsAvailabilityLoaded = false;
@@ -310,7 +310,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// <summary>
     /// Remembers the mode to select once the device's availability is applied.
     /// </summary>
-    public void RestoreMode(EraseMode? mode) => __RememberedMode = mode ?? EraseMode.OverwriteZeros;
+    public void RestoreMode(EraseMode? mode) => __RememberedMode = mode ?? EraseMode.Overwrite;
 
     /// <summary>
     /// Draws the options with what is known about the device, enables each mode with its support
@@ -407,12 +407,12 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     {
         // Overwrite works on every device and is never gated by availability, so its state is left
         // unchanged.
-        if (option.Mode == EraseMode.OverwriteZeros)
+        if (option.Mode == EraseMode.Overwrite)
         {
             return;
         }
 
-        var unknown = support.Reason == EraseUnavailableReason.Unconfirmed;
+        var unknown = support.Reason == EraseUnavailableReason.PermissionRequired;
 
         option.DeviceType = deviceType;
         // An unconfirmed support stays enabled; the option is then flagged as requiring a direct
@@ -429,8 +429,8 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// <summary>What <see cref="EraseModeOption.DisabledReason"/> shows for each reason of not being there.</summary>
     private static string DisabledReasonOf(EraseUnavailableReason reason) => reason switch
     {
-        EraseUnavailableReason.Unknown => StringConstants.EraseMode_Unavailable_Unknown,
-        EraseUnavailableReason.BlockedByUsb => StringConstants.EraseMode_Unavailable_BlockedByUsb,
+        EraseUnavailableReason.Unreadable => StringConstants.EraseMode_Unavailable_Unknown,
+        EraseUnavailableReason.BlockedByBridge => StringConstants.EraseMode_Unavailable_BlockedByUsb,
         _ => StringConstants.EraseMode_Unavailable_NotSupported
     };
 
@@ -442,10 +442,10 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// </summary>
     private static string NotSupportedHintOf(EraseUnavailableReason reason, bool isThroughAdapter) => reason switch
     {
-        EraseUnavailableReason.Unknown => isThroughAdapter
+        EraseUnavailableReason.Unreadable => isThroughAdapter
             ? StringConstants.EraseMode_Unavailable_NotSupportedThroughAdapterHint
             : StringConstants.EraseMode_Unavailable_UnreadableHint,
-        EraseUnavailableReason.BlockedByUsb => StringConstants.EraseMode_Unavailable_BlockedByAdapterHint,
+        EraseUnavailableReason.BlockedByBridge => StringConstants.EraseMode_Unavailable_BlockedByAdapterHint,
         _ => StringConstants.EraseMode_Unavailable_NotSupportedHint
     };
 
@@ -582,7 +582,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// Only the sanitize name depends on the device: the others are identical on any unit.
     /// </summary>
     private static string TitleOf(EraseModeOption option, DeviceType deviceType) =>
-        option.Mode == EraseMode.Sanitize
+        option.Mode == EraseMode.SanitizeCrypto
             ? SanitizeAction.BlockErase.GetName(deviceType)
             : option.DefaultTitle;
 
@@ -617,10 +617,10 @@ public partial class EraseModeSelectionViewModel : ObservableObject
 
         return option.Mode switch
         {
-            EraseMode.Sanitize => sata
+            EraseMode.SanitizeCrypto => sata
                 ? StringConstants.EraseMode_Desc_SanitizeCryptoSata
                 : StringConstants.EraseMode_Desc_SanitizeCrypto,
-            EraseMode.SanitizeBlockErase => sata
+            EraseMode.SanitizeBlock => sata
                 ? StringConstants.EraseMode_Desc_SanitizeBlockSata
                 : StringConstants.EraseMode_Desc_SanitizeBlock,
             EraseMode.SanitizeOverwrite => sata
@@ -638,7 +638,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
         EraseModeFamily.Overwrite,
         StringConstants.EraseMode_Overwrite,
         StringConstants.EraseMode_Note_Overwrite,
-        [new EraseModeOption(EraseMode.OverwriteZeros, StringConstants.EraseMode_Overwrite)]);
+        [new EraseModeOption(EraseMode.Overwrite, StringConstants.EraseMode_Overwrite, StringConstants.EraseMode_Note_Overwrite)]);
 
     /// <summary>
     /// Sanitize groups one option per technology: block erase, cryptographic erase
@@ -650,11 +650,11 @@ public partial class EraseModeSelectionViewModel : ObservableObject
         StringConstants.EraseMode_Note_Sanitize,
         [
             new EraseModeOption(
-                EraseMode.SanitizeBlockErase,
+                EraseMode.SanitizeBlock,
                 StringConstants.EraseMode_BlockErase,
                 StringConstants.EraseMode_Desc_SanitizeBlock),
             new EraseModeOption(
-                EraseMode.Sanitize,
+                EraseMode.SanitizeCrypto,
                 StringConstants.EraseMode_CryptoErase,
                 StringConstants.EraseMode_Desc_SanitizeCrypto),
             new EraseModeOption(
@@ -680,7 +680,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
                 StringConstants.SecureEraseMode_Normal,
                 StringConstants.EraseMode_Desc_NormalErase),
             new EraseModeOption(
-                EraseMode.EnhancedSecureErase,
+                EraseMode.SecureEraseEnhanced,
                 StringConstants.SecureEraseMode_Enhanced,
                 StringConstants.EraseMode_Desc_EnhancedErase)
         ])
@@ -698,11 +698,11 @@ public partial class EraseModeSelectionViewModel : ObservableObject
         StringConstants.EraseMode_Note_FormatNvm,
         [
             new EraseModeOption(
-                EraseMode.FormatNvmUserDataErase,
+                EraseMode.FormatNvm,
                 StringConstants.EraseMode_UserDataErase,
                 StringConstants.EraseMode_Desc_UserDataErase),
             new EraseModeOption(
-                EraseMode.FormatNvmCryptographicErase,
+                EraseMode.FormatNvmCrypto,
                 StringConstants.EraseMode_CryptographicErase,
                 StringConstants.EraseMode_Desc_CryptographicErase)
         ])

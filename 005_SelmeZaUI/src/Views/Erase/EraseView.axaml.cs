@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using SelmeZa.UI.ViewModels;
 using SelmeZa.UI.Views.Base;
 
 namespace SelmeZa.UI.Views.Erase;

@@ -152,7 +152,7 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
         __RecentSettingsRepository.Update(it =>
         {
             // Every device type other than NVMe shares the SATA pattern slot.
-            if (deviceType == DeviceType.NVMe)
+            if (deviceType == DeviceType.Nvme)
                 it.EraseProcessSettings.SanitizePatternNvme = pattern;
             else
                 it.EraseProcessSettings.SanitizePatternSata = pattern;
@@ -265,9 +265,9 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
                 .WithViewModel(viewModel)
                 .BuildActionPopup<TViewModel>();
 
-            await __MainWindowsViewModel.ShowDialog(popup);
+            await App.ShowDialog(popup);
             // The dialog is closed explicitly after it returns, whatever button the user pressed.
-            __MainWindowsViewModel.CloseDialog();
+            App.CloseDialog();
         }
         catch (Exception e)
         {
@@ -316,12 +316,39 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
         }
     }
 
+    /// <summary>
+    /// Null when the drive is not frozen; else the answer of the popup that waits, polling the
+    /// drive, until the user has unfrozen it (Ok) or gives up.
+    /// </summary>
+    private async Task<DialogResult?> WaitWhileFrozen(DeviceInfo deviceInfo)
+    {
+        using var watch = __FrozenDriveCheck.Watch(deviceInfo);
+        if (await watch.Read(CancellationToken.None) != FrozenDriveStatus.Frozen)
+        {
+            return null;
+        }
+
+        using var model = new FrozenWaitViewModel(watch.Read, logger: __Logger);
+        var popup = new PopupBuilder()
+            .WithCaption(StringConstants.FrozenInfo_Caption)
+            .WithPrimaryButtonName(StringConstants.Continue)
+            .WithSecondaryButtonName(StringConstants.Cancel)
+            .WithInnerTemplateName("FrozenWaitPopupTemplate")
+            .WithViewModel(model)
+            .BuildActionPopup<FrozenWaitViewModel>();
+        model.Start();
+
+        var dialog = await App.ShowDialog(popup);
+        App.CloseDialog();
+        return dialog.Result;
+    }
+
     private async Task<DeviceInfo> FindAgain(DeviceInfo deviceInfo)
     {
         try
         {
             // The device query runs on a worker thread so a refresh does not block the UI.
-            return await Task.Run(() => __DeviceService.GetDeviceInfo(deviceInfo.ToDeviceId(), GetDevicesRequest.Refresh));
+            return await Task.Run(() => __DeviceService.GetDeviceInfo(deviceInfo.ToDeviceId(), GetDevicesRequest.LongRequest));
         }
         catch (DeviceNotFoundException)
         {
@@ -370,11 +397,11 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
 
         // The drive must be unmounted before navigating. Results other than Done and Error leave
         // the screen unchanged and show no message.
-        var result = await __UnMountableService.TryUnmountDrive(deviceInfo.ToDeviceId(), ProcessType.Erasing);
+        var result = await __UnMountableService.TryUnmountDrive(deviceInfo.ToDeviceId(), ProcessType.Erase);
 
         switch (result)
         {
-            case UnmountResult.Done:
+            case UnmountResult.Success:
                 // Options are created here only if the Options dialog never ran. Existing options
                 // are kept.
                 InitializeOptions(DeviceRangeInfo.FromDeviceInfo(deviceInfo));
@@ -384,8 +411,8 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
                 NavigateTo(ApplicationView.EraseInProgress, navigationModel);
 
                 break;
-            case UnmountResult.Error:
-                await __MainWindowsViewModel.ShowError(Str.Get("Unmount_Target_Device_Error"));
+            case UnmountResult.Failed:
+                await App.ShowError(Str.Get("Unmount_Target_Device_Error"));
 
                 break;
         }
@@ -410,11 +437,11 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
             var content = isRangeReadOnly ? __EraseOptions.WithWholeDriveRange() : __EraseOptions.Clone();
             var requestData = new UserRequestModel<BaseRequestData>()
             {
-                UserActionRequest = UserActionRequest.SimpleBlock,
+                UserActionRequest = UserActionRequest.ShowEraseOptions,
 
                 RequestData = CreateBaseRequestData(deviceInfo),
                 ViewModel = content,
-                ProcessType = ProcessType.Erasing,
+                ProcessType = ProcessType.Erase,
             };
 
             var dialog = __MainWindowsViewModel.RequestActionDialog(requestData);
@@ -486,7 +513,7 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
 
             IsMountTarget = eraseProcessSettings.IsMountTarget,
             IsFormatEnabled = eraseProcessSettings.FileSystemAfterErase != FileSystemType.None,
-            IsExFatSelected = eraseProcessSettings.FileSystemAfterErase == FileSystemType.ExFAT,
+            IsExFatSelected = eraseProcessSettings.FileSystemAfterErase == FileSystemType.exFAT,
             IsNtfsSelected = eraseProcessSettings.FileSystemAfterErase == FileSystemType.NTFS,
             IsDiskRangedChanged = eraseProcessSettings.IsDiskRangedChanged,
             ShutdownOnSuccess = eraseProcessSettings.ShutdownOnSuccess,

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Input;
-using SelmeZa.UI.ViewModels.Restore;
+using SelmeZa.UI.Views.Restore;
 using SelmeZa.UI.Views.Base;
 
 

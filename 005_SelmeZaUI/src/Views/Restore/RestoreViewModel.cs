@@ -7,13 +7,11 @@ using SelmeZa.BL.Process;
 using SelmeZa.BL.Restore;
 using SelmeZa.BL.Settings;
 using SelmeZa.Common;
+using SelmeZa.Common.Extensions;
 using SelmeZa.Common.Entities;
-using SelmeZa.Common.Entities.Tools;
 using SelmeZa.Common.Interfaces.DataSource;
-using SelmeZa.Common.Tools;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Domain.Entities.DB.ProcessSettings;
-using SelmeZa.Domain.Entities.Tools;
 using SelmeZa.Domain.Entities.UserInteraction;
 using SelmeZa.Domain.Enums;
 using SelmeZa.Infrastructure.Services.LiteDB;
@@ -30,7 +28,6 @@ using SelmeZa.UI.Models;
 using SelmeZa.UI.Services;
 using SelmeZa.UI.Views.BaseViewModels;
 using SelmeZa.UI.Views.Base;
-using SelmeZa.UI.Views.SourceTargetProcess;
 
 namespace SelmeZa.UI.Views.Restore;
 
@@ -121,7 +118,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
     // refreshed.
     if (newPath.TrimEnd().ToLower().EndsWith(".iso"))
     {
-      ata.ShowInformation(Str.Get("Restore_IsoUnsupported"), Str.Get("Restore_IsoUnsupported_Text"), TextAlignment.Center);
+      App.ShowInformation(Str.Get("Restore_IsoUnsupported"), Str.Get("Restore_IsoUnsupported_Text"), TextAlignment.Center);
       return;
     }
     var fileSize = _sourcePicker.ChosenFileSize;
@@ -183,7 +180,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
     var selectedTargetDevice = TargetSelection.Target?.DeviceInfo;
     if (selectedTargetDevice == null)
     {
-      Logger.LogInformation("No selected devices");
+      __Logger.LogInformation("No selected devices");
       return;
     }
 
@@ -196,9 +193,9 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
     var choseFilePath = _sourcePicker.ChosenFilePath;
     var sourceId = new FileId(choseFilePath);
     var target = DataSourceModel.FromDeviceInfo(selectedTargetDevice);
-    if (_processSettingsValidator.CheckBackupRestoreSameDevice(selectedTargetDevice.Model, target.Id, sourceId) == false)
+    if (_processSettingsValidator.CheckBackupRestoreSameDevice(__DeviceService, target.Id.FromNameId<DeviceId>(), sourceId) == false)
     {
-      await ata.ShowError(Str.Get("Restore_CannotRestoreFromTheSameDisk"));
+      await App.ShowError(Str.Get("Restore_CannotRestoreFromTheSameDisk"));
       return;
     }
 
@@ -210,9 +207,9 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
     // Runs after InitializeOptions, so the range check sees the current options.
     if (RequiresRestoreConfirmation(selectedTargetDevice.SizeInBytes, chosenFileSize))
     {
-      var confirmResult = await ata.ShowDialog(new UserRequestModel
+      var confirmResult = await App.ShowDialog(new UserRequestModel
       {
-        UserRequest = UserRequest.TargetSizeTooBigWarning,
+        UserRequest = UserRequest.ContinueRestoreWithRangeOrSmallTarget,
         ProcessType = ProcessType.Restore,
         RequestData = new SourceTargetSizeRequestData
         {
@@ -252,11 +249,11 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
         
         // The picker settings are saved before navigating, while this view is still active.
         _sourcePicker.SaveSettings();
-        NavigationService.Navigate(ApplicationView.RestoreInProgress, navigationModel);
+        __NavigationService.Navigate(ApplicationView.RestoreInProgress, navigationModel);
         break;
       }
-      case UnmountResult.TimeOut:
-        await ata.ShowError(Str.Get("Unmount_Target_Device_Error"));
+      case UnmountResult.Failed:
+        await App.ShowError(Str.Get("Unmount_Target_Device_Error"));
         break;
     }
   }
@@ -274,7 +271,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
       var restoreOptionsClone = _restoreOptions.Clone();
       var userRequestModel = new UserRequestModel<BaseRequestData>
       {
-        UserActionRequest = UserActionRequest.ImageOptions,
+        UserActionRequest = UserActionRequest.ShowImageOptions,
         RequestData = CreateBaseRequestData(deviceInfo),
         ViewModel = restoreOptionsClone,
         ProcessType = ProcessType.Restore
@@ -288,7 +285,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
       _restoreOptions = userUserRequestModel.Data as ImageOptionViewModel;
       if (_restoreOptions == null)
       {
-        Logger.LogWarning("Can't restore options. Value is null");
+        __Logger.LogWarning("Can't restore options. Value is null");
         return;
       }
       // The range flag is worked out again against the target size before it is saved as a recent

@@ -13,7 +13,7 @@ public class SpeedGraphModeConfiguration(bool usePrecissionForLimitsStep)
 {
 	private const int LABELS_COUNT = 4;
 	private const SizeUnit Y_SIZE = SizeUnit.MB;
-	private const SizeUnit X_SIZE = SizeUnit.Byte;
+	private const SizeUnit X_SIZE = SizeUnit.B;
 	private static readonly double[] __PossibleSteps = [1, 2, 5, 10, 20, 50, 100, 200, 500, 1000];
 	private static readonly Precision XPrecision = Precision.Default;
 	private static readonly Precision YPrecision = new() { MB = 3 };

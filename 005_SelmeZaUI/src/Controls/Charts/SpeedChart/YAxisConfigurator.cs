@@ -15,7 +15,7 @@ public class YAxisConfigurator(ICartesianAxis yAxis)
 		// Devices with no points give null and are ignored by the outer Max; if all are empty the
 		// limit is cleared.
 		var maxVision = deviceList.Select(it =>
-			mode == SpeedGraphMode.All? it.AllPoints.Max(x => x.Y) : it.ZoomPoints.Max(x => x.Y)
+			mode == SpeedGraphMode.FullScreen ? it.AllPoints.Max(x => x.Y) : it.ZoomPoints.Max(x => x.Y)
 		).Max();
 		
 		if (maxVision is not null)

@@ -9,5 +9,9 @@ public enum DialogResult
     Ok,
     Cancel,
     Yes,
-    No
+    No,
+    ApplySettings,
+    Install,
+    OpenExternal,
+    Proceed
 }

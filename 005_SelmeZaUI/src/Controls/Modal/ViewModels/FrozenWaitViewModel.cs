@@ -71,7 +71,7 @@ public partial class FrozenWaitViewModel : ObservableObject, ICanConfirm, IIniti
 
     public bool IsNotFound => Status == FrozenDriveStatus.NotFound;
 
-    public bool IsUnfrozen => Status == FrozenDriveStatus.Unfrozen;
+    public bool IsUnfrozen => Status == FrozenDriveStatus.NotFrozen;
 
     /// <summary>
     /// Confirmation is allowed only in the Unfrozen state; NotFound and Frozen both block it.
@@ -84,14 +84,14 @@ public partial class FrozenWaitViewModel : ObservableObject, ICanConfirm, IIniti
     public string StatusText => Status switch
     {
         FrozenDriveStatus.NotFound => StringConstants.FrozenWait_NotFound,
-        FrozenDriveStatus.Unfrozen => StringConstants.FrozenWait_Unfrozen,
+        FrozenDriveStatus.NotFrozen => StringConstants.FrozenWait_Unfrozen,
         _ => StringConstants.FrozenWait_Frozen,
     };
 
     public string StatusNote => Status switch
     {
         FrozenDriveStatus.NotFound => StringConstants.FrozenWait_CheckingNotFound,
-        FrozenDriveStatus.Unfrozen => StringConstants.FrozenWait_Ready,
+        FrozenDriveStatus.NotFrozen => StringConstants.FrozenWait_Ready,
         _ => StringConstants.FrozenWait_Checking,
     };
 

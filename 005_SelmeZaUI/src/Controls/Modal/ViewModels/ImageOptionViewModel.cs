@@ -31,13 +31,13 @@ public partial class ImageOptionViewModel : BaseOptionPopupViewModel
         get
         {
             if (IsMd5Selected)
-                return DigestType.Md5;
+                return DigestType.MD5;
             if (IsSha1Selected)
-                return DigestType.Sha1;
+                return DigestType.SHA1;
             if (IsSha256Selected)
-                return DigestType.Sha256;
+                return DigestType.SHA256;
             if (IsSha512Selected)
-                return DigestType.Sha512;
+                return DigestType.SHA512;
             return DigestType.None;
         }
         set
@@ -46,16 +46,16 @@ public partial class ImageOptionViewModel : BaseOptionPopupViewModel
             // needs only one assignment.
             switch (value)
             {
-                case DigestType.Md5:
+                case DigestType.MD5:
                     IsMd5Selected = true;
                     break;
-                case DigestType.Sha1:
+                case DigestType.SHA1:
                     IsSha1Selected = true;
                     break;
-                case DigestType.Sha256:
+                case DigestType.SHA256:
                     IsSha256Selected = true;
                     break;
-                case DigestType.Sha512:
+                case DigestType.SHA512:
                     IsSha512Selected = true;
                     break;
                 // Values with no flag of their own, such as None, clear all four flags.

@@ -10,7 +10,6 @@ using SelmeZa.UI.Views.Dashboard.Widgets.Wrappers;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DB;
 using SelmeZa.Domain.Entities;
-using SelmeZa.Infrastructure.DeviceNotifications;
 
 namespace SelmeZa.UI.Views.Dashboard.Widgets
 {

@@ -17,7 +17,6 @@ using SelmeZa.UI.ApplicationNavigation;
 using SelmeZa.UI.Models.Dashboard;
 using SelmeZa.UI.Utils;
 using SelmeZa.UI.Views.Base;
-using SelmeZa.UI.Views.InProgress.Navigation;
 using System.Linq;
 using SelmeZa.BL.Processes;
 

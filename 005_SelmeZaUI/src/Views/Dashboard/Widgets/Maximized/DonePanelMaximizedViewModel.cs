@@ -15,6 +15,7 @@ using SelmeZa.Common;
 using SelmeZa.Common.Interfaces.DB;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Models;
+using SelmeZa.Common.Properties;
 using SelmeZa.Domain.Entities.UserInteraction;
 using SelmeZa.UI.ApplicationStates;
 using SelmeZa.UI.Controls.Modal.BasePopups;
@@ -113,7 +114,7 @@ public partial class DonePanelMaximizedViewModel : PanelMaximizedBaseViewModel
         = new ObservableCollection<DoneProcessViewModel>();
 
     [ObservableProperty]
-    private string __MetricHeader = Str.Get(nameof(Messages.Speed));
+    private string __MetricHeader = Str.Get(nameof(StringConstants.Speed));
 
     #endregion
     
@@ -152,10 +153,10 @@ public partial class DonePanelMaximizedViewModel : PanelMaximizedBaseViewModel
         {
             UserRequestModel userRequestModel = new UserRequestModel()
             {
-                UserRequest = UserRequest.DeleteSelectedItems
+                UserRequest = UserRequest.DeleteRowsFromDonePanel
             };
 
-            var deleteItemsDialogResult = await ata.ShowDialog(userRequestModel);
+            var deleteItemsDialogResult = await __DialogService.ShowDialog(userRequestModel);
             switch (deleteItemsDialogResult)
             {
                 case DialogResult.Ok:
@@ -212,8 +213,8 @@ public partial class DonePanelMaximizedViewModel : PanelMaximizedBaseViewModel
             // A threshold of zero or below falls back to 1000, the value passed to the loading
             // popup.
             var uiLoadTh = __StartupArguments.UILoadingThreshold > 0 ? __StartupArguments.UILoadingThreshold : 1000;
-            var result = await ata.ShowLoading(new LoadingParameter<List<ProcessModel>>(loadingTask,
-                nameof(Messages.FetchingTheData),
+            var result = await __DialogService.ShowLoading(new LoadingParameter<List<ProcessModel>>(loadingTask,
+                nameof(StringConstants.FetchingTheData),
                 uiLoadTh,
                 cancellationTokenSource));
             // On cancel the grid is made visible again before leaving, so the panel is not left
@@ -371,8 +372,8 @@ public partial class DonePanelMaximizedViewModel : PanelMaximizedBaseViewModel
         __IsDashboardSerialNumbersEnabled = isDashboardSerialNumbersEnabled;
 
         this.MetricHeader = isDashboardSerialNumbersEnabled
-            ? Str.Get(nameof(Messages.SerialNumber))
-            : Str.Get(nameof(Messages.Speed));
+            ? Str.Get(nameof(StringConstants.SerialNumber))
+            : Str.Get(nameof(StringConstants.Speed));
 
         if (wasDashboardSerialNumbersEnabled == __IsDashboardSerialNumbersEnabled)
             return;

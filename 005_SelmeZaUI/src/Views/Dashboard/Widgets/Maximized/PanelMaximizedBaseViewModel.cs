@@ -407,7 +407,7 @@ namespace SelmeZa.UI.Views.Dashboard.Widgets.Maximized
         /// </summary>
         protected void ResolveSorting()
         {
-            var state = __DashboardWidgetStateService.Resolve<DashboardPanelMaximizedState>(DashboardWidgetState); ;
+            var state = __DashboardWidgetStateService.Resolve(DashboardWidgetState);
             // With no saved state, the collection keeps its current sort and stays on its current
             // page.
             if (state != null)

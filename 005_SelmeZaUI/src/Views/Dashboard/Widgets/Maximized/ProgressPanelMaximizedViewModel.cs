@@ -22,7 +22,7 @@ public partial class ProgressPanelMaximizedViewModel(
     : PanelMaximizedBaseViewModel(uiHelper, automationToolHelper, dashboardWidgetStateService)
 {
     protected override DashboardWidgetState DashboardWidgetState => DashboardWidgetState.ProgressPanelMaximized;
-    protected override Func<string, bool> DefaultSortCondition => static x => x == nameof(ProcessViewModel.Type);
+    protected override Func<string, bool> DefaultSortCondition => static x => x == nameof(ProgressProcessViewModel.Type);
     /// <summary>
     /// Star width of 1 lets the serial column share the free space; width 0 hides it while the grid
     /// keeps its column set.
@@ -73,7 +73,7 @@ public partial class ProgressPanelMaximizedViewModel(
     {
         // SettingsUpdated may be raised off the UI thread; the bound property and the grid column
         // width change on the UI thread.
-        _UIThreadService.PostInUIThread(() =>
+        __UIThreadService.PostInUIThread(() =>
         {
             IsDashboardSerialNumbersEnabled = settings.IsDashboardSerialNumbersEnabled;
         });

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using SelmeZa.Common.Interfaces;
 using SelmeZa.Common.Interfaces.DB;
 using SelmeZa.Domain.Entities;
-using SelmeZa.Infrastructure.DeviceNotifications;
 using SelmeZa.UI.Controls;
 using SelmeZa.UI.Utils;
 using System;

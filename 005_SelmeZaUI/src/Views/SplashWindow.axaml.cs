@@ -15,27 +15,12 @@ using Avalonia.Styling;
 namespace SelmeZa.UI.Views;
 
 #pragma warning disable 169, 414, 649, 105
-public class SplashWindow : global::Avalonia.Controls.Window
+public partial class SplashWindow : global::Avalonia.Controls.Window
 {
     public SplashWindow()
     {
         InitializeComponent(true);
         Topmost = true;
-    }
-
-    ///<summary>
-    /// Инициализировать компонент
-    ///</summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.6.0")]
-    [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-    public void InitializeComponent(
-global::System.Boolean loadXaml = true
-)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }
 #pragma warning restore 169

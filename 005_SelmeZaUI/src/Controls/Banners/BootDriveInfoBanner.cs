@@ -1,0 +1,28 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Media;
+using SelmeZa.Common;
+
+namespace SelmeZa.UI.Controls.Banners;
+
+/// <summary>
+/// The Clone screen's note when the source is the boot drive; its buttons run the screen's
+/// DismissInfoBanner command.
+/// </summary>
+public class BootDriveInfoBanner : UserControl
+{
+    public BootDriveInfoBanner()
+    {
+        var text = new TextBlock { Text = Str.Get("Stats_Unplug_Boot_Drive_Clone"), TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
+        var dismiss = new Button { Content = "✕", Classes = { "secondary" } };
+        dismiss.Bind(Button.CommandProperty, new Binding("DismissInfoBannerCommand"));
+
+        var row = new DockPanel();
+        DockPanel.SetDock(dismiss, Dock.Right);
+        row.Children.Add(dismiss);
+        row.Children.Add(text);
+        Content = new Border { Padding = new Thickness(12, 8), CornerRadius = new CornerRadius(6), BorderThickness = new Thickness(1), BorderBrush = Brushes.Orange, Child = row };
+    }
+}

@@ -1,0 +1,5 @@
+namespace SelmeZa.UI.Controls.Modal.ViewModels;
+
+public class CloneOptionViewModel : ImageOptionViewModel
+{
+}

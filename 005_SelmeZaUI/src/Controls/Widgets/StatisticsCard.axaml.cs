@@ -1,0 +1,9 @@
+namespace SelmeZa.UI.Controls.Widgets;
+
+public partial class StatisticsCard
+{
+    public StatisticsCard()
+    {
+        InitializeComponent();
+    }
+}

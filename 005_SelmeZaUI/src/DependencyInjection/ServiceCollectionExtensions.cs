@@ -1,0 +1,97 @@
+using Microsoft.Extensions.DependencyInjection;
+using SelmeZa.Common.Interfaces;
+using SelmeZa.Common.Interfaces.Devices;
+using SelmeZa.Common.Interfaces.Devices.Erase.Sanitize;
+using SelmeZa.UI.ApplicationNavigation;
+using SelmeZa.UI.ApplicationNavigation.Interfaces;
+using SelmeZa.UI.ApplicationStates;
+using SelmeZa.UI.Controls.Modal.ViewModels;
+using SelmeZa.UI.Helpers;
+using SelmeZa.UI.Navigation;
+using SelmeZa.UI.Services;
+using SelmeZa.UI.Utils;
+using SelmeZa.UI.Views;
+using SelmeZa.UI.Views.Base;
+using SelmeZa.UI.Views.Dashboard;
+using SelmeZa.UI.Views.Dashboard.Widgets;
+using SelmeZa.UI.Views.Dashboard.Widgets.Maximized;
+using SelmeZa.UI.Views.Dashboard.Widgets.Wrappers;
+
+namespace SelmeZa.UI.DependencyInjection;
+
+/// <summary>
+/// Registrations of the desktop app's views, view models, services, helpers and wrappers.
+/// </summary>
+public static class ServiceCollectionExtensions
+{
+    public static IServiceCollection AddViews(this IServiceCollection services)
+    {
+        services.AddView<DashboardViewModel, DashboardView>();
+        services.AddView<ProgressPanelMaximizedViewModel, ProgressPanelMaximizedView>();
+        services.AddView<DonePanelMaximizedViewModel, DonePanelMaximizedView>();
+        services.AddView<DevicePanelMaximizedViewModel, DevicePanelMaximizedView>();
+        services.AddView<DrivePageViewModel, DrivePageView>();
+
+        services.AddSingleton<IReadOnlyDictionary<ApplicationView, Func<ViewBase>>>(new Dictionary<ApplicationView, Func<ViewBase>>
+        {
+            [ApplicationView.Dashboard] = () => new DashboardView(),
+            [ApplicationView.DashboardMaximizedProgress] = () => new ProgressPanelMaximizedView(),
+            [ApplicationView.DashboardMaximizedDone] = () => new DonePanelMaximizedView(),
+            [ApplicationView.DashboardMaximizedDrives] = () => new DevicePanelMaximizedView(),
+            [ApplicationView.DrivePage] = () => new DrivePageView(),
+        });
+        services.AddSingleton<ApplicationViewFactory>();
+        services.AddSingleton<NavigationService>();
+        return services;
+    }
+
+    public static IServiceCollection AddViewModels(this IServiceCollection services)
+    {
+        services.AddSingleton<MainWindowsViewModel>();
+        services.AddSingleton<NavigationViewModel>();
+        services.AddSingleton<FeedbackViewModel>();
+        services.AddSingleton<WinPEFeedbackViewModel>();
+
+        services.AddTransient<DashboardViewModel>();
+        services.AddTransient<ProgressWidgetViewModel>();
+        services.AddTransient<DoneWidgetViewModel>();
+        services.AddTransient<DeviceWidgetViewModel>();
+        services.AddTransient<ProgressPanelMaximizedViewModel>();
+        services.AddTransient<DonePanelMaximizedViewModel>();
+        services.AddTransient<DevicePanelMaximizedViewModel>();
+        services.AddTransient<DrivePageViewModel>();
+        return services;
+    }
+
+    public static IServiceCollection AddUIServices(this IServiceCollection services)
+    {
+        services.AddSingleton<IDialogService, DialogService>();
+        services.AddSingleton<INavigationRestrictionsService, NavigationRestrictionsService>();
+        services.AddSingleton<IUIThreadService, UIThreadService>();
+        services.AddSingleton<IDeviceObservationActivator, NavigationDeviceObservationActivator>();
+        services.AddSingleton<IShutdownComputerService, ShutdownComputerService>();
+        services.AddSingleton<IRunningSanitizeHandler, ActiveSanitizeAutoStart>();
+        services.AddSingleton<WindowSizeService>();
+        services.AddSingleton<WinPEResourceService>();
+        services.AddSingleton<AttachedProperties>();
+        services.AddSingleton<ErrorsHandlingService>();
+        services.AddSingleton<IApplicationShutdownService, ApplicationShutdownService>();
+        services.AddSingleton<DashboardWidgetStateService>();
+        services.AddSingleton<AtaUnlockDialog>();
+        return services;
+    }
+
+    public static IServiceCollection AddHelpers(this IServiceCollection services)
+    {
+        services.AddSingleton<UIHelper>();
+        services.AddSingleton<AutomationToolHelper>();
+        return services;
+    }
+
+    public static IServiceCollection AddWrappers(this IServiceCollection services)
+    {
+        services.AddTransient<DeviceWidgetWrapper>();
+        services.AddTransient<ProgressWidgetViewModelWrapper>();
+        return services;
+    }
+}
