@@ -9,6 +9,7 @@ using SelmeZa.UI.Controls.Modal;
 using SelmeZa.UI.Controls.Modal.BasePopups;
 using SelmeZa.UI.Controls.Modal.Popups;
 using SelmeZa.UI.Controls.Modal.PopupsInnerContent;
+using SelmeZa.UI.Helpers;
 
 namespace SelmeZa.UI.Services;
 
@@ -47,6 +48,15 @@ public class DialogService(IRunningProcessesService runningProcessesService) : I
 
     public async Task<DialogModel> ShowActionDialog<T>(UserRequestModel<T> request)
     {
+        // The option requests show the job's option template around the view model, which is
+        // handed back as the answer's data.
+        if (request.UserActionRequest is UserActionRequest.ShowImageOptions or UserActionRequest.ShowEraseOptions)
+        {
+            var options = await ShowAndClose(new ModalPopup(Str.Get("Options"), null, Str.Get("OK"), Str.Get("Cancel"), request.ViewModel,
+                                                            new ProcessOptionTemplateMap().GetTemplate(request.ProcessType)));
+            return new DialogModel { Result = options, Data = request.ViewModel };
+        }
+
         var result = await ShowAndClose(new ModalPopup(Str.Get("Information"), GetRequestText(request.UserActionRequest.ToString()),
                                                        Str.Get("OK"), Str.Get("Cancel"), request.ViewModel, null));
         return new DialogModel { Result = result == DialogResult.Ok ? DialogResult.Proceed : result, Data = request.RequestData };

@@ -366,6 +366,7 @@ namespace SelmeZa.UI.Views
 
             var popup = new PopupBuilder()
                 .WithCaption(StringConstants.DriveScreenshot_Caption)
+                .WithSecondaryButtonName(StringConstants.DriveCompare_Close)
                 .WithInnerTemplateName("DriveScreenshotPopupTemplate")
                 .WithViewModel(new DriveScreenshotViewModel(this))
                 .BuildActionPopup<DriveScreenshotViewModel>();

@@ -46,7 +46,6 @@ public partial class DrivePageViewModel : NavigationBase
     [ObservableProperty]
     private string __DevicePositionText = string.Empty;
     private readonly IDriveNoteService __NoteService = ApplicationServiceLocator.GetService<IDriveNoteService>();
-    private readonly IDialogService __DialogService = ApplicationServiceLocator.GetService<IDialogService>();
 
     /// <summary>WinPE has no browser: the help page's address is shown for reading off the screen.</summary>
     private Task ShowQrCode(QrCodePopupContent content) =>

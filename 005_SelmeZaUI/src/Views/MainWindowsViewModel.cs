@@ -275,7 +275,7 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
         // gives null.
         return dialogResult.Result switch
         {
-            DialogResult.ApplySettings or DialogResult.OpenExternal or DialogResult.Install or DialogResult.Proceed => dialogResult,
+            DialogResult.Ok or DialogResult.ApplySettings or DialogResult.OpenExternal or DialogResult.Install or DialogResult.Proceed => dialogResult,
             _ => null
         };
     }

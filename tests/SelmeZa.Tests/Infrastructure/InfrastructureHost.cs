@@ -6,6 +6,10 @@ using SelmeZa.Common.Startup;
 using SelmeZa.Domain.Entities;
 using SelmeZa.Infrastructure;
 
+// Emulated drives are locked by named mutexes across the process, so tests that run jobs on them
+// must not run at the same time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SelmeZa.Tests.Infrastructure;
 
 /// <summary>

@@ -42,6 +42,9 @@ public class BackupTargetPicker : FilePicker
         splitSize.Bind(TextBox.TextProperty, new Binding(nameof(BackupTargetPickerViewModel.SplitSize)) { Mode = BindingMode.TwoWay });
         splitSize.Bind(IsEnabledProperty, new Binding(nameof(BackupTargetPickerViewModel.IsSplit)));
         ToolTip.SetTip(splitSize, Str.Get("Backup_SplitSize_Tooltip"));
+        // A size below 1 is put back by the view model while the box writes it, so the box shows
+        // the kept value again once the user leaves it.
+        splitSize.LostFocus += (_, _) => splitSize.Text = (DataContext as BackupTargetPickerViewModel)?.SplitSize.ToString();
         var suffix = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         suffix.Bind(TextBlock.TextProperty, new Binding(nameof(BackupTargetPickerViewModel.SplitSizeSuffix)));
         var splitRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { split, splitSize, suffix } };

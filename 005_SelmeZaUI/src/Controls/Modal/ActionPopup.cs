@@ -14,6 +14,17 @@ public class ActionPopup : ModalPopup
         __FocusControlName = focusControlName;
     }
 
+    /// <summary>
+    /// Content that acts on the primary button itself (copying, for one) does so and keeps the popup open.
+    /// </summary>
+    protected override async void PrimaryAction()
+    {
+        if (InnerContent?.Content is IPopupPrimaryAction action)
+            await action.OnPrimaryAction();
+        else
+            base.PrimaryAction();
+    }
+
     public async Task<DialogModel> ShowActionPopup()
         => new DialogModel { Result = await ShowModalPopup(), Data = InnerContent?.Content };
 }

@@ -309,7 +309,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
             }
 
             ProcessStatisticsViewModel.IsIndeterminate = CurrentProcess.IsMainTaskIndeterminate();
-            ProcessStatisticsViewModel.IsPreparing = (lastStatus is ProcessStatus.Starting) && !CurrentProcess.IsMainTaskRunning;
+            ProcessStatisticsViewModel.IsPreparing = (lastStatus is ProcessStatus.Starting || lastStatus is ProcessStatus.Running) && !CurrentProcess.IsMainTaskRunning;
 
             // This is a throttle. The text fields, progress and status are refreshed only when
             // more than 500 ms have passed since the last timestamp. A value of 0 always counts as
@@ -632,7 +632,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
 
                     // Waits on the UI thread until the new process reaches Start before forcing
                     // the first statistics refresh.
-                    while (CurrentProcess.Status != ProcessStatus.Starting)
+                    while (CurrentProcess.Status != ProcessStatus.Running)
                     {
                         await Task.Delay(50);
                     }
@@ -683,7 +683,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
 
             while (!__StopPolling)
             {
-                if (CurrentProcess?.Status == ProcessStatus.Starting)
+                if (CurrentProcess?.Status == ProcessStatus.Running)
                 {
                     DoUpdateStatistics(false);
                 }

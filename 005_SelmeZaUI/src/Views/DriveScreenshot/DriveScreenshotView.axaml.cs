@@ -18,7 +18,12 @@ namespace SelmeZa.UI.Views.DriveScreenshot;
 
 public partial class DriveScreenshotView : UserControl
 {
-    public DriveScreenshotView() => InitializeComponent();
+    public DriveScreenshotView()
+    {
+        AddConverterResources(Resources);
+        Resources["SummaryRowTemplate"] = BuildSummaryRowTemplate();
+        InitializeComponent();
+    }
 
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
@@ -45,8 +50,9 @@ public partial class DriveScreenshotView : UserControl
     /// <summary>The card as it is drawn on screen, at its own size.</summary>
     private RenderTargetBitmap RenderCard()
     {
-        var bitmap = new RenderTargetBitmap(new PixelSize(Math.Max(1, (int)Bounds.Width), Math.Max(1, (int)Bounds.Height)));
-        bitmap.Render(this);
+        var card = this.FindControl<Control>("Card") ?? this;
+        var bitmap = new RenderTargetBitmap(new PixelSize(Math.Max(1, (int)card.Bounds.Width), Math.Max(1, (int)card.Bounds.Height)));
+        bitmap.Render(card);
         return bitmap;
     }
 

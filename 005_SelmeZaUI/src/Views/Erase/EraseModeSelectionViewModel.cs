@@ -583,7 +583,7 @@ public partial class EraseModeSelectionViewModel : ObservableObject
     /// </summary>
     private static string TitleOf(EraseModeOption option, DeviceType deviceType) =>
         option.Mode == EraseMode.SanitizeCrypto
-            ? SanitizeAction.BlockErase.GetName(deviceType)
+            ? SanitizeAction.CryptoErase.GetName(deviceType)
             : option.DefaultTitle;
 
     /// <summary>The sanitize tab hints with different expectations on each device.</summary>

@@ -455,6 +455,8 @@ public static class EmulatedDeviceDetails
     {
         Firmware = "81.00A81",
         RotationRate = 5400,
+        IsSmartSupported = true,
+        IsSmartEnabled = true,
         MajorVersionBit = 10,
         SataRevisionBit = 6,
         MaxSataGeneration = 3,
@@ -485,6 +487,8 @@ public static class EmulatedDeviceDetails
     {
         Firmware = "SVT02B6Q",
         RotationRate = 1,
+        IsSmartSupported = true,
+        IsSmartEnabled = true,
         MajorVersionBit = 11,
         SataRevisionBit = 8,
         MaxSataGeneration = 3,
