@@ -90,7 +90,7 @@ public class DialogService(IRunningProcessesService runningProcessesService) : I
         if (await Task.WhenAny(parameter.BackgroundTask, Task.Delay(parameter.ThresholdMs)) == parameter.BackgroundTask)
             return DialogResult.Ok;
 
-        var popup = new ModalPopup(null, Str.Get(parameter.DescriptionKey), null, Str.Get("Cancel"),
+        var popup = new ModalPopup(null, null, null, Str.Get("Cancel"),
                                    new IndeterminateLoadingPopupContent { Description = Str.Get(parameter.DescriptionKey) }, "IndeterminateLoadingPopupTemplate");
         SetPopupContent(popup);
         var finished = await Task.WhenAny(parameter.BackgroundTask, popup.ShowModalPopup()) == parameter.BackgroundTask;

@@ -21,15 +21,14 @@ public sealed class UiHost : IDisposable
     public static AppBuilder BuildAvaloniaApp()
         => AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
-    public UiHost()
+    public UiHost(params string[] args)
     {
         Folder = Directory.CreateTempSubdirectory("selmeza-ui-").FullName;
         var arguments = new StartupArguments(new CommandLineArgumentParser());
-        arguments.ParseArguments([]);
+        arguments.ParseArguments(args);
 
         var services = new ServiceCollection()
             .AddLogging()
-            .AddSingleton<IStartupArguments>(arguments)
             .AddInfrastructure()
             .AddViews()
             .AddViewModels()
@@ -43,6 +42,8 @@ public sealed class UiHost : IDisposable
             .AddUser()
             .AddSingleton<IClientResolver, SelmeZa.UI.Services.UIClientResolver>();
         services.AddSingleton<IDirectoriesService>(new TempDirectories(Folder));
+        // After AddCommonServices, whose own IStartupArguments would otherwise win.
+        services.AddSingleton<IStartupArguments>(arguments);
         Services = services.BuildServiceProvider();
         ApplicationServiceLocator.Services = Services;
     }

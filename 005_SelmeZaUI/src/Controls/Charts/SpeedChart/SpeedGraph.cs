@@ -119,7 +119,14 @@ public class SpeedGraph : UserControl
         }
     }
 
-    private void OnDevicesChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => RebuildSeries();
+    /// <summary>
+    /// The view model may clear its devices off the UI thread (when it is disposed).
+    /// </summary>
+    private void OnDevicesChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+    {
+        if (Dispatcher.UIThread.CheckAccess()) RebuildSeries();
+        else Dispatcher.UIThread.Post(RebuildSeries);
+    }
 
     private void RebuildSeries()
     {

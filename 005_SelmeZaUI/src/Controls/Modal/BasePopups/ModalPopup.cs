@@ -6,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
+using SelmeZa.UI.Controls.Modal.PopupsInnerContent;
 
 namespace SelmeZa.UI.Controls.Modal.BasePopups;
 
@@ -80,7 +81,8 @@ public class ModalPopup : UserControl
         var body = new StackPanel { Spacing = 16, MinWidth = 360, MaxWidth = 640 };
         if (!string.IsNullOrEmpty(caption))
             body.Children.Add(new Header { Text = caption, FontSize = 20, TextWrapping = TextWrapping.Wrap });
-        if (!string.IsNullOrEmpty(description))
+        // A YesBoxPopupContent shows the description itself (YesBoxPopupTemplate), with its alignment.
+        if (!string.IsNullOrEmpty(description) && content is not YesBoxPopupContent)
             body.Children.Add(new Text { Text = description, TextWrapping = TextWrapping.Wrap });
         var inner = new ContentPresenter();
         inner[!ContentPresenter.ContentProperty] = this[!InnerContentProperty];
