@@ -91,16 +91,4 @@ internal sealed class CliHost
         public IFile OpenRawFile(string filePath, OpenMode mode) => files.OpenRawFile(filePath, mode);
         public string GetFullPath(string path) => files.GetFullPath(path);
     }
-
-    private sealed class TempDirectories(string folder) : IDirectoriesService
-    {
-        private string Sub(string name) => Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
-
-        public string GetLogDirectoryPath() => Sub("Logs");
-        public string GetDataDirectoryPath() => Sub("Data");
-        public string GetDownloadPath() => Sub("Downloads");
-        public string GetDocumentsPath() => Sub("Documents");
-        public string GetInstallDirectoryPath() => folder;
-        public string GetCurrentProcessDirectory() => AppContext.BaseDirectory;
-    }
 }

@@ -35,7 +35,7 @@ public class FeedbackTests : IDisposable
         int port = ((IPEndPoint)__Middleware.LocalEndpoint).Port;
 
         var services = new ServiceCollection().AddLogging().AddCommonServices().AddInfrastructure().AddUser().AddMiddlewareServices();
-        services.AddSingleton<IClientResolver, TestClient>();
+        services.AddSingleton<IClientResolver, TestClientResolver>();
         services.AddSingleton<IDirectoriesService>(new TempDirectories(__Folder));
         services.AddHttpClient("http://middleware.example:5000").ConfigurePrimaryHttpMessageHandler(() => new SocketsHttpHandler
         {
@@ -109,22 +109,5 @@ public class FeedbackTests : IDisposable
         {
             // stopped
         }
-    }
-
-    private sealed class TestClient : IClientResolver
-    {
-        public ClientType GetClientType() => ClientType.Test;
-    }
-
-    private sealed class TempDirectories(string folder) : IDirectoriesService
-    {
-        private string Sub(string name) => Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
-
-        public string GetLogDirectoryPath() => Sub("Logs");
-        public string GetDataDirectoryPath() => Sub("Data");
-        public string GetDownloadPath() => Sub("Downloads");
-        public string GetDocumentsPath() => Sub("Documents");
-        public string GetInstallDirectoryPath() => folder;
-        public string GetCurrentProcessDirectory() => AppContext.BaseDirectory;
     }
 }

@@ -47,21 +47,4 @@ internal sealed class InfrastructureHost : IDisposable
     public string PathOf(string name) => Path.Combine(Folder, name);
 
     public void Dispose() => Services.Dispose();
-
-    private sealed class TestClientResolver : IClientResolver
-    {
-        public ClientType GetClientType() => ClientType.Test;
-    }
-
-    private sealed class TempDirectories(string folder) : IDirectoriesService
-    {
-        private string Sub(string name) => Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
-
-        public string GetLogDirectoryPath() => Sub("Logs");
-        public string GetDataDirectoryPath() => Sub("Data");
-        public string GetDownloadPath() => Sub("Downloads");
-        public string GetDocumentsPath() => Sub("Documents");
-        public string GetInstallDirectoryPath() => folder;
-        public string GetCurrentProcessDirectory() => AppContext.BaseDirectory;
-    }
 }

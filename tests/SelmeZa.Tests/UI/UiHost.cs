@@ -54,16 +54,4 @@ public sealed class UiHost : IDisposable
     public T Get<T>() => Services.GetRequiredService<T>();
 
     public void Dispose() => Services.Dispose();
-
-    private sealed class TempDirectories(string folder) : IDirectoriesService
-    {
-        private string Sub(string name) => Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
-
-        public string GetLogDirectoryPath() => Sub("Logs");
-        public string GetDataDirectoryPath() => Sub("Data");
-        public string GetDownloadPath() => Sub("Downloads");
-        public string GetDocumentsPath() => Sub("Documents");
-        public string GetInstallDirectoryPath() => folder;
-        public string GetCurrentProcessDirectory() => AppContext.BaseDirectory;
-    }
 }
