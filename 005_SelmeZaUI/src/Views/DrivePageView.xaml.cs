@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using SelmeZa.Common.Properties;
 using SelmeZa.UI.Views.Base;
+using SelmeZa.UI.Views.DriveHistory;
 
 namespace SelmeZa.UI.Views;
 
@@ -24,5 +25,16 @@ public partial class DrivePageView : ViewBase {
     // Marking the event handled stops it from bubbling further, so parent handlers such as the
     // row's own click handling do not also react to this press.
     e.Handled = true;
+  }
+
+  // A snapshot's name field: Enter or leaving it saves the name, Escape drops the edit.
+  private void OnHistoryNameKeyDown(object? sender, KeyEventArgs e) {
+    if (e.Source is not TextBox { DataContext: HistorySnapshotRowViewModel row }) return;
+    if (e.Key == Key.Enter) row.CommitRename();
+    else if (e.Key == Key.Escape) row.CancelRename();
+  }
+
+  private void OnHistoryNameLostFocus(object? sender, Avalonia.Interactivity.RoutedEventArgs e) {
+    if (e.Source is TextBox { DataContext: HistorySnapshotRowViewModel row }) row.CommitRename();
   }
 }

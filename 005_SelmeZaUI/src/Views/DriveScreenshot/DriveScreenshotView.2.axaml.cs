@@ -6,6 +6,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using SelmeZa.BL.DriveDetails;
 using SelmeZa.Domain.Entities.Details;
@@ -66,7 +67,7 @@ public partial class DriveScreenshotView : UserControl
             // The "warning" class is present only while IsWarning is true, so styles can highlight
             // values that need attention.
             value.BindClass("warning", new Binding("IsWarning"), null);
-            value.Bind(TextBlock.TextProperty, new Binding("Value")
+            value.Bind(TextBlock.TextProperty, new Binding("FormattedValue")
             {
                 Converter = this.FindResource("TemperatureTextConverter") as IValueConverter
             });
@@ -93,7 +94,7 @@ public partial class DriveScreenshotView : UserControl
             panel.Children.Add(value);
 
             var label = new Text();
-            label.Bind(TextBlock.ForegroundProperty, label.GetResourceObservable("SecondaryTextColor"));
+            label.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("SecondaryTextColor"));
             label.Bind(TextBlock.TextProperty, new Binding("Name"));
             label.TextWrapping = TextWrapping.Wrap;
             panel.Children.Add(label);

@@ -22,6 +22,11 @@ public partial class DriveScreenshotView : UserControl
     {
         AddConverterResources(Resources);
         Resources["SummaryRowTemplate"] = BuildSummaryRowTemplate();
+        Resources["SmartIdCellTemplate"] = CreateSmartIdCellTemplate();
+        Resources["SmartNameCellTemplate"] = CreateSmartNameCellTemplate((IValueConverter)Resources["SmartAttributeDescriptionConverter"]!);
+        Resources["SmartValueCellTemplate"] = CreateSmartValueCellTemplate();
+        Resources["NvmeNameCellTemplate"] = new FuncDataTemplate<NvmeSmartAttributeInfo>((_, _) => BuildSmartAttributeNameCell());
+        Resources["NvmeValueCellTemplate"] = BuildNvmeAttributeValueTemplate();
         InitializeComponent();
     }
 
