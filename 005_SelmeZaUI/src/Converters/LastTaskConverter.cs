@@ -1,5 +1,6 @@
 using System.Globalization;
 using Avalonia.Data.Converters;
+using SelmeZa.Common.Properties;
 using SelmeZa.Domain.Entities.DB;
 
 namespace SelmeZa.UI.Converters;
@@ -11,7 +12,7 @@ public class LastTaskConverter : IValueConverter
 {
     public object? Convert(object? value, Type? targetType, object? parameter, CultureInfo? culture)
         => value is ProcessEntity task
-            ? $"{task.Type}, {SecondsToReadableStringConverter.Humanize(DateTimeOffset.FromUnixTimeSeconds(task.DateEnd > 0 ? task.DateEnd : task.DateStart))}"
+            ? $"{task.Type}, {string.Format(StringConstants.DriveHistory_Ago, SecondsToReadableStringConverter.Humanize(DateTimeOffset.FromUnixTimeSeconds(task.DateEnd > 0 ? task.DateEnd : task.DateStart)))}"
             : "";
 
     public object? ConvertBack(object? value, Type? targetType, object? parameter, CultureInfo? culture)

@@ -1,6 +1,7 @@
 using System.Globalization;
 using Avalonia.Data.Converters;
 using Humanizer;
+using SelmeZa.Common.Properties;
 
 namespace SelmeZa.UI.Converters;
 
@@ -24,11 +25,12 @@ public class SecondsToReadableStringConverter : IValueConverter
         };
 
         return mode == TimeMode.Ago
-            ? Humanize(DateTimeOffset.FromUnixTimeSeconds((long)seconds))
+            ? string.Format(StringConstants.DriveHistory_Ago, Humanize(DateTimeOffset.FromUnixTimeSeconds((long)seconds)))
             : TimeSpan.FromSeconds(Math.Max(0, seconds)).ToString(@"h\:mm\:ss", CultureInfo.InvariantCulture);
     }
 
-    public static string Humanize(DateTimeOffset time) => time.Humanize(DateTimeOffset.Now);
+    /// <summary>How long ago the time was, without the word "ago" (callers add it).</summary>
+    public static string Humanize(DateTimeOffset time) => (DateTimeOffset.Now - time).Humanize(minUnit: Humanizer.Localisation.TimeUnit.Second);
 
     public object? ConvertBack(object? value, Type? targetType, object? parameter, CultureInfo? culture)
         => throw new NotSupportedException();

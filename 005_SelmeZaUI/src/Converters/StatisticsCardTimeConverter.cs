@@ -10,7 +10,7 @@ namespace SelmeZa.UI.Converters;
 public class StatisticsCardTimeConverter : IValueConverter
 {
     public object? Convert(object? value, Type? targetType, object? parameter, CultureInfo? culture)
-        => value == null ? null : TimeSpan.FromSeconds(System.Convert.ToDouble(value, CultureInfo.InvariantCulture)).Humanize(2, culture);
+        => value == null ? null : TimeSpan.FromSeconds(System.Convert.ToDouble(value, CultureInfo.InvariantCulture)).Humanize(2, culture, minUnit: Humanizer.Localisation.TimeUnit.Second);
 
     public object? ConvertBack(object? value, Type? targetType, object? parameter, CultureInfo? culture)
         => throw new NotSupportedException();

@@ -19,7 +19,7 @@ public class BootDriveInfoBanner : UserControl
         var dismiss = new Button { Content = "✕", Classes = { "secondary" } };
         dismiss.Bind(Button.CommandProperty, new Binding("DismissInfoBannerCommand"));
         // The WinPE guide and its download.
-        var guide = new Button { Content = "WinPE guide", Classes = { "secondary" } };
+        var guide = new Button { Content = Str.Get("WinPeInfo_AboutHeader"), Classes = { "secondary" } };
         guide.Bind(Button.CommandProperty, new Binding("OpenGuideCommand"));
         var download = new Button { Content = Str.Get("WinPeInfo_Step_DownloadLink"), Classes = { "secondary" } };
         download.Bind(Button.CommandProperty, new Binding("OpenDownloadCommand"));
