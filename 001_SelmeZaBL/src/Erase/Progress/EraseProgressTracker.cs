@@ -40,6 +40,7 @@ public sealed class EraseProgressTracker
         if (__StartPercent is null)
         {
             __StartPercent = exactPercent;
+            __PaceStartedAt = __Elapsed();
 
             __ExactPercentDone = exactPercent;
         }
