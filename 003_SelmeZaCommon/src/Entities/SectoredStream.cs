@@ -111,6 +111,7 @@ public class SectoredStream : Stream, IWithSectorSize
 		if (lastSectorReadLength > 0)
 			writtenBytes += PartialWriteSector(buffer.Slice(writtenBytes, lastSectorReadLength), 0, lastSectorReadLength, firstSector + firstSectorPresent + wholeSectors);
 
+		__Stream.Position = byteOffset + writtenBytes;
 		return writtenBytes;
 	}
 
@@ -137,6 +138,7 @@ public class SectoredStream : Stream, IWithSectorSize
 		if (lastSectorReadLength > 0)
 			readBytes += PartialReadSector(buffer.Slice(readBytes, lastSectorReadLength), 0, lastSectorReadLength, firstSector + firstSectorPresent + wholeSectors);
 
+		__Stream.Position = byteOffset + readBytes;
 		return readBytes;
 	}
 
