@@ -65,7 +65,7 @@ namespace SelmeZa.Common
                 {
                     // Odd-length input is doubled by appending it to itself: "ABC" becomes
                     // "ABCABC", giving bytes AB CA BC.
-                    stringBuilder.Append(hexText);
+                    stringBuilder.Append(stringBuilder.ToString());
                 }
                 else
                 {
