@@ -26,9 +26,8 @@ public class FixedSizeSectoredStream : SectoredStream
         // Clips a read that would pass Length, e.g. Length 1000, offset 900, count 512 gives 100.
         if (byteOffset+byteCount > Length)
         {
-            // An offset beyond Length makes this negative; callers must keep the offset within
-            // Length.
-            return (int)(Length - byteOffset);
+            // An offset beyond Length gives 0.
+            return (int)Math.Max(0, Length - byteOffset);
         }
         return byteCount;
     }

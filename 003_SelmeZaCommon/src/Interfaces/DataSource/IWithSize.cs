@@ -32,7 +32,7 @@ public static class IWithSizeExtensions
 
         // Size 1000, offset 900, count 512 gives count 100.
         if (useSize && byteOffset + byteCount > dataSource.SizeInBytes)
-            byteCount = (int)(dataSource.SizeInBytes - byteOffset);
+            byteCount = (int)System.Math.Max(0L, dataSource.SizeInBytes - byteOffset);
 
         return (byteOffset, byteCount);
     }

@@ -121,7 +121,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
         {
             token.ThrowIfCancellationRequested();
             // cap the read cannot go beyond the device end
-            int byteCountToRead = dstBuffer.Length + byteOffset > SizeInBytes ? (int)(SizeInBytes - byteOffset) : dstBuffer.Length;
+            int byteCountToRead = dstBuffer.Length + byteOffset > SizeInBytes ? (int)Math.Max(0, SizeInBytes - byteOffset) : dstBuffer.Length;
             dstBuffer = dstBuffer.Slice(0, byteCountToRead);
             CheckDeviceStreamOpen();
             if (!__UseReadSmallBuffer && DeviceErrorRecoveryService.ShouldUseSmallBuffer(NameId, 2))

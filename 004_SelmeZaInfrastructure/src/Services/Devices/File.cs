@@ -63,7 +63,7 @@ public class File : IFile
         // Clamped to the file end: a 4096-byte buffer at offset 10000 of a 12000-byte file reads
         // 2000 bytes. A short read from the stream throws rather than returning less.
         var toRead = (int)(dstBuffer.Length + byteOffset > SizeInBytes
-            ? SizeInBytes - byteOffset
+            ? Math.Max(0, SizeInBytes - byteOffset)
             : dstBuffer.Length);
         dstBuffer = dstBuffer[..toRead];
 
