@@ -172,6 +172,7 @@ public sealed class SingletonFileLogger
             // 預設日誌檔路徑：目前工作目錄\SelmeZa_Debug.log
             string appData = Directory.GetCurrentDirectory();
             string logPath = Path.Combine(appData, "SelmeZa_Debug.log");
+            Instance.Initialize(logPath);
         }
         catch (Exception e)
         {
