@@ -32,12 +32,12 @@ public static class LegacyDevicePowerOnTimeCalculator
         DeviceTimeType timeType = GetDeviceTimeType(model, firmware, identify.SerialAtaCapabilities, GetAtaMajorVersion(identify));
 
         long rawValue = attr.Raw;
-        sbyte b0 = (sbyte)(rawValue & 0xFF);
-        sbyte b1 = (sbyte)((rawValue >> 8) & 0xFF);
-        sbyte b2 = (sbyte)((rawValue >> 16) & 0xFF);
+        byte b0 = (byte)(rawValue & 0xFF);
+        byte b1 = (byte)((rawValue >> 8) & 0xFF);
+        byte b2 = (byte)((rawValue >> 16) & 0xFF);
         // Only the low 32 bits of the raw value are kept here. The byte values b0 to b2 above
         // still come from the full raw value.
-        long value = (int)(rawValue & 0xFFFFFFFF);
+        long value = rawValue & 0xFFFFFFFF;
 
         // For these drives the count is taken from Worst as the high byte and Normalized as the
         // low byte. For example, Worst 2 and Normalized 10 give 522.
