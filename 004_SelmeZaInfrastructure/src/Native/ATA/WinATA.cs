@@ -564,6 +564,7 @@ internal static class WinATA
             var param2 = NativeHelper.GetNativePointer(ref ptw);
             success = WinApi.DeviceIoControl(handle.Value, IOCTL_ATA_PASS_THROUGH, param2, length, param2, length, ref returned, IntPtr.Zero);
             Marshal.GetLastWin32Error();
+            success = success && (ptw.Apt.CurrentTaskFile.bCommandReg & ATA_STATUS_ERR) == 0;
             if (success)
             {
                 // Both the parsed structure and the raw copy come from the same 512 bytes. Raw is
