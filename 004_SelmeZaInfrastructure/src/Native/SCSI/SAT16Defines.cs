@@ -69,8 +69,8 @@ public readonly record struct AtaReturnRegisters(
     private const byte FIXED_SENSE_CURRENT = 0x70;
     private const byte FIXED_SENSE_DEFERRED = 0x71;
     /// <summary>
-    /// 22 is the 8-byte descriptor header plus the 14-byte ATA Status Return descriptor. This is
-    /// also enough for every fixed-format index read here, which reaches byte 13 at most.
+    /// 22 is the 8-byte descriptor header plus the 14-byte ATA Status Return descriptor. Fixed-format
+    /// sense needs only FIXED_ASC_OFFSET + 2 bytes, as every index read there reaches byte 13 at most.
     /// </summary>
     private const int MINIMUM_SENSE_LENGTH = 22;
 
@@ -96,7 +96,7 @@ public readonly record struct AtaReturnRegisters(
     public static bool TryParse(byte[]? senseData, out AtaReturnRegisters registers)
     {
         registers = default;
-        if (senseData is null || senseData.Length < MINIMUM_SENSE_LENGTH)
+        if (senseData is null || senseData.Length < FIXED_ASC_OFFSET + 2)
         {
             return false;
         }
@@ -108,7 +108,7 @@ public readonly record struct AtaReturnRegisters(
         return responseCode is FIXED_SENSE_CURRENT or FIXED_SENSE_DEFERRED
             ? TryParseFixed(senseData, out registers)
             : responseCode is DESCRIPTOR_SENSE_CURRENT or DESCRIPTOR_SENSE_DEFERRED &&
-              TryParseDescriptor(senseData, DESCRIPTOR_OFFSET, out registers);
+              senseData.Length >= MINIMUM_SENSE_LENGTH && TryParseDescriptor(senseData, DESCRIPTOR_OFFSET, out registers);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public readonly record struct AtaReturnRegisters(
     {
         // Short, null or descriptor-format sense returns false. False therefore does not mean the
         // extended registers are present.
-        if (senseData is null || senseData.Length < MINIMUM_SENSE_LENGTH)
+        if (senseData is null || senseData.Length < FIXED_ASC_OFFSET + 2)
         {
             return false;
         }
@@ -203,9 +203,9 @@ public readonly record struct AtaReturnRegisters(
         registers = new AtaReturnRegisters(
             senseData[FIXED_INFORMATION_OFFSET],
             senseData[6], // Sector Count
-            senseData[11], // LBA Low
+            senseData[9], // LBA Low
             senseData[10], // LBA Mid
-            senseData[9], // LBA High
+            senseData[11], // LBA High
             senseData[5], // Device
             senseData[4], // Status
             extended,
