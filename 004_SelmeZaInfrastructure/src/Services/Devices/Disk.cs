@@ -462,7 +462,7 @@ namespace SelmeZa.Infrastructure.Services.Devices
         {
             token.ThrowIfCancellationRequested();
 
-            if (IsReadOnly)
+            if (__Stream != null && IsReadOnly)
                 throw new ReadOnlyException("Target device is in read only mode");
 
             if (!__DeviceLock.IsLocked)
