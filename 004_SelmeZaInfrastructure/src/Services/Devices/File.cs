@@ -123,7 +123,7 @@ public class File : IFile
                 __FileStream.Flush();
             }
 
-            var size = SizeInBytes;
+            var size = __FileStream.Length;
             // Read the length before Dispose: some Stream implementations
             // (e.g. FileStream) throw from Length once disposed.
 
