@@ -133,9 +133,9 @@ namespace SelmeZa.Infrastructure.Services.Devices
             }
 
             var firstChunkSize = zipFile.SizeInBytes;
-            // With at least two .zNN parts the segment size comes from .z01. With none or one, the
+            // With at least one .zNN part the segment size comes from .z01. With none, the
             // .zip's own size is used.
-            if (index > 1)
+            if (index > 0)
             {
                 var firstZipFilePath = SplitFile.GetFilePathWithIndex(zipFile.NameId.Path, 0, true);
                 using var firstZipFile = fileOperation.OpenRawFile(firstZipFilePath.Path, OpenMode.ReadOnly);
