@@ -21,8 +21,8 @@ public class TelemetryRepository(
 
     public IEnumerable<TelemetryRequest> FindAll(int limit = 0)
     {
-        // Limit 0 goes straight to LiteDB's Find; Query.All walks the _id index in ascending
-        // order.
-        return Storage.Find(Query.All(), 0, limit);
+        // Limit 0 means no limit and is passed to LiteDB's Find as int.MaxValue; Query.All walks
+        // the _id index in ascending order.
+        return Storage.Find(Query.All(), 0, limit == 0 ? int.MaxValue : limit);
     }
 }
