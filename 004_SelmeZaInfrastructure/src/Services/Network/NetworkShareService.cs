@@ -39,7 +39,8 @@ public class NetworkShareService : INetworkShareService
 
         return result switch
         {
-            ERROR_SUCCESS or ERROR_SESSION_CREDENTIAL_CONFLICT => NetworkShareConnectResult.Success,
+            ERROR_SUCCESS => NetworkShareConnectResult.Success,
+            ERROR_SESSION_CREDENTIAL_CONFLICT when IsAlreadyConnected(remoteUNC) => NetworkShareConnectResult.Success,
             ERROR_ACCESS_DENIED => NetworkShareConnectResult.AccessDenied,
             ERROR_INVALID_PASSWORD or ERROR_LOGON_FAILURE => NetworkShareConnectResult.InvalidCredentials,
             ERROR_BAD_NETPATH or ERROR_NO_NET_OR_BAD_PATH or ERROR_BAD_NET_NAME or ERROR_NETNAME_DELETED =>
