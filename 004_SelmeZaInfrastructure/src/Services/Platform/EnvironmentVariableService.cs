@@ -5,6 +5,7 @@ using System;
 using System.Runtime.Versioning;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using Microsoft.Win32;
 
 namespace SelmeZa.Infrastructure.Services.Platform;
 
@@ -109,8 +110,18 @@ public class EnvironmentVariableService(ILogger<EnvironmentVariableService> logg
         }
     }
 
-    protected virtual string? GetPathEnvironmentVariable(EnvironmentVariableTarget environmentVariableTarget) =>
-        Environment.GetEnvironmentVariable("PATH", environmentVariableTarget);
+    protected virtual string? GetPathEnvironmentVariable(EnvironmentVariableTarget environmentVariableTarget)
+    {
+        if (environmentVariableTarget == EnvironmentVariableTarget.Process)
+        {
+            return Environment.GetEnvironmentVariable("PATH", environmentVariableTarget);
+        }
+
+        using RegistryKey? key = environmentVariableTarget == EnvironmentVariableTarget.Machine
+            ? Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment")
+            : Registry.CurrentUser.OpenSubKey("Environment");
+        return key?.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
+    }
 
     protected virtual void SetPathEnvironmentVariable(string path, EnvironmentVariableTarget environmentVariableTarget) =>
         Environment.SetEnvironmentVariable("PATH", path, environmentVariableTarget);

@@ -4,6 +4,7 @@ using SelmeZa.Common.Interfaces;
 using System;
 using SelmeZa.Installer.Common;
 using SelmeZa.Installer.Helpers;
+using Microsoft.Win32;
 
 namespace SelmeZa.Installer.Services;
 
@@ -25,7 +26,10 @@ public class EnvironmentVariableService : BaseService
     {
         try
         {
-            var path = Environment.GetEnvironmentVariable("PATH", environmentVariableTarget);
+            using var key = environmentVariableTarget == EnvironmentVariableTarget.Machine
+                ? Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment")
+                : Registry.CurrentUser.OpenSubKey("Environment");
+            var path = key?.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
             if (path == null)
             {
                 return false;
