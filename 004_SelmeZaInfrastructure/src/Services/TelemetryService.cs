@@ -276,14 +276,15 @@ public class TelemetryService : ITelemetryService, IDisposable, IAsyncDisposable
             switch (status)
             {
                 case 200:
-                    // Only a 200 reply removes the sent requests from the repository, so any other
-                    // status or exception leaves them stored for the next cycle.
+                    // Only a 200 or 400 reply removes the sent requests from the repository, so any
+                    // other status or exception leaves them stored for the next cycle.
                     __TelemetryRepository.DeleteMany(requests);
                     __Logger.LogInformation($"Batch of {requests.Count()} items was sent successfully");
                     return TelemetrySendResult.Success();
-                // A 400 counts as success but the requests are not deleted, so the same batch is
+                // A 400 counts as success and the requests are deleted, so the same batch is not
                 // posted again on the next cycle.
                 case 400:
+                    __TelemetryRepository.DeleteMany(requests);
                     __Logger.LogInformation("Invalid telemetry request - skip");
                     return TelemetrySendResult.Success();
                 default:
