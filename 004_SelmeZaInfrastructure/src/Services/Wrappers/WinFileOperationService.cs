@@ -88,9 +88,10 @@ public class WinFileOperationService(IFileInfoService fileInfoService) : IFileOp
         {
             // A frozen remote share can block Directory.Exists for minutes — bound the wait.
             using CancellationTokenSource cts = new(millisecondsDelay: 500);
-            // The token only stops the task from starting. Once running, cancellation surfaces
-            // through the await, which the catch maps to false.
-            return IsDirectoryExistsAsync(directoryPath, cts.Token).GetAwaiter().GetResult();
+            // The token only stops the task from starting. Once running, the wait below is
+            // bounded by the same delay, and a timeout is reported as false.
+            Task<bool> task = IsDirectoryExistsAsync(directoryPath, cts.Token);
+            return task.Wait(millisecondsTimeout: 500) && task.GetAwaiter().GetResult();
         }
         catch (OperationCanceledException)
         {
@@ -158,7 +159,7 @@ public class WinFileOperationService(IFileInfoService fileInfoService) : IFileOp
     {
         // Strings that do not parse as a URI, and local paths, are treated as accessible without a
         // check.
-        if (!Uri.TryCreate(path, UriKind.RelativeOrAbsolute, out Uri? uri))
+        if (!Uri.TryCreate(path, UriKind.Absolute, out Uri? uri))
         {
             return true;
         }
