@@ -301,7 +301,7 @@ internal class MinizipWritableEntry : MiniZipEntry, IWritable
         // Reutilizar buffer si es del mismo tamaño.
         if (__ResultBuffer == null || __ResultBuffer.Length < requiredSize)
         {
-            __ResultBuffer = new byte[requiredSize];
+            __ResultBuffer = GC.AllocateArray<byte>(requiredSize, pinned: true);
         }
         else
         {
