@@ -321,7 +321,7 @@ namespace SelmeZa.Infrastructure.Updater
                     $"true" +
                     $" {__InformationService.IsPortableVersion()}")
             {
-                UseShellExecute = false,
+                UseShellExecute = true,
                 Verb = "runas"
             };
 
