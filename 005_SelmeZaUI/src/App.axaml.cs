@@ -187,6 +187,11 @@ namespace SelmeZa.UI
                 // Before InitLogger runs, Log.Logger is Serilog's default silent logger, so
                 // failures that early are not written anywhere.
                 Log.Fatal(ex, "Framework initialization failed");
+                splashWindow?.Close();
+                if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime failedDesktop)
+                {
+                    failedDesktop.Shutdown();
+                }
                 throw;
             }
             finally
