@@ -151,15 +151,15 @@ class HexTextBoxBehavior : Behavior<TextBox>
         if (!IsHexLengthValid(input) || !IsHexLengthEven(input))
             return false;
         
-        return Helper.IsHex(input);
+        return input is not null && Helper.IsHex(input);
     }
 
     private bool IsHexLengthValid(string? input)
     {
-        return input!.Length <= 1024;
+        return (input?.Length ?? 0) <= 1024;
     }
     private bool IsHexLengthEven(string? input)
     {
-        return input!.Length % 2 == 0;
+        return (input?.Length ?? 0) % 2 == 0;
     }
 }
