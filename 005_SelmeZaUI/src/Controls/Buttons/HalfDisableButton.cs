@@ -17,7 +17,7 @@ public class HalfDisableButton : Button
 		IsEnabledProperty = AvaloniaProperty.Register<InputElement, DisableType>(nameof(IsEnabled),
 			DisableType.Enabled);
 
-	private readonly IDisposable __IsEnablePropertyDisposable;
+	private IDisposable __IsEnablePropertyDisposable;
 
 	public HalfDisableButton() : base()
 	{
@@ -46,9 +46,22 @@ public class HalfDisableButton : Button
 	/// </summary>
 	protected override Type StyleKeyOverride => typeof(Button);
 
+	protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e)
+	{
+		base.OnAttachedToVisualTree(e);
+		if (__IsEnablePropertyDisposable == null)
+		{
+			__IsEnablePropertyDisposable = IsEnabledProperty.Changed.Subscribe(OnEnabledPropertyChanged);
+			var disableType = IsEnabled;
+			PseudoClasses.Set(":halfDisabled", disableType == DisableType.HalfDisabled);
+			base.IsEnabled = disableType != DisableType.HalfDisabled && disableType != DisableType.Disabled;
+		}
+	}
+
 	protected override void OnDetachedFromVisualTree(VisualTreeAttachmentEventArgs e)
 	{
 		base.OnDetachedFromVisualTree(e);
 		__IsEnablePropertyDisposable?.Dispose();
+		__IsEnablePropertyDisposable = null;
 	}
 }
