@@ -80,8 +80,6 @@ public class SpeedGraphDevice
 	{
 		LastWrittenZoomByte = byteOffset;
 		var point = GraphDrawing.ZoomScreenMode.GetPoint(byteOffset, speed);
-		if (__Random.Next(100) == 0)
-			point.Y = point.Y * (1 + (__Random.NextDouble() - 0.5) / 50);
 		ZoomPoints.Add(point);
 		NewZoomPointDrawn?.Invoke(this, point);
 	}
