@@ -315,6 +315,12 @@ public sealed class EraseMapModel : IEraseMapModel
             return;
         }
 
+        // A completion under way is not moved back by a late, lower report.
+        if (__IsCompleting && fraction < __Known)
+        {
+            return;
+        }
+
         //a lower fraction (a retried pass) moves the front back to it at once
         if (fraction < __Known)
         {
