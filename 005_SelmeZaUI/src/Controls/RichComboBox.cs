@@ -16,13 +16,13 @@ namespace SelmeZa.UI.Controls;
 public class RichComboBox : ComboBox
 {
     public static readonly StyledProperty<string?> HintTextProperty =
-        AvaloniaProperty.Register<TextBox, string?>(nameof(HintText), null);
+        AvaloniaProperty.Register<RichComboBox, string?>(nameof(HintText), null);
 
     public static readonly StyledProperty<string?> LabelTextProperty =
-        AvaloniaProperty.Register<TextBox, string?>(nameof(LabelText), null);
+        AvaloniaProperty.Register<RichComboBox, string?>(nameof(LabelText), null);
 
     public static readonly StyledProperty<bool> IsErrorProperty =
-        AvaloniaProperty.Register<TextBox, bool>(nameof(IsError));
+        AvaloniaProperty.Register<RichComboBox, bool>(nameof(IsError));
 
     public RichComboBox()
     {
