@@ -332,7 +332,7 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 			DeviceInfo = device,
 			Selection = DeviceSelection.Source,
 			LockState = IsLocked(device),
-			IsManuallyDisabled = __ManuallyDisabled[device.ToDeviceId()].Item1,
+			IsManuallyDisabled = __ManuallyDisabled.GetValueOrDefault(device.ToDeviceId()).Item1,
 			IsDisabled = device.SystemId == __DisabledSource?.DeviceInfo.SystemId,
 			IsAtaLocked = device.SecurityLock == SecurityLock.Ata,
 			PostCreationActions = box =>
@@ -367,7 +367,7 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 			DeviceInfo = device,
 			Selection = DeviceSelection.Target,
 			LockState = IsLocked(device),
-			IsManuallyDisabled = __ManuallyDisabled[device.ToDeviceId()].Item2,
+			IsManuallyDisabled = __ManuallyDisabled.GetValueOrDefault(device.ToDeviceId()).Item2,
 			IsDisabled = device.SystemId == __DisabledTarget?.DeviceInfo.SystemId || device.IsBoot,
 			IsAtaLocked = device.SecurityLock == SecurityLock.Ata,
 			PostCreationActions = box =>
@@ -383,6 +383,13 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 				else if (Target is null && __LostTarget.Matches(box.DeviceInfo) && !box.IsUnselectable)
 				{
 					box.IsSelected = true;
+				}
+
+				// A returning drive reselected as Source above found no box here to disable yet.
+				if (!box.DeviceInfo.IsBoot && box.DeviceInfo.SystemId == Source?.DeviceInfo.SystemId)
+				{
+					box.IsDisabled = true;
+					__DisabledTarget = box;
 				}
 
 				FillCommonBoxFields(box, isSource: false);
@@ -512,6 +519,8 @@ public partial class SourceTargetSelectionViewModel : ViewModelBase
 				// Both are checked, so a removed box never stays referenced as Source or Target.
 				UnselectIfClickedSource(box);
 				UnselectIfClickedTarget(box);
+				if (ReferenceEquals(__DisabledSource, box)) __DisabledSource = null;
+				if (ReferenceEquals(__DisabledTarget, box)) __DisabledTarget = null;
 				break;
 			default:
 				throw new ArgumentOutOfRangeException();
