@@ -16,14 +16,19 @@ public class UIThreadService : IUIThreadService
 
     
     /// <summary>
-    /// The returned task is already complete, so awaiting it does not wait for the action to
-    /// finish.
+    /// The returned task completes once the action has run on the UI thread.
     /// </summary>
     public Task InvokeInUIThreadAsync(Action action)
     {
-        ExecuteActionOnUIThread(action, async () => await Dispatcher.UIThread.InvokeAsync(action));
+        Task task = Task.CompletedTask;
+        ExecuteActionOnUIThread(action, () => task = InvokeOnDispatcherAsync(action));
 
-        return Task.CompletedTask;
+        return task;
+    }
+
+    private static async Task InvokeOnDispatcherAsync(Action action)
+    {
+        await Dispatcher.UIThread.InvokeAsync(action);
     }
 
     /// <summary>
