@@ -196,19 +196,19 @@ public class WindowSizeService
             // edge.
             var minWidthScaled = MIN_LESS_PIXELS / scaleFactor;
             // If the position + width exceeds the horizontal screen resolution, make the minimal position
-            if (__MainWindow.Position.X + minWidthScaled > scaledScreenWidth)
+            if (__MainWindow.Position.X / scaleFactor + minWidthScaled > scaledScreenWidth)
                 __MainWindow.Position = new(0, __MainWindow.Position.Y); // Make it on the left
             // If the position + height exceeds the vertical screen resolution, make the minimal position
-            if (__MainWindow.Position.Y + minWidthScaled > scaledScreenHeight)
+            if (__MainWindow.Position.Y / scaleFactor + minWidthScaled > scaledScreenHeight)
                 __MainWindow.Position = new(__MainWindow.Position.X, 0); // Make it close to the top
 
             // If we won't handle situations with negative values, the window will be completely out of the screen
 
             // if the x is negative, apply just a minimal position
-            if (__MainWindow.Position.X + __MainWindow.Width < minWidthScaled)
+            if (__MainWindow.Position.X / scaleFactor + __MainWindow.Width < minWidthScaled)
                 __MainWindow.Position = new(0, __MainWindow.Position.Y);
             // if the y is negative, apply just a minimal position
-            if (__MainWindow.Position.Y + __MainWindow.Height < minWidthScaled)
+            if (__MainWindow.Position.Y / scaleFactor + __MainWindow.Height < minWidthScaled)
                 __MainWindow.Position = new(__MainWindow.Position.X, 0);
         }
         else
