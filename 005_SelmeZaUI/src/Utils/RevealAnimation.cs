@@ -37,7 +37,10 @@ public static class RevealAnimation
     /// appear without a fade.
     /// </summary>
     static readonly TimeSpan LoadingRowWindow = TimeSpan.FromMilliseconds(400);
-    static readonly Dictionary<DataGrid, DateTime> DataGridReveals = new();
+    /// <summary>
+    /// Keyed weakly so an armed grid can still be collected, and stays armed when re-attached.
+    /// </summary>
+    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<DataGrid, object> DataGridReveals = new();
     /// <summary>
     /// Guards against starting a second animation on a row that is already playing, since
     /// LoadingRow and Reveal can both reach the same row.
@@ -105,19 +108,19 @@ public static class RevealAnimation
     {
         // Subscribe only once per grid; re-arming just refreshes the timestamp so a second reveal
         // reopens the window.
-        if (!DataGridReveals.ContainsKey(dataGrid))
+        if (!DataGridReveals.TryGetValue(dataGrid, out _))
         {
             dataGrid.LoadingRow += OnLoadingRow;
         }
 
-        DataGridReveals[dataGrid] = DateTime.UtcNow;
+        DataGridReveals.AddOrUpdate(dataGrid, DateTime.UtcNow);
     }
 
     static void OnLoadingRow(object? sender, DataGridRowEventArgs e)
     {
         if (sender is DataGrid dataGrid &&
-            DataGridReveals.TryGetValue(dataGrid, out DateTime started) &&
-            DateTime.UtcNow - started < LoadingRowWindow)
+            DataGridReveals.TryGetValue(dataGrid, out object? started) &&
+            DateTime.UtcNow - (DateTime)started < LoadingRowWindow)
         {
             Play(e.Row, e.Row.Index);
         }
