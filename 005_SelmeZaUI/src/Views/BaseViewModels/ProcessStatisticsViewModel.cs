@@ -129,9 +129,9 @@ public partial class ProcessStatisticsViewModel : ObservableObject
     public double DisplayedProgress => ProgressOverride ?? Progress;
 
     /// <summary>
-    /// True whenever an override is set, which means DisplayedProgress no longer reflects Progress.
+    /// True whenever no override is set, which means DisplayedProgress reflects Progress.
     /// </summary>
-    public bool IsProgressFollowed => ProgressOverride != null;
+    public bool IsProgressFollowed => ProgressOverride == null;
 
     public bool IsFailed
         => ProcessStatus == ProcessStatus.Failed;
