@@ -187,7 +187,7 @@ public partial class BackupViewModel : ViewModelBase, IViewModelWithSaveRange
             if (dialogModel?.Data is not ImageOptionViewModel options)
                 return;
 
-            ApplyOptions(options, diskRange.SizeInBytes);
+            PostInUIThread(() => ApplyOptions(options, diskRange.SizeInBytes));
         });
     }
 

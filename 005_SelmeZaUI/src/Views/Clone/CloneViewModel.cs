@@ -248,52 +248,49 @@ public partial class CloneViewModel : ViewModelBase, IViewModelWithSaveRange
     }
 
     [RelayCommand(CanExecute = nameof(CanClone))]
-    private void Options()
+    private async Task Options()
     {
         var diskRange = DeviceRangeInfo.FromDeviceInfo(SourceTargetSelection.Source?.DeviceInfo);
         InitializeOptions(diskRange, false);
 
-        // The options dialog runs on a worker task, so this command returns right away.
-        // __ImageOptions and SaveRange are assigned from that task once the dialog is confirmed.
-        _ = Task.Run(() =>
+        // The options dialog is requested from a worker task, since RequestActionDialog blocks until
+        // the user answers; __ImageOptions and SaveRange are assigned back on the UI thread.
+        // The dialog edits a clone of the options, so cancelling leaves __ImageOptions as it
+        // was. Only an Ok result replaces it with the edited copy.
+        var clonedOptions     = __ImageOptions.Clone();
+        var actionRequestData = new UserRequestModel<BaseRequestData>
         {
-            // The dialog edits a clone of the options, so cancelling leaves __ImageOptions as it
-            // was. Only an Ok result replaces it with the edited copy.
-            var clonedOptions     = __ImageOptions.Clone();
-            var actionRequestData = new UserRequestModel<BaseRequestData>
+            UserActionRequest = UserActionRequest.ShowImageOptions,
+            RequestData       = CreateBaseRequestData(diskRange),
+            ViewModel         = clonedOptions,
+            ProcessType       = ProcessType.Clone
+        };
+        
+        var dialogModel = await Task.Run(() => __MainWindowsViewModel.RequestActionDialog(actionRequestData));
+
+        if (dialogModel?.Result == DialogResult.Ok)
+        {
+            __ImageOptions = dialogModel.Data as ImageOptionViewModel;
+
+            if (__ImageOptions == null)
             {
-                UserActionRequest = UserActionRequest.ShowImageOptions,
-                RequestData       = CreateBaseRequestData(diskRange),
-                ViewModel         = clonedOptions,
-                ProcessType       = ProcessType.Clone
-            };
-            
-            var dialogModel = __MainWindowsViewModel.RequestActionDialog(actionRequestData);
-
-            if (dialogModel?.Result == DialogResult.Ok)
-            {
-                __ImageOptions = dialogModel.Data as ImageOptionViewModel;
-
-                if (__ImageOptions == null)
-                {
-                    __Logger.LogWarning("Can't save range. options is null");
-                    return;
-                }
-
-                // The range-changed flag is recomputed against this disk's size before it is
-                // stored in the recent settings.
-                __ImageOptions.SetIsDiskRangeChanged(diskRange.SizeInBytes);
-                __RecentSettingsRepository.Update(it =>
-                {
-                    it.CloneProcessSettings.IsMountTarget = __ImageOptions.IsMountTarget;
-                    it.CloneProcessSettings.HashType =__ImageOptions.SelectedHashType;
-                    it.CloneProcessSettings.IsDiskRangedChanged = __ImageOptions.IsDiskRangedChanged;
-                    __ProcessViewModelHelper.FillProcessSettingsRange(it.CloneProcessSettings, __ImageOptions);
-                });
-
-                SaveRange = __ImageOptions.SaveRange;
+                __Logger.LogWarning("Can't save range. options is null");
+                return;
             }
-        });
+
+            // The range-changed flag is recomputed against this disk's size before it is
+            // stored in the recent settings.
+            __ImageOptions.SetIsDiskRangeChanged(diskRange.SizeInBytes);
+            __RecentSettingsRepository.Update(it =>
+            {
+                it.CloneProcessSettings.IsMountTarget = __ImageOptions.IsMountTarget;
+                it.CloneProcessSettings.HashType =__ImageOptions.SelectedHashType;
+                it.CloneProcessSettings.IsDiskRangedChanged = __ImageOptions.IsDiskRangedChanged;
+                __ProcessViewModelHelper.FillProcessSettingsRange(it.CloneProcessSettings, __ImageOptions);
+            });
+
+            SaveRange = __ImageOptions.SaveRange;
+        }
     }
 
     /// <summary>

@@ -419,7 +419,7 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
     }
 
     [RelayCommand(CanExecute = nameof(CanOpenOptions))]
-    private void Options()
+    private async Task Options()
     {
         var deviceInfo = DeviceRangeInfo.FromDeviceInfo(TargetSelection.Target?.DeviceInfo);
         // For modes that do not use a range, the dialog shows a whole-drive copy, and only the
@@ -428,61 +428,58 @@ public partial class EraseViewModel : ViewModelBase, IViewModelWithSaveRange
         InitializeOptions(deviceInfo);
 
         // RequestActionDialog is called on a worker thread, presumably because it blocks until the
-        // user answers. The command itself returns right away.
-        Task.Run(() =>
+        // user answers. The answer is applied back on the UI thread.
+        __EraseOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
+
+        // The dialog edits a copy, so Cancel leaves the current options untouched.
+        var content = isRangeReadOnly ? __EraseOptions.WithWholeDriveRange() : __EraseOptions.Clone();
+        var requestData = new UserRequestModel<BaseRequestData>()
         {
-            __EraseOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
+            UserActionRequest = UserActionRequest.ShowEraseOptions,
 
-            // The dialog edits a copy, so Cancel leaves the current options untouched.
-            var content = isRangeReadOnly ? __EraseOptions.WithWholeDriveRange() : __EraseOptions.Clone();
-            var requestData = new UserRequestModel<BaseRequestData>()
+            RequestData = CreateBaseRequestData(deviceInfo),
+            ViewModel = content,
+            ProcessType = ProcessType.Erase,
+        };
+
+        var dialog = await Task.Run(() => __MainWindowsViewModel.RequestActionDialog(requestData));
+
+        if (dialog?.Result == DialogResult.Ok)
+        {
+            if (dialog.Data is not EraseOptionViewModel eraseOptions)
             {
-                UserActionRequest = UserActionRequest.ShowEraseOptions,
+                __Logger.LogWarning("Can't save Options. Not excepted type.");
+                return;
+            }
 
-                RequestData = CreateBaseRequestData(deviceInfo),
-                ViewModel = content,
-                ProcessType = ProcessType.Erase,
-            };
-
-            var dialog = __MainWindowsViewModel.RequestActionDialog(requestData);
-
-            if (dialog?.Result == DialogResult.Ok)
+            if (isRangeReadOnly)
             {
-                if (dialog.Data is not EraseOptionViewModel eraseOptions)
-                {
-                    __Logger.LogWarning("Can't save Options. Not excepted type.");
-                    return;
-                }
+                __EraseOptions.TakeNonRangeSettingsFrom(eraseOptions);
+            }
+            else
+            {
+                __EraseOptions = eraseOptions;
+                __EraseOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
+            }
 
+            __RecentSettingsRepository.Update(it =>
+            {
+                it.EraseProcessSettings.IsMountTarget = __EraseOptions.IsMountTarget;
                 if (isRangeReadOnly)
                 {
-                    __EraseOptions.TakeNonRangeSettingsFrom(eraseOptions);
+                    // With a read-only range, the whole-drive file-system choice is stored,
+                    // and the saved range is left as it was.
+                    it.EraseProcessSettings.FileSystemAfterErase = __EraseOptions.SelectedFileSystemForWholeDrive;
                 }
                 else
                 {
-                    __EraseOptions = eraseOptions;
-                    __EraseOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
+                    it.EraseProcessSettings.FileSystemAfterErase = __EraseOptions.SelectedFileSystem;
+                    __ProcessViewModelHelper.FillProcessSettingsRange(it.EraseProcessSettings, __EraseOptions);
                 }
+            });
 
-                __RecentSettingsRepository.Update(it =>
-                {
-                    it.EraseProcessSettings.IsMountTarget = __EraseOptions.IsMountTarget;
-                    if (isRangeReadOnly)
-                    {
-                        // With a read-only range, the whole-drive file-system choice is stored,
-                        // and the saved range is left as it was.
-                        it.EraseProcessSettings.FileSystemAfterErase = __EraseOptions.SelectedFileSystemForWholeDrive;
-                    }
-                    else
-                    {
-                        it.EraseProcessSettings.FileSystemAfterErase = __EraseOptions.SelectedFileSystem;
-                        __ProcessViewModelHelper.FillProcessSettingsRange(it.EraseProcessSettings, __EraseOptions);
-                    }
-                });
-
-                SaveRange = __EraseOptions.SaveRange;
-            }
-        });
+            SaveRange = __EraseOptions.SaveRange;
+        }
     }
 
     /// <summary>

@@ -259,48 +259,45 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
   }
 
   [RelayCommand(CanExecute = nameof(CanRestore))]
-  private void Options()
+  private async Task Options()
   {
     var fileSize = _sourcePicker.ChosenFileSize;
     var deviceInfo = DeviceRangeInfo.FromDeviceInfo(TargetSelection.Target?.DeviceInfo);
     InitializeOptions(deviceInfo, fileSize);
     // The dialog is shown off the calling thread. The user edits a clone, so cancelling or a null
     // result leaves _restoreOptions unchanged.
-    Task.Run(() =>
+    var restoreOptionsClone = _restoreOptions.Clone();
+    var userRequestModel = new UserRequestModel<BaseRequestData>
     {
-      var restoreOptionsClone = _restoreOptions.Clone();
-      var userRequestModel = new UserRequestModel<BaseRequestData>
-      {
-        UserActionRequest = UserActionRequest.ShowImageOptions,
-        RequestData = CreateBaseRequestData(deviceInfo),
-        ViewModel = restoreOptionsClone,
-        ProcessType = ProcessType.Restore
-      };
+      UserActionRequest = UserActionRequest.ShowImageOptions,
+      RequestData = CreateBaseRequestData(deviceInfo),
+      ViewModel = restoreOptionsClone,
+      ProcessType = ProcessType.Restore
+    };
 
-      var userUserRequestModel = _mainWindowsViewModel.RequestActionDialog(userRequestModel);
+    var userUserRequestModel = await Task.Run(() => _mainWindowsViewModel.RequestActionDialog(userRequestModel));
 
-      if (userUserRequestModel?.Result != DialogResult.Ok)
-        return;
-      
-      _restoreOptions = userUserRequestModel.Data as ImageOptionViewModel;
-      if (_restoreOptions == null)
-      {
-        __Logger.LogWarning("Can't restore options. Value is null");
-        return;
-      }
-      // The range flag is worked out again against the target size before it is saved as a recent
-      // setting.
-      _restoreOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
+    if (userUserRequestModel?.Result != DialogResult.Ok)
+      return;
+    
+    _restoreOptions = userUserRequestModel.Data as ImageOptionViewModel;
+    if (_restoreOptions == null)
+    {
+      __Logger.LogWarning("Can't restore options. Value is null");
+      return;
+    }
+    // The range flag is worked out again against the target size before it is saved as a recent
+    // setting.
+    _restoreOptions.SetIsDiskRangeChanged(deviceInfo.SizeInBytes);
 
-      RecentSettingsRepository.Update(it =>
-      {
-        it.RestoreProcessSettings.HashType = _restoreOptions.SelectedHashType;
-        it.RestoreProcessSettings.IsMountTarget = _restoreOptions.IsMountTarget;
-        _processViewModelHelper.FillProcessSettingsRange(it.RestoreProcessSettings, _restoreOptions);
-      });
-      // Keeps the toggle on this screen in step with the choice made in the dialog.
-      SaveRange = _restoreOptions.SaveRange;
+    RecentSettingsRepository.Update(it =>
+    {
+      it.RestoreProcessSettings.HashType = _restoreOptions.SelectedHashType;
+      it.RestoreProcessSettings.IsMountTarget = _restoreOptions.IsMountTarget;
+      _processViewModelHelper.FillProcessSettingsRange(it.RestoreProcessSettings, _restoreOptions);
     });
+    // Keeps the toggle on this screen in step with the choice made in the dialog.
+    SaveRange = _restoreOptions.SaveRange;
   }
 
   /// <summary>
