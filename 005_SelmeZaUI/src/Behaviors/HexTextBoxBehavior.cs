@@ -83,6 +83,7 @@ class HexTextBoxBehavior : Behavior<TextBox>
 
     private void ValueChanged(AvaloniaPropertyChangedEventArgs<string?> args)
     {
+        if (!ReferenceEquals(args.Sender, this)) return;
         ValueChanged();
     }
 

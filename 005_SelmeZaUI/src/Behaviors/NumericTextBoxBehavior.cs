@@ -72,8 +72,8 @@ internal class NumericTextBoxBehavior : Behavior<TextBox>
         AssociatedObject.GotFocus += TextBox_GotFocus;
         AssociatedObject.KeyDown += TextBox_KeyDown;
 
-        // Fires for every instance's Value change, not just this one, so each change anywhere
-        // rewrites this box's text from its own Value.
+        // Fires for every instance's Value change, not just this one; ValueChanged skips the
+        // changes of other instances.
         __Disposables.Add(ValueProperty.Changed.Subscribe(ValueChanged));
 
         // Runs once on attach, so with AllowNegative false the default MinValue of long.MinValue
@@ -115,6 +115,7 @@ internal class NumericTextBoxBehavior : Behavior<TextBox>
 
     void ValueChanged(AvaloniaPropertyChangedEventArgs<long> args)
     {
+        if (!ReferenceEquals(args.Sender, this)) return;
         ValueChanged();
     }
 

@@ -50,6 +50,7 @@ public partial class DevicePanelMaximized : UserControl
 
     private void InitializeTable(AvaloniaPropertyChangedEventArgs<ObservableCollection<ExtendedDeviceInfo>> obj)
     {
+        if (!ReferenceEquals(obj.Sender, this)) return;
         if (obj.NewValue.Value == null) return;
 
         DataGridCollection = new DataGridCollectionView(obj.NewValue.Value);

@@ -62,6 +62,7 @@ public partial class DonePanelMaximized : UserControl, INotifyPropertyChanged
 
     private void InitializeTable(AvaloniaPropertyChangedEventArgs<ObservableCollection<DoneProcessViewModel>> obj)
     {
+        if (!ReferenceEquals(obj.Sender, this)) return;
         // A null collection leaves the current view and pager as they are.
         if (obj.NewValue.Value == null) return;
 
