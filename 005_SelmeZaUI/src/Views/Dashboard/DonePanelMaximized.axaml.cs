@@ -70,8 +70,15 @@ public partial class DonePanelMaximized : UserControl, INotifyPropertyChanged
         __DataGridCollection.PageChanged += OnPageChanged;
         MaximizedDoneMainDataGrid.ItemsSource = __DataGridCollection;
 
-        // The pager is shown or hidden only when a new collection is assigned.
+        // The pager is shown or hidden when a new collection is assigned and whenever its items change.
         Pagination1.IsVisible = !__DataGridCollection.IsEmpty;
+        var view = __DataGridCollection;
+        view.CollectionChanged += (_, _) =>
+        {
+            if (view != __DataGridCollection) return;
+            Pagination1.IsVisible = !view.IsEmpty;
+            PageCount = (int)Math.Ceiling(view.ItemCount / ((double)Math.Max(1, __PageSize)));
+        };
     }
 
     #region DataGrid

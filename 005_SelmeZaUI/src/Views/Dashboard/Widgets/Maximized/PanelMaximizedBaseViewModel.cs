@@ -449,6 +449,18 @@ namespace SelmeZa.UI.Views.Dashboard.Widgets.Maximized
             DataGridCollection.CurrentChanged += DataGridCollectionCurrentChanged;
             // PageChanged resets selection so each new page starts with no current item.
             DataGridCollection.PageChanged += DataGridCollectionPageChanged;
+            DataGridCollection.CollectionChanged += DataGridCollectionCollectionChanged;
+        }
+
+        /// <summary>
+        /// Recounts the pages when items are added or removed after the pagination was computed.
+        /// </summary>
+        private void DataGridCollectionCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (__RowsPresenter is not null && DataGridCollection is not null)
+            {
+                PageCount = (int)Math.Ceiling((double)DataGridCollection.ItemCount / Math.Max(1, PageSize));
+            }
         }
 
         /// <summary>
@@ -496,6 +508,7 @@ namespace SelmeZa.UI.Views.Dashboard.Widgets.Maximized
             {
                 DataGridCollection.CurrentChanged -= DataGridCollectionCurrentChanged;
                 DataGridCollection.PageChanged -= DataGridCollectionPageChanged;
+                DataGridCollection.CollectionChanged -= DataGridCollectionCollectionChanged;
             }
         }
 
