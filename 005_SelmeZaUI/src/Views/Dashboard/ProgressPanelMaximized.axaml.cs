@@ -74,6 +74,9 @@ public partial class ProgressPanelMaximized : UserControl
     /// <param name="obj">The processes to initialize the table with.</param>
     private void InitializeTable(AvaloniaPropertyChangedEventArgs<ObservableCollection<ProgressProcessViewModel>> obj)
     {
+        if (!ReferenceEquals(obj.Sender, this))
+            return;
+
         // A null collection returns early, so the grid keeps whatever view it already had.
         if (obj.NewValue.Value == null)
             return;
