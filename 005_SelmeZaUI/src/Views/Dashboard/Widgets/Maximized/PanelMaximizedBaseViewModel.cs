@@ -397,7 +397,10 @@ namespace SelmeZa.UI.Views.Dashboard.Widgets.Maximized
                 // handling switched off. Selection is reset after the flag is cleared.
                 __IsPaginationApplying = false;
 
-                ResetAutoSelection();
+                if (DataGridCollection is not null)
+                {
+                    ResetAutoSelection();
+                }
             }
         }
 
