@@ -647,6 +647,10 @@ public partial class DriveHistoryViewModel : ObservableObject
             CommitRename(other);
         }
 
+        // A commit may have rebuilt the rows, so the row is looked up again by snapshot id.
+        Guid id = row.Snapshot.Id;
+        row = Items.FirstOrDefault(it => it.Snapshot.Id == id) ?? row;
+
         // Without a custom name, the field starts with the default name. Saving that default
         // unchanged clears the custom name again.
         row.EditName = row.Snapshot.Name ?? row.DefaultName;
