@@ -152,7 +152,7 @@ public partial class DrivePageView : ViewBase
         if (DeviceHistoryBar?.SaveHistoryCommand?.CanExecute(null) == true)
         {
             DeviceHistoryBar.SaveHistoryCommand.Execute(null);
-            SelectAndFocusText(DeviceHistoryBar.HistoryNameBox);
+            DeviceHistoryBar.HistoryNameBox?.SelectAll();
         }
     }
 
