@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -250,11 +251,11 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
     {
         DialogModel? dialogResult = null;
         
-        // On the UI thread the dialog task is awaited synchronously; from a worker thread the call
+        // On the UI thread the dispatcher keeps running until the dialog task completes; from a worker thread the call
         // is marshalled to the dispatcher and the worker blocks until the user answers.
         if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
-            dialogResult = App.ShowActionDialog(request).GetAwaiter().GetResult();
+            dialogResult = WaitOnUIThread(App.ShowActionDialog(request));
         }
         else
         {
@@ -292,7 +293,7 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
             
             if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
             {
-                dialogResult = App.ShowDialog(request).GetAwaiter().GetResult();
+                dialogResult = WaitOnUIThread(App.ShowDialog(request));
             }
             else
             {
@@ -340,7 +341,7 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
         
         if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
-            App.ShowError(message).GetAwaiter().GetResult();
+            WaitOnUIThread(App.ShowError(message));
         }
         else
         {
@@ -361,7 +362,7 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
 
         if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
-            input = __DialogService.ShowInput(prompt, secure).GetAwaiter().GetResult();
+            input = WaitOnUIThread(__DialogService.ShowInput(prompt, secure));
         }
         else
         {
@@ -375,6 +376,17 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
     }
     #endregion
     
+    private static TResult WaitOnUIThread<TResult>(Task<TResult> task)
+    {
+        var cts = new CancellationTokenSource();
+        task.ContinueWith(_ => global::Avalonia.Threading.Dispatcher.UIThread.Post(() => cts.Cancel()), TaskScheduler.Default);
+        if (!task.IsCompleted)
+        {
+            global::Avalonia.Threading.Dispatcher.UIThread.MainLoop(cts.Token);
+        }
+        return task.GetAwaiter().GetResult();
+    }
+
     private void CheckApplicationUpdatesStatus()
     {
         HasApplicationUpdates = __ApplicationUpdateService.HasReadyUpdates();
@@ -435,7 +447,7 @@ public partial class MainWindowsViewModel : ViewModelBase, IClient
         
         if (global::Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
-            dialogResult = App.ShowLoading<T>(parameter).GetAwaiter().GetResult();
+            dialogResult = WaitOnUIThread(App.ShowLoading<T>(parameter));
         }
         else
         {
