@@ -233,7 +233,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
         var restoreSettings = _processSettingsBuilder
           .WithSourceTarget(sourceId, target.Id)
           .WithRangeSettings(_restoreOptions.BytesStart,
-            Math.Min(1 + _restoreOptions.BytesEnd - _restoreOptions.BytesStart, _restoreOptions.BytesStart + chosenFileSize),
+            Math.Min(1 + _restoreOptions.BytesEnd - _restoreOptions.BytesStart, chosenFileSize),
             _restoreOptions.IsDiskRangedChanged)
           .WithHashSettings(_restoreOptions.SelectedHashType)
           .WithMountTargetSettings(_restoreOptions.IsMountTarget)
