@@ -62,8 +62,8 @@ public class App : Application
             }
 
             FileLogger.Log($"UIThreadUnhandledException => {e.Exception}");
-            await ServicesProvider.CrashService.Value.SendCrashEvent(e.Exception);
             e.Handled = true;
+            await ServicesProvider.CrashService.Value.SendCrashEvent(e.Exception);
         }
         catch (Exception exception)
         {
@@ -104,7 +104,7 @@ public class App : Application
             FileLogger.Log($"OnUnhandledException => {e.ExceptionObject}");
             // ExceptionObject may not be an Exception, in which case null is passed to the crash
             // service.
-            await ServicesProvider.CrashService.Value.SendCrashEvent(e.ExceptionObject as Exception);
+            Task.Run(() => ServicesProvider.CrashService.Value.SendCrashEvent(e.ExceptionObject as Exception)).GetAwaiter().GetResult();
 
         }
         catch (Exception exception)
