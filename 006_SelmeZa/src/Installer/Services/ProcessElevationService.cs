@@ -2,6 +2,7 @@ using SelmeZa.Installer.Common;
 using SelmeZa.Installer.Helpers;
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace SelmeZa.Installer.Services;
@@ -48,12 +49,38 @@ public class ProcessElevationService : BaseService
         if (commandLineArgs.Length > 1)
         {
             // Argument zero is the program path, so only the remaining arguments are passed on,
-            // joined by spaces without re-quoting.
-            runArguments.Append($" {string.Join(' ', commandLineArgs, 1, commandLineArgs.Length - 1)}");
+            // joined by spaces and quoted again where needed.
+            runArguments.Append($" {string.Join(' ', commandLineArgs.Skip(1).Select(QuoteArgument))}");
         }
 
         runArguments.AppendWithAsArgument("Elevated");
         runArguments.AppendWithAsArgument($"InstallLocation:\"{installLocation}\"");
+    }
+
+    private static string QuoteArgument(string arg)
+    {
+        if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+        {
+            return arg;
+        }
+
+        var quoted = new StringBuilder("\"");
+        var backslashes = 0;
+        foreach (var c in arg)
+        {
+            if (c == '\\')
+            {
+                backslashes++;
+                continue;
+            }
+
+            quoted.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+            quoted.Append(c);
+            backslashes = 0;
+        }
+
+        quoted.Append('\\', backslashes * 2).Append('"');
+        return quoted.ToString();
     }
 
     private bool HasWritePermission(string folderPath)
