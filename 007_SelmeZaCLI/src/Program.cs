@@ -150,7 +150,7 @@ public static class Program
                 config.SetHelpProvider(new CLIHelpProvider(config.Settings));
             });
 
-            Log.Logger.Information("STARTUP ARGUMENTS => " + string.Join(" ", args));
+            Log.Logger.Information("STARTUP ARGUMENTS => " + MaskSharePassword(args));
 
             try
             {
@@ -288,6 +288,22 @@ public static class Program
                 break;
             }
         }
+    }
+
+    private static string MaskSharePassword(string[] args)
+    {
+        string[] masked = (string[])args.Clone();
+
+        for (int i = 0; i < masked.Length; i++)
+        {
+            if (string.Equals(masked[i], ConstLib.SHARE_PASSWORD, StringComparison.OrdinalIgnoreCase) && i + 1 < masked.Length)
+                masked[++i] = "***";
+            else if (masked[i].StartsWith(ConstLib.SHARE_PASSWORD + "=", StringComparison.OrdinalIgnoreCase)
+                     || masked[i].StartsWith(ConstLib.SHARE_PASSWORD + ":", StringComparison.OrdinalIgnoreCase))
+                masked[i] = masked[i][..(ConstLib.SHARE_PASSWORD.Length + 1)] + "***";
+        }
+
+        return string.Join(" ", masked);
     }
 
     private static ProgramArguments ParseArgs(string[] args)
