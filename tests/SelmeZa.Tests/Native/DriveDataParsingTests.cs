@@ -172,6 +172,15 @@ public class DriveDataParsingTests
         Assert.True(AtaReturnRegisters.TryParse(descriptor, out var registers));
         Assert.True(registers.Failed && registers.Aborted);
         Assert.Equal(0x345678UL, registers.ToLba48());
+
+        // Fixed sense of SAT: 18 bytes, LBA 7:0 in byte 9 and 23:16 in byte 11
+        var fixedSense = Fixed(0, 0x00, 0x1D);
+        fixedSense[4] = 0x50;
+        fixedSense[9] = 0x78;
+        fixedSense[10] = 0x56;
+        fixedSense[11] = 0x34;
+        Assert.True(AtaReturnRegisters.TryParse(fixedSense, out registers));
+        Assert.Equal(0x345678UL, registers.ToLba28());
     }
 
     [Fact]
