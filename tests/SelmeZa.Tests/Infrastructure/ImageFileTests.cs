@@ -67,4 +67,20 @@ public class ImageFileTests
         Assert.Equal(buffer.Length, read.Read(buffer, MiB - 4096));
         Assert.True(data.AsSpan(MiB - 4096, buffer.Length).SequenceEqual(buffer));
     }
+
+    [Fact]
+    public void ZipSplitSet_OfOnePartAndFinalZip_IsReadAcrossThem()
+    {
+        using var host = new InfrastructureHost();
+        var files = host.Get<IFilesService>();
+        var data = SampleData(MiB + 4096);
+        File.WriteAllBytes(host.PathOf("disk.z01"), data[..MiB]);
+        File.WriteAllBytes(host.PathOf("disk.zip"), data[MiB..]);
+
+        using var read = files.OpenFile(new FileId(host.PathOf("disk.zip")), OpenMode.ReadOnly);
+        Assert.Equal(data.Length, read.SizeInBytes);
+        var buffer = new byte[8192];
+        Assert.Equal(buffer.Length, read.Read(buffer, MiB - 4096));
+        Assert.True(data.AsSpan(MiB - 4096, buffer.Length).SequenceEqual(buffer));
+    }
 }
