@@ -1,10 +1,16 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Microsoft.Extensions.Logging.Abstractions;
+using SelmeZa.Common.Interfaces;
 using SelmeZa.Domain.Entities;
+using SelmeZa.Domain.Entities.UserInteraction;
 using SelmeZa.UI.ApplicationNavigation;
 using SelmeZa.UI.Controls.Modal.BasePopups;
 using SelmeZa.UI.Services;
+using SelmeZa.UI.Views;
 using SelmeZa.UI.Views.Base;
 using Xunit;
 
@@ -55,5 +61,26 @@ public class NavigationTests
         dialogs.CloseDialog();
         Assert.True(navigation.NavigateBack());
         Assert.Equal(ApplicationView.Dashboard, navigation.CurrentView);
+    }
+
+    [AvaloniaFact]
+    public void AJobsQuestion_AskedOnTheUiThread_WaitsForTheUsersAnswer()
+    {
+        using var host = new UiHost();
+        var popupPanel = new Grid { IsVisible = false };
+        var popupContent = new ContentControl { Name = "PopupContent" };
+        popupPanel.Children.Add(popupContent);
+        var names = new NameScope();
+        names.Register("PopupContent", popupContent);
+        NameScope.SetNameScope(popupPanel, names);
+        ((DialogService)host.Get<IDialogService>()).Initialize(popupPanel);
+        IClient client = host.Get<MainWindowsViewModel>();
+
+        // The user presses OK once the question shows.
+        Dispatcher.UIThread.Post(() => ((ModalPopup)popupContent.Content!).GetLogicalDescendants().OfType<Button>().Last()
+                                           .RaiseEvent(new RoutedEventArgs(Button.ClickEvent)));
+
+        Assert.Equal(UserAnswer.Yes, client.Request(new UserRequestModel { UserRequest = UserRequest.TargetDeviceContainsData, ProcessType = ProcessType.Clone }));
+        Assert.False(popupPanel.IsVisible);
     }
 }
