@@ -52,7 +52,6 @@ internal sealed class CliHost
         var services = Program.SetupServices();
         services.AddSingleton<IStartupArguments>(arguments);
         services.AddSingleton<IDirectoriesService>(new TempDirectories(Folder));
-        services.AddSingleton<IFileOperation>(new LocalFolders(new WinFileOperationService(new FileInfoService())));
 
         var app = new CommandApp(new TypeRegistrar(services,
             resolver => ((IEmulatorService)resolver.Resolve(typeof(IEmulatorService))).RegisterEmulators()));
@@ -73,22 +72,5 @@ internal sealed class CliHost
             Program.AddEraseCommand(config);
         });
         return app.Run(ArgumentsExpander.Expand(args));
-    }
-
-    /// <summary>
-    /// WinFileOperationService reads a Linux path as a relative URI and refuses to create its
-    /// folder; Windows paths pass. Only that call is answered here.
-    /// </summary>
-    private sealed class LocalFolders(IFileOperation files) : IFileOperation
-    {
-        public bool IsFileExists(string filePath) => files.IsFileExists(filePath);
-        public Task<bool> IsDirectoryExistsAsync(string directoryPath, CancellationToken cancellationToken = default) =>
-            Task.FromResult(Directory.Exists(directoryPath));
-        public Task<bool> CreateDirectoriesInPath(string path, CancellationToken token = default) => files.CreateDirectoriesInPath(path, token);
-        public bool CreateDirectoryIfNotExists(string path) => Directory.CreateDirectory(path).Exists;
-        public bool IsDirectoryExistsFast(string directoryPath) => Directory.Exists(directoryPath);
-        public void DeleteFile(string filePath) => files.DeleteFile(filePath);
-        public IFile OpenRawFile(string filePath, OpenMode mode) => files.OpenRawFile(filePath, mode);
-        public string GetFullPath(string path) => files.GetFullPath(path);
     }
 }
