@@ -89,7 +89,7 @@ public static class AtaDetailsFormatter
         ShowsAtaDetails(details) && !ShowsEndurance(details) && Find(details, REALLOCATED_SECTORS_ID) != null;
 
     /// <summary>
-    /// Reallocated and pending sectors together (#37).
+    /// Reallocated and pending sectors together.
     /// </summary>
     public static long GetBadSectors(DeviceDetails details) =>
         (GetCount(details, REALLOCATED_SECTORS_ID) ?? 0) + (GetCount(details, PENDING_SECTORS_ID) ?? 0);
@@ -120,7 +120,7 @@ public static class AtaDetailsFormatter
     private static string FormatPart(string format, long? count) =>
         count is { } value ? string.Format(format, value.ToString("N0", CultureInfo.CurrentCulture)) : null;
 
-    // --- The ATA logs — SMART's own diagnosis, read rather than computed (#37) -
+    // --- The ATA logs — SMART's own diagnosis, read rather than computed -
 
     public static string FormatSmartStatus(DeviceDetails details) =>
         details?.AtaLogs?.SmartStatusPassed is { } passed
@@ -185,7 +185,7 @@ public static class AtaDetailsFormatter
     /// </summary>
     private static string FormatAge(long? now, int at)
     {
-        // The log's clock is the drive's own power-on time (#37), kept in 16 bits, so once the
+        // The log's clock is the drive's own power-on time, kept in 16 bits, so once the
         // drive's hours have passed that the gap is taken around the ring.
         if (now is not { } hours)
             return null;
@@ -214,7 +214,7 @@ public static class AtaDetailsFormatter
     public static bool IsSelfTestFailed(DeviceDetails details) =>
         details?.AtaLogs?.LastSelfTest?.Outcome == AtaSelfTestOutcome.Failed;
 
-    /// <summary>SCT's temperature record (#37) — the lifetime range and how often the drive went over its limit.</summary>
+    /// <summary>SCT's temperature record — the lifetime range and how often the drive went over its limit.</summary>
     public static string FormatSctTemperatures(DeviceDetails details, TemperatureScale scale = TemperatureScale.Celsius)
     {
         var temperatures = details?.AtaLogs?.SctTemperatures;
@@ -280,7 +280,7 @@ public static class AtaDetailsFormatter
     /// </summary>
     public static int? GetTemperature(DeviceDetails details) => AtaSmartRules.FindTemperature(details?.SmartAttributes);
 
-    // --- Temperature bar column (#37) ----------------------------------------
+    // --- Temperature bar column ----------------------------------------
 
     public static bool HasTemperature(DeviceDetails details) => GetTemperature(details) is not null;
 
@@ -288,7 +288,7 @@ public static class AtaDetailsFormatter
         GetTemperature(details) is { } t ? Temperatures.Format(t, scale) : DeviceDetailsFormatter.Unavailable;
 
     /// <summary>
-    /// The drive's own operating limit (#37), from the SCT temperature record.
+    /// The drive's own operating limit, from the SCT temperature record.
     /// </summary>
     public static int? GetMaxOperatingLimit(DeviceDetails details) =>
         details?.AtaLogs?.SctTemperatures?.MaxOperatingLimit;
@@ -313,7 +313,7 @@ public static class AtaDetailsFormatter
     public static double GetTemperatureCriticalFraction(DeviceDetails details) =>
         GetTemperatureScaleMax(details) is { } max ? (double)(max - WARM_MARGIN) / max : 1d;
 
-    // The scale runs the margin past the limit, so the limit itself sits short of the bar's end (#37).
+    // The scale runs the margin past the limit, so the limit itself sits short of the bar's end.
     private static int? GetTemperatureScaleMax(DeviceDetails details) =>
         GetMaxOperatingLimit(details) is { } limit and > 0 ? limit + WARM_MARGIN : null;
 
@@ -345,7 +345,7 @@ public static class AtaDetailsFormatter
     }
 
     /// <summary>
-    /// The drive's counters (#37) in three groups: power, usage, and errors. HDDs show their
+    /// The drive's counters in three groups: power, usage, and errors. HDDs show their
     /// mechanical counters, SSDs the bytes read and written; only the counters the drive reports take a row.
     /// </summary>
     public static IReadOnlyList<IReadOnlyList<HealthCounterView>> GetCounterGroups(DeviceDetails details, DriveSnapshotEntity lastInspection = null)
@@ -451,7 +451,7 @@ public static class AtaDetailsFormatter
         bytes is { } count ? new(name, SizeHelper.ByteSizeToString((ulong)count, Precision.Default), tooltip) : null;
 
     /// <summary>
-    /// Firmware support — what the drive advertises being able to do, each with its current state (#37).
+    /// Firmware support — what the drive advertises being able to do, each with its current state.
     /// Supported but disabled matters: the drive can do it, the operating system asked it not to.
     /// Three bands: the standards the drive speaks, the features it has, and security and erasure.
     /// </summary>
@@ -494,7 +494,7 @@ public static class AtaDetailsFormatter
             // Major version only rather than its description string.
             Row(StringConstants.DriveDetails_AtaStandard, FormatAtaStandard(ata), ata.MajorVersionBit > 0, StringConstants.DriveDetails_AtaStandardTooltip),
             Row(StringConstants.DriveDetails_SataRevision, FormatSataRevision(ata), ata.SataRevisionBit >= 0, StringConstants.DriveDetails_SataRevisionTooltip),
-            // Sector format — physical and logical sector size (#37).
+            // Sector format — physical and logical sector size.
             Row(StringConstants.DriveDetails_SectorFormat,
                 DeviceDetailsFormatter.FormatSectorFormat(details), details.SectorFormat is not null, DeviceDetailsFormatter.FormatSectorFormatTooltip(details)),
             Row(StringConstants.DriveDetails_Ncq,
@@ -516,7 +516,7 @@ public static class AtaDetailsFormatter
     }
 
     // Whether part of the drive's capacity is hidden from the host, under the name of the
-    // standard the drive uses for it — HPA or AMA (#37).
+    // standard the drive uses for it — HPA or AMA.
     private static CapabilityView HiddenArea(DeviceDetails details, AtaDriveInfo ata, string notSupported)
     {
         // AMA names the row only when HPA is absent, so a drive with both shows as HPA.
@@ -559,7 +559,7 @@ public static class AtaDetailsFormatter
         return modes.Count > 0 ? string.Join(SEPARATOR, modes) : StringConstants.DriveDetails_CapabilitySupported;
     }
 
-    /// <summary>What SCT offers — error recovery control with its current setting, temperature, data tables (#37).</summary>
+    /// <summary>What SCT offers — error recovery control with its current setting, temperature, data tables.</summary>
     private static string FormatSct(DeviceDetails details, AtaDriveInfo ata) => string.Join(SEPARATOR,
         new[]
         {
@@ -573,7 +573,7 @@ public static class AtaDetailsFormatter
         if (logs?.ErcReadTimer is not { } timer)
             return StringConstants.DriveDetails_SctErc;
 
-        // Zero means disabled rather than zero seconds (#37).
+        // Zero means disabled rather than zero seconds.
         if (timer == 0 && (logs.ErcWriteTimer is not { } write || write == 0))
             return StringConstants.DriveDetails_SctErcOff;
 
@@ -588,7 +588,7 @@ public static class AtaDetailsFormatter
     /// </summary>
     private static string FormatErcSeconds(int timer) => (timer * ERC_TIMER_UNIT_SECONDS).ToString("0.0", CultureInfo.CurrentCulture);
 
-    /// <summary>ATA Security: locked, frozen, or enabled/supported and not frozen (#37).</summary>
+    /// <summary>ATA Security: locked, frozen, or enabled/supported and not frozen.</summary>
     private static CapabilityView FormatSecurity(AtaDriveInfo ata)
     {
         if (!ata.IsSecuritySupported)
@@ -601,7 +601,7 @@ public static class AtaDetailsFormatter
             : (ata.IsSecurityEnabled ? StringConstants.DriveDetails_FeatureEnabled : StringConstants.DriveDetails_CapabilitySupported)
             + SEPARATOR + StringConstants.DriveDetails_SecurityNotFrozenValue;
 
-        // A frozen drive that isn't locked gets the tooltip explaining the frozen state (#37).
+        // A frozen drive that isn't locked gets the tooltip explaining the frozen state.
         var tooltip = ata.IsSecurityFrozen && !ata.IsSecurityLocked
             ? StringConstants.DriveDetails_SecurityFrozenTooltip : StringConstants.DriveDetails_AtaSecurityTooltip;
         return new(StringConstants.DriveDetails_AtaSecurity, value, true, tooltip) { IsWarning = ata.IsSecurityLocked };
@@ -641,12 +641,12 @@ public static class AtaDetailsFormatter
 
     /// <summary>
     /// The count held in an attribute's raw value: reallocated sectors and command timeouts in its
-    /// low 16 bits, every other counter in its low 32 bits (#37).
+    /// low 16 bits, every other counter in its low 32 bits.
     /// </summary>
     private static long ToCount(byte id, long raw) =>
         id is REALLOCATED_SECTORS_ID or COMMAND_TIMEOUTS_ID ? raw & LOG_HOURS_RING : raw & uint.MaxValue;
 
-    /// <summary>The reported uncorrectable errors and command timeouts the drive has counted (#37).</summary>
+    /// <summary>The reported uncorrectable errors and command timeouts the drive has counted.</summary>
     public static string FormatErrorHistory(DeviceDetails details)
     {
         // Returns null rather than empty text, and skips drives reporting NVMe attributes.
@@ -663,7 +663,7 @@ public static class AtaDetailsFormatter
         return lines.Count > 0 ? string.Join(SEPARATOR, lines) : null;
     }
 
-    /// <summary>The firmware flags the attribute, or it shows that errors have happened already (#20, #37).</summary>
+    /// <summary>The firmware flags the attribute, or it shows that errors have happened already.</summary>
     public static bool HasWarning(SmartAttributeInfo attribute) => attribute.IsFlagged || IsErrorHistory(attribute);
 
     public static string FormatDecodedValue(SmartAttributeInfo attribute, TemperatureScale? scale) => attribute.Id switch
