@@ -1,10 +1,11 @@
 namespace SelmeZa.UI.ApplicationStates;
 
 /// <summary>
-/// Keys for DashboardWidgetStateService, one per dashboard layout whose panel state is remembered.
+/// Which dashboard panel is maximized.
 /// </summary>
 public enum DashboardWidgetState
 {
-    Dashboard,
-    DrivesMaximized,
+    ProgressPanelMaximized,
+    DonePanelMaximized,
+    DevicePanelMaximized
 }

@@ -1,21 +1,25 @@
-namespace SelmeZa.Domain.Entities.UserInteraction;
+using System.Threading.Tasks;
 
-/// <summary>
-/// Bundles a running task with a description key, a threshold in milliseconds and its cancellation
-/// source; this class never starts, awaits or cancels the task.
-/// </summary>
-public class LoadingParameter<T>
+namespace SelmeZa.Domain.Entities.UserInteraction
 {
-    public Task<T> BackgroundTask { get; }
-    public string DescriptionKey { get; }
-    public int ThresholdMs { get; }
-    public CancellationTokenSource CancellationTokenSource { get; }
-    
-    public LoadingParameter(Task<T> backgroundTask, string descriptionKey, int thresholdMs, CancellationTokenSource cancellationTokenSource)
+    /// <summary>
+    /// Immutable bundle: all three values are fixed at construction; the constructor stores them as
+    /// given, with no null or range checks.
+    /// </summary>
+    public class LoadingParameter
     {
-        BackgroundTask = backgroundTask;
-        DescriptionKey = descriptionKey;
-        ThresholdMs = thresholdMs;
-        CancellationTokenSource = cancellationTokenSource;
+        public LoadingParameter(Task backgroundTask, string descriptionKey, int thresholdMs)
+        {
+            BackgroundTask = backgroundTask;
+            DescriptionKey = descriptionKey;
+            ThresholdMs = thresholdMs;
+        }
+
+        public Task BackgroundTask { get; }
+        public string DescriptionKey { get; }
+        /// <summary>
+        /// Delay in milliseconds before the busy indicator appears.
+        /// </summary>
+        public int ThresholdMs { get; }
     }
 }
