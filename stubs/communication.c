@@ -1,7 +1,7 @@
 /*
  * Stand-in for SelmeZa.Communication.dll, the native library whose EncryptData
- * 004_SelmeZaInfrastructure/src/Services/EncryptionService.cs (and the installer's copy in
- * 006) calls to seal the SHA-256 of each telemetry/feedback event. Written from those callers.
+ * SelmeZa.Infrastructure/src/Services/EncryptionService.cs (and the installer's copy in
+ * SelmeZa.Installer) calls to seal the SHA-256 of each telemetry/feedback event. Written from those callers.
  *
  * EncryptData(message, length, output, outputSize, keyXml) encrypts message with RSA,
  * PKCS#1 v1.5 padding, under the public key in keyXml (.NET's RSA XML form:

@@ -1,6 +1,6 @@
 /*
  * Stand-in for MinizipWrapper.dll, the native zip library that
- * 004_SelmeZaInfrastructure/src/Services/Zip/MiniZip (MinizipArchive, MinizipReadableEntry,
+ * SelmeZa.Infrastructure/src/Services/Zip/MiniZip (MinizipArchive, MinizipReadableEntry,
  * MinizipWritableEntry) calls. Written from those callers, over zlib.
  *
  * Archives are read and written only through the caller's read/write callbacks. Zip64 is

@@ -1,6 +1,6 @@
 /*
  * Stand-in for WinServiceLib.dll, the native hash library that
- * 004_SelmeZaInfrastructure/src/Services/Wrappers/WinOpenSsl.cs calls. Written from that caller.
+ * SelmeZa.Infrastructure/src/Services/Wrappers/WinOpenSsl.cs calls. Written from that caller.
  *
  * Hash types are DigestType's values (MD5 = 1, SHA1 = 2, SHA256 = 4, SHA512 = 8). The whole
  * hash state lives in the caller's buffer (GetFullStateSize bytes) and holds no pointers,

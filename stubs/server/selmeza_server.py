@@ -1,13 +1,13 @@
 #!/usr/bin/env python3
 """
 Stand-in for the two servers the programs talk to (Python 3 standard library only):
-- the middleware "http://middleware.example:5000" (004 MiddlewareHealthChecker, TelemetryService,
+- the middleware "http://middleware.example:5000" (Infrastructure's MiddlewareHealthChecker, TelemetryService,
   FeedbackService): GET / answers the JSON int 200; POST /telemetry-request-batch takes the JSON
   array of TelemetryRequest {Id, Event, Data}, decrypts each Data (RSA PKCS#1 v1.5 made by EncryptData,
   stubs/communication.c, under the key pair stubs/communication_key.xml) to the SHA-256 of the event
   JSON, appends every event to the events file as one JSON line and answers 200 (400, the code's
   "invalid request", when a Data does not match its event);
-- the update host "https://downloads.example" (004 RemoteUpdateJsonFetcher): GET
+- the update host "https://downloads.example" (Infrastructure's RemoteUpdateJsonFetcher): GET
   /selmeza/md_updates.json?nocache=<ms> answers the update JSON file as it is. The file shipped here
   carries no valid signature (no key is made for it), so JsonSignChecker refuses it.
 Every path is answered on every port given. run.sh starts it and maps the host names to 127.0.0.1.
