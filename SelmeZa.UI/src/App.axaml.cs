@@ -267,7 +267,7 @@ namespace SelmeZa.UI
                                 // When progress is known but still 0, it is raised to 1 so the
                                 // taskbar bar stays visible. For example, TotalProgress 0 becomes
                                 // 1 of 100, and 42 stays 42 of 100.
-                                var progress = Math.Max((ulong)1, procService.TotalProgress);
+                                var progress = Math.Max(1, procService.TotalProgress);
                                 win32Window.SetTaskBarProgressBarState(TaskBarProgressBarState.Normal);
                                 win32Window.SetTaskBarProgressBarValue(progress, 100);
                             }

@@ -109,7 +109,7 @@ public class BackupProcess : BaseProcess<BackupSettings>
         // id is only replaced when the name actually changed.
         var unique = __FilesService.GetUniqueFilename(fileId, isSplit);
         if (unique != fileId.Path)
-            SourceTargetSettings.TargetId = (NameId)new FileId(unique);
+            SourceTargetSettings.TargetId = new FileId(unique);
     }
 
     private IFile? CreateOrOpenArchive(CompressionMethod compression)

@@ -175,7 +175,7 @@ public abstract class BaseProcess<T> : IProcess
     protected SourceTargetSettings SourceTargetSettings => ((IWithSourceTargetSettings)Settings)?.SourceTargetSettings;
 
     /// <inheritdoc />
-    public RangeSettings RangeSettings => ((IWithRangeSettings)this.Settings).RangeSettings;
+    public RangeSettings RangeSettings => Settings.RangeSettings;
 
     /// <inheritdoc />
     public IPreprocessing Preprocessing => __Preprocessing;

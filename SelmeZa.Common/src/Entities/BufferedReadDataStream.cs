@@ -121,7 +121,7 @@ public class BufferedReadDataStream(IReadable dataSource)
         }
         // Counts as success when the end offset or the end of the source was reached without
         // cancellation.
-        return !stopped && ((long)dataRead == count || (long)dataRead == __DataSource.SizeInBytes);
+        return !stopped && (dataRead == count || dataRead == __DataSource.SizeInBytes);
     }
 
     private async Task FinishNextRead(Task<(byte[] Buffer, int ReadBytes)> nextRead)

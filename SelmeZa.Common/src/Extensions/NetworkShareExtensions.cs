@@ -65,5 +65,5 @@ public static class NetworkShareExtensions
 
     private static bool IsSeparator(char c) => __PathSeparators.Contains(c);
 
-    private static readonly SearchValues<char> __PathSeparators = SearchValues.Create((ReadOnlySpan<char>)"\\/");
+    private static readonly SearchValues<char> __PathSeparators = SearchValues.Create("\\/");
 }

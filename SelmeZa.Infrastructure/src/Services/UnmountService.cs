@@ -150,7 +150,7 @@ public class UnmountService : IUnmountService
             // unmounted without asking.
             if (hasDataTask.GetAwaiter().GetResult())
             {
-                var deviceInfo = __DeviceService.GetDeviceInfo(((IDataSource<DeviceId>)device).NameId);
+                var deviceInfo = __DeviceService.GetDeviceInfo(device.NameId);
                 string? selectedId = selectedTargetId?.Trim();
                 var confirmRequest = new UserRequestModel
                 {

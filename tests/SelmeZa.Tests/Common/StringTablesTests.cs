@@ -103,7 +103,7 @@ public class StringTablesTests
     [Fact]
     public void FormattedKeysTakeAsManyArgumentsAsTheirCallersPass()
     {
-        foreach (var entry in FORMATTED_KEYS.Split((char[])[' ', '\n', '\r'], StringSplitOptions.RemoveEmptyEntries))
+        foreach (var entry in FORMATTED_KEYS.Split([' ', '\n', '\r'], StringSplitOptions.RemoveEmptyEntries))
         {
             var key = entry[..entry.IndexOf(':')];
             var args = Enumerable.Repeat<object>("x", int.Parse(entry[(key.Length + 1)..])).ToArray();

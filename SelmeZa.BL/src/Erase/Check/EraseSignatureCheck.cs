@@ -132,7 +132,7 @@ public sealed class EraseSignatureCheck
     {
         // Multiplying by the sector size gives the byte offset for the log, e.g. sector 20 at 512
         // bytes gives 10,240.
-        return (sector * ((IWithSectorSize)__Target).SectorSize).ToString("N0");
+        return (sector * __Target.SectorSize).ToString("N0");
     }
 
     /// <summary>
@@ -141,7 +141,7 @@ public sealed class EraseSignatureCheck
     /// </summary>
     private ProcessStatus WriteSignature(CancellationToken token)
     {
-        var sectorSize = ((IWithSectorSize)__Target).SectorSize;
+        var sectorSize = __Target.SectorSize;
         var sector = new byte[sectorSize];
         EraseSignature.FillSector(sector);
 
@@ -189,7 +189,7 @@ public sealed class EraseSignatureCheck
     /// </summary>
     private ProcessStatus VerifySignature(CancellationToken token)
     {
-        var sectorSize = ((IWithSectorSize)__Target).SectorSize;
+        var sectorSize = __Target.SectorSize;
         var sector = new byte[sectorSize];
         Exception? deviceGone = null;
         var looksLost = false;

@@ -76,7 +76,7 @@ internal static class WinATA
             Apt = new ATA_PASS_THROUGH_EX
             {
                 Length = (ushort)Marshal.SizeOf<ATA_PASS_THROUGH_EX>(),
-                AtaFlags = (ushort)(ATA_FLAGS_48BIT_COMMAND | ATA_FLAGS_DRDY_REQUIRED),
+                AtaFlags = ATA_FLAGS_48BIT_COMMAND | ATA_FLAGS_DRDY_REQUIRED,
                 DataTransferLength = 0,
                 TimeOutValue = timeoutSeconds
             }
@@ -176,7 +176,7 @@ internal static class WinATA
     /// </summary>
     public static bool? SmartReturnStatus(int physicalDriveId)
     {
-        foreach (var target in new byte[] { DEVICE_REGISTER, (byte)(DEVICE_REGISTER | 0x10) })
+        foreach (var target in new byte[] { DEVICE_REGISTER, DEVICE_REGISTER | 0x10 })
         {
             if (!TryReadRegisters(
                 physicalDriveId,
@@ -208,7 +208,7 @@ internal static class WinATA
         if (sector == null || sector.Length != SECTOR_SIZE || !IsDirectlyAttached(physicalDriveId))
             return false;
 
-        foreach (var target in new byte[] { DEVICE_REGISTER, (byte)(DEVICE_REGISTER | 0x10) })
+        foreach (var target in new byte[] { DEVICE_REGISTER, DEVICE_REGISTER | 0x10 })
         {
             if (!TryWriteSector(physicalDriveId, target, logAddress, sector, out var registers))
                 continue;
@@ -258,7 +258,7 @@ internal static class WinATA
                     Length = (ushort)Marshal.SizeOf<ATA_PASS_THROUGH_EX>(),
                     TimeOutValue = 2,
                     DataTransferLength = SECTOR_SIZE,
-                    AtaFlags = (ushort)(ATA_FLAGS_48BIT_COMMAND | ATA_FLAGS_DATA_IN)
+                    AtaFlags = ATA_FLAGS_48BIT_COMMAND | ATA_FLAGS_DATA_IN
                 }
             };
             uint length = (uint)Marshal.OffsetOf<ATA_PASS_THROUGH_EX_WITH_BUFFERS>(nameof(ATA_PASS_THROUGH_EX_WITH_BUFFERS.Buf));
@@ -371,7 +371,7 @@ internal static class WinATA
                 out _, out var data, sectorNumber))
             return data;
 
-        SendAtaCommandPd(physicalDriveId, (byte)(DEVICE_REGISTER | 0x10), 0xB0, smartFeature, 1,
+        SendAtaCommandPd(physicalDriveId, DEVICE_REGISTER | 0x10, 0xB0, smartFeature, 1,
             0x4F,
             0xC2,
             out _, out data, sectorNumber);
@@ -386,7 +386,7 @@ internal static class WinATA
         if (SendAtaCommandPd(physicalDriveId, DEVICE_REGISTER, 0xB1, 0xC2, 1, 0, 0, out _, out var data, 0))
             return data;
 
-        SendAtaCommandPd(physicalDriveId, (byte)(DEVICE_REGISTER | 0x10), 0xB1, 0xC2, 1, 0, 0, out _, out data, 0);
+        SendAtaCommandPd(physicalDriveId, DEVICE_REGISTER | 0x10, 0xB1, 0xC2, 1, 0, 0, out _, out data, 0);
         return data;
     }
 

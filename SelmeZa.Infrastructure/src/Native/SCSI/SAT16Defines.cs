@@ -36,13 +36,13 @@ public readonly record struct AtaReturnRegisters(
     /// and the other bytes zero gives 0x05000001.
     /// </summary>
     public ulong ToLba28()
-        => (ulong)LbaLow | ((ulong)LbaMid << 8) | ((ulong)LbaHigh << 16) | ((ulong)(Device & 0x0F) << 24);
+        => LbaLow | ((ulong)LbaMid << 8) | ((ulong)LbaHigh << 16) | ((ulong)(Device & 0x0F) << 24);
     /// <summary>
     /// The Ext bytes supply bits 24-47, so this is only meaningful when the Ext fields were
     /// actually filled in.
     /// </summary>
     public ulong ToLba48()
-        => (ulong)LbaLow | ((ulong)LbaMid << 8) | ((ulong)LbaHigh << 16) |
+        => LbaLow | ((ulong)LbaMid << 8) | ((ulong)LbaHigh << 16) |
            ((ulong)LbaLowExt << 24) | ((ulong)LbaMidExt << 32) | ((ulong)LbaHighExt << 40);
     /// <summary>
     /// Bit 0 of Status is the ERR/CHK bit.

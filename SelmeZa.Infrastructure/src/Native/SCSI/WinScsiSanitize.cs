@@ -31,7 +31,7 @@ internal static class WinScsiSanitize
         {
             // Data direction 2 with no buffer sends the command with no data phase; only status
             // and sense come back, and the drive has up to ten minutes to return final status.
-            ScsiResult completion = ScsiPassthrough.Send(handle, ScsiSanitizeCommand.BuildCdb(action), (byte)2, (byte[]?)null, COMMAND_TIMEOUT_SECONDS);
+            ScsiResult completion = ScsiPassthrough.Send(handle, ScsiSanitizeCommand.BuildCdb(action), 2, (byte[]?)null, COMMAND_TIMEOUT_SECONDS);
 
             // A command that never reached the device has no SCSI status or sense to parse, so the
             // transport description is reported instead.

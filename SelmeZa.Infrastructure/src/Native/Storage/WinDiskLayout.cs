@@ -242,7 +242,7 @@ internal static class WinDiskLayout
             // The loop stops at the reported count or at the last whole extent inside the returned
             // bytes, whichever comes first. For example, 56 returned bytes allow (56 - 8) / 24 = 2
             // extents.
-            for (var i = 0; i < extents && ExtentsOffset + (i + 1) * ExtentLength <= (long)returned; i++)
+            for (var i = 0; i < extents && ExtentsOffset + (i + 1) * ExtentLength <= returned; i++)
             {
                 var extent = buffer + ExtentsOffset + i * ExtentLength;
                 if (Marshal.ReadInt32(extent) == diskNumber)

@@ -83,7 +83,7 @@ public class AtaSmartService(ILogger<AtaSmartService> logger, AtaDriveFamilyServ
             // found.
             string rawFormat = reading.Id == POWER_ON_HOURS_ATTRIBUTE && powerOnHours == null
                 // Without a known unit, the lower 32 bits are shown as a plain number
-                ? ((long)reading.Raw & 0xFFFFFFFF).ToString("N0", CultureInfo.CurrentCulture)
+                ? (reading.Raw & 0xFFFFFFFF).ToString("N0", CultureInfo.CurrentCulture)
                 : format.Parse(reading.Raw);
 
             attributes.Add(new InterpretedSmartAttribute(

@@ -97,7 +97,7 @@ public class DeviceLockService : IDeviceLockService
         if (!__Disposed)
         {
             __Logger.LogInformation("Start disposing lock service");
-            ((IDisposable)__MutexService).Dispose();
+            __MutexService.Dispose();
             // Once disposed, Lock returns false and Unlock does nothing, both with a logged
             // warning.
             __Disposed = true;

@@ -75,7 +75,7 @@ public class WinOpenSsl : IHashCalculator
     {
         if (Type == DigestType.None)
         {
-            return [(byte)0];
+            return [0];
         }
 
         byte[] result = new byte[__DigestSize];

@@ -227,7 +227,7 @@ public class ProgressProcessViewModel : BaseProcessViewModel, IDisposable
 	private string GetNameForView()
 	{
 		// The chosen data source must implement IWithSize, or this cast throws.
-		return ((IWithSize)__DataSourceForView).SizeInBytes.ByteSizeToString() + " - " + __DataSourceForView.GetDataSourceName();
+		return __DataSourceForView.SizeInBytes.ByteSizeToString() + " - " + __DataSourceForView.GetDataSourceName();
 	}
 	
 	public void Dispose()

@@ -321,7 +321,7 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                 
                 ProcessStatisticsViewModel.ProcessedBytes = SizeHelper.ByteSizeToString(lastStatistics.ProcessedBytes, precision);
                 ProcessStatisticsViewModel.CompressedBytes = ProcessStatisticsViewModel.IsBackupCompressed
-                    ? "(" + SizeHelper.ByteSizeToString(((IWithSize)CurrentProcess.Target!).CompressedSize, precision) + ")"
+                    ? "(" + SizeHelper.ByteSizeToString(CurrentProcess.Target!.CompressedSize, precision) + ")"
                     : "";
                 ProcessStatisticsViewModel.Speed = lastStatistics.ProcessSpeed;
 

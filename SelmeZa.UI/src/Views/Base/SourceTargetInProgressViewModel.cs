@@ -90,7 +90,7 @@ public abstract partial class SourceTargetInProgressViewModel<T>
     {
         // A current process's range wins over the settings. The cast throws if the settings do not
         // implement IWithRangeSettings.
-        var range = CurrentProcess?.RangeSettings ?? ((IWithRangeSettings)NavigationModel.Settings).RangeSettings;
+        var range = CurrentProcess?.RangeSettings ?? NavigationModel.Settings.RangeSettings;
         // Source and target share the same byte range. Only the last flag differs between them.
         var from = new SpeedGraphDevice(
             NavigationModel.Source.Id,

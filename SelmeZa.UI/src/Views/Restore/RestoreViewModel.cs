@@ -90,7 +90,7 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
     UpdateCanExecute();
     
     // Read after Load so the toggle shows the saved restore setting.
-    SaveRange = ((RecentProcessSettings)RecentSettingsRepository.Get().RestoreProcessSettings).SaveRange;
+    SaveRange = RecentSettingsRepository.Get().RestoreProcessSettings.SaveRange;
   }
 
   private void TargetChangedHandler(DeviceBox oldValue, DeviceBox newValue)

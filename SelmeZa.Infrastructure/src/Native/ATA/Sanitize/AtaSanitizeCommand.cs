@@ -65,5 +65,5 @@ public static class AtaSanitizeCommand
     /// </summary>
     private static AtaSanitizeRequest Overwrite(uint pattern)
         => new(FEATURE_OVERWRITE, (LBA_OVERWRITE << OVERWRITE_KEY_SHIFT) | pattern,
-            (ushort)(COUNT_ALLOW_UNRESTRICTED_EXIT | DEFAULT_OVERWRITE_PASSES));
+            COUNT_ALLOW_UNRESTRICTED_EXIT | DEFAULT_OVERWRITE_PASSES);
 }

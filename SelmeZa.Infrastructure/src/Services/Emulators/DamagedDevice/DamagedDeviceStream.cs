@@ -84,7 +84,7 @@ internal sealed class DamagedDeviceStream : Stream
 
     public override void Write(byte[] buffer, int offset, int count)
     {
-        Write((ReadOnlySpan<byte>)buffer.AsSpan(offset, count));
+        Write(buffer.AsSpan(offset, count));
     }
 
     public override void Write(ReadOnlySpan<byte> buffer)

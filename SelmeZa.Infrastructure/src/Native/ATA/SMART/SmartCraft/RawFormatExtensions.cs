@@ -224,7 +224,7 @@ public static class RawFormatExtensions
             return (1 << 4) | (1 << 0);
         if (word >= 0 && word <= 0xff)
             return 1 << 0;
-        if (word is >= unchecked((int)0xFF80) and <= unchecked((int)0xffff))
+        if (word is >= 0xFF80 and <= 0xffff)
             return 1 << 4;
         return 0;
     }

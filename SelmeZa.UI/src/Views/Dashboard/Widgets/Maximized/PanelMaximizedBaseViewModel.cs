@@ -197,7 +197,7 @@ namespace SelmeZa.UI.Views.Dashboard.Widgets.Maximized
             }
             if (!IsSortEnabled(sortPropertyPath))
             {
-                ((HandledEventArgs)dataGridColumnEventArgs).Handled = true;
+                dataGridColumnEventArgs.Handled = true;
 
                 return;
             }
