@@ -32,12 +32,7 @@ public class NavigationTests
     [AvaloniaFact]
     public void ARunningTasksView_CannotBeLeftWhileItsDialogIsOpen()
     {
-        var popupPanel = new Grid { IsVisible = false };
-        var popupContent = new ContentControl { Name = "PopupContent" };
-        popupPanel.Children.Add(popupContent);
-        var names = new NameScope();
-        names.Register("PopupContent", popupContent);
-        NameScope.SetNameScope(popupPanel, names);
+        var popupPanel = NewPopupPanel(out _);
 
         var dialogs = new DialogService(null!);
         dialogs.Initialize(popupPanel);
@@ -67,12 +62,7 @@ public class NavigationTests
     public void AJobsQuestion_AskedOnTheUiThread_WaitsForTheUsersAnswer()
     {
         using var host = new UiHost();
-        var popupPanel = new Grid { IsVisible = false };
-        var popupContent = new ContentControl { Name = "PopupContent" };
-        popupPanel.Children.Add(popupContent);
-        var names = new NameScope();
-        names.Register("PopupContent", popupContent);
-        NameScope.SetNameScope(popupPanel, names);
+        var popupPanel = NewPopupPanel(out var popupContent);
         ((DialogService)host.Get<IDialogService>()).Initialize(popupPanel);
         IClient client = host.Get<MainWindowsViewModel>();
 
@@ -82,5 +72,17 @@ public class NavigationTests
 
         Assert.Equal(UserAnswer.Yes, client.Request(new UserRequestModel { UserRequest = UserRequest.TargetDeviceContainsData, ProcessType = ProcessType.Clone }));
         Assert.False(popupPanel.IsVisible);
+    }
+
+    /// <summary>The main window's popup panel with its named content slot, as DialogService finds it.</summary>
+    private static Grid NewPopupPanel(out ContentControl popupContent)
+    {
+        var popupPanel = new Grid { IsVisible = false };
+        popupContent = new ContentControl { Name = "PopupContent" };
+        popupPanel.Children.Add(popupContent);
+        var names = new NameScope();
+        names.Register("PopupContent", popupContent);
+        NameScope.SetNameScope(popupPanel, names);
+        return popupPanel;
     }
 }
