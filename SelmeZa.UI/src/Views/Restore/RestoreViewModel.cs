@@ -275,12 +275,12 @@ public partial class RestoreViewModel : ViewModelBase, IViewModelWithSaveRange
       ProcessType = ProcessType.Restore
     };
 
-    var userUserRequestModel = await Task.Run(() => _mainWindowsViewModel.RequestActionDialog(userRequestModel));
+    var dialogModel = await Task.Run(() => _mainWindowsViewModel.RequestActionDialog(userRequestModel));
 
-    if (userUserRequestModel?.Result != DialogResult.Ok)
+    if (dialogModel?.Result != DialogResult.Ok)
       return;
     
-    _restoreOptions = userUserRequestModel.Data as ImageOptionViewModel;
+    _restoreOptions = dialogModel.Data as ImageOptionViewModel;
     if (_restoreOptions == null)
     {
       __Logger.LogWarning("Can't restore options. Value is null");
