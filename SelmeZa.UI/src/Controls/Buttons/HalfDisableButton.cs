@@ -30,8 +30,12 @@ public class HalfDisableButton : Button
 		// are filtered out.
 		if (!ReferenceEquals(obj.Sender, this))
 			return;
-		PseudoClasses.Set(":halfDisabled", obj.NewValue.Value == DisableType.HalfDisabled);
-		var disableType = obj.NewValue.Value;
+		ApplyDisableType(obj.NewValue.Value);
+	}
+
+	private void ApplyDisableType(DisableType disableType)
+	{
+		PseudoClasses.Set(":halfDisabled", disableType == DisableType.HalfDisabled);
 		base.IsEnabled = disableType != DisableType.HalfDisabled && disableType != DisableType.Disabled;
 	}
 
@@ -52,9 +56,7 @@ public class HalfDisableButton : Button
 		if (__IsEnablePropertyDisposable == null)
 		{
 			__IsEnablePropertyDisposable = IsEnabledProperty.Changed.Subscribe(OnEnabledPropertyChanged);
-			var disableType = IsEnabled;
-			PseudoClasses.Set(":halfDisabled", disableType == DisableType.HalfDisabled);
-			base.IsEnabled = disableType != DisableType.HalfDisabled && disableType != DisableType.Disabled;
+			ApplyDisableType(IsEnabled);
 		}
 	}
 
