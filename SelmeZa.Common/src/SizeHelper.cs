@@ -370,9 +370,9 @@ namespace SelmeZa.Common
             var sizeString = BytesToSizeUnit(capacityBytes, sizeUnit, precision);
             var sizeUnitString = GetSizeUnitString(sizeUnit);
 
-            // N0 drops every decimal whatever precision was applied above, and adds group
-            // separators. 1234.4 GB prints as "1,234 GB" under an English culture.
-            return $"{sizeString:N0} {sizeUnitString}";
+            // G keeps the decimals the precision above left, as ConvertToString does, so 1.5 GB at
+            // GB precision 1 prints as "1.5 GB".
+            return $"{sizeString:G} {sizeUnitString}";
         }
 
         /// <summary>

@@ -151,9 +151,10 @@ public static class DriveHistoryFormatter
 
 	private static string? FormatGrowth(ComparisonRow? row)
 	{
-		// Only a rise on a row marked Changed or NotAvailable counts; a missing delta, a drop or any
-		// other change state returns null, which makes FormatUsage show nothing at all.
-		if (row?.Delta is not { } delta || row.Change is not (ComparisonChange.Changed or ComparisonChange.NotAvailable) || delta < 0)
+		// Only a rise or no change on a row marked Changed, Unchanged or NotAvailable counts; a
+		// missing delta, a drop or any other change state returns null, which makes FormatUsage
+		// show nothing at all.
+		if (row?.Delta is not { } delta || row.Change is not (ComparisonChange.Changed or ComparisonChange.Unchanged or ComparisonChange.NotAvailable) || delta < 0)
 		{
 			return null;
 		}

@@ -50,7 +50,7 @@ public class ImageService : IDisposable
         // The hash state over what has been written to Target; it advances only after each write.
         byte[] committedHashState = hashCalclulator.GetState().ToArray();
 
-        await BL.Process.Processing.Process(iOParameters, processStatistics, Source,
+        ProcessStatus status = await BL.Process.Processing.Process(iOParameters, processStatistics, Source,
             (Memory<byte> buffer, long offset) =>
             {
                 // An empty read means the source gave nothing to hash or write; fail with the OS-level cause.
@@ -85,8 +85,6 @@ public class ImageService : IDisposable
         string hashStateString = Helper.DumpHex(committedHashState);
 
         string hash = __HashManager.HashFromState(hashSettings.HashType, committedHashState);
-
-        ProcessStatus status = token.IsCancellationRequested ? ProcessStatus.Stopped : ProcessStatus.Success;
 
         return new ImagingResult
         {

@@ -63,5 +63,6 @@ public class StartupAndNameIdTests
         Assert.Throws<ParseBytesException>(() => "12X".GetByteSize());
         Assert.Equal("KB", 999_999L.GetByteSuffix());
         Assert.Equal("TB", 1_000_000_000_000L.GetByteSuffix());
+        Assert.Equal("1.5 GB", SizeHelper.BytesToString(1_500_000_000, SizeUnit.GB, new Precision { GB = 1 }));
     }
 }

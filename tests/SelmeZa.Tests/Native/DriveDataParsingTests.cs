@@ -4,6 +4,7 @@ using System.Text;
 using SelmeZa.Domain.Entities.Details;
 using SelmeZa.Domain.Enums;
 using SelmeZa.Infrastructure.Native.ATA;
+using SelmeZa.Infrastructure.Native.ATA.Sanitize;
 using SelmeZa.Infrastructure.Native.ATA.SMART;
 using SelmeZa.Infrastructure.Native.ATA.SMART.SmartCraft;
 using SelmeZa.Infrastructure.Native.ATA.Security;
@@ -171,6 +172,7 @@ public class DriveDataParsingTests
         Assert.Equal(new ScsiSense(1, 0x00, 0x1D), ScsiSenseParser.Parse(descriptor));
         Assert.True(AtaReturnRegisters.TryParse(descriptor, out var registers));
         Assert.True(registers.Failed && registers.Aborted);
+        Assert.Equal(SanitizeResult.Failed, AtaSanitizeStatusParser.StartResultOf(in registers));
         Assert.Equal(0x345678UL, registers.ToLba48());
 
         // Fixed sense of SAT: 18 bytes, LBA 7:0 in byte 9 and 23:16 in byte 11

@@ -66,6 +66,18 @@ public class ProcessJobTests : IDisposable
         Assert.Equal(Content(Drive("e1")), Content(Drive("e8")));
     }
 
+    [Fact]
+    public async Task ACloneStoppedAfterItsLastWrite_EndsAsSuccess()
+    {
+        var clone = Process(ProcessType.Clone, Builder().WithSourceTarget(Drive("e1"), Drive("e8")).WithHashSettings(DigestType.None)
+                                                        .WithMountTargetSettings(false).BuildCloneSettings());
+        var run = clone.Run();
+        while (clone.Statistics.ProcessedBytes < Content(Drive("e1")).Length && !run.IsCompleted)
+            await Task.Delay(10);
+        clone.Stop();
+        Assert.Equal(ProcessStatus.Success, (await run).Status);
+    }
+
     [Theory]
     [InlineData(CompressionMethod.NO_COMPRESSION, "disk.img")]
     [InlineData(CompressionMethod.ZSTD, "disk.zst")]

@@ -630,9 +630,9 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                     NavigationModel.OpenAsRunning();
                     CurrentProcess = newProcess;
 
-                    // Waits on the UI thread until the new process reaches Start before forcing
-                    // the first statistics refresh.
-                    while (CurrentProcess.Status != ProcessStatus.Running)
+                    // Waits on the UI thread until the new process reaches Start, or has finished
+                    // and been cleared, before forcing the first statistics refresh.
+                    while (CurrentProcess is { Status: not ProcessStatus.Running })
                     {
                         await Task.Delay(50);
                     }
@@ -641,8 +641,8 @@ public abstract partial class ProcessInProgressViewModel<T, TU> : ViewModelBase,
                 });
 
                 // RunProcess needs CurrentProcess, which is assigned inside the posted UI action,
-                // so this waits for that assignment.
-                while (CurrentProcess == null)
+                // so this waits until it holds the new process, not the finished one.
+                while (CurrentProcess != newProcess)
                 {
                     await Task.Delay(50);
                 }

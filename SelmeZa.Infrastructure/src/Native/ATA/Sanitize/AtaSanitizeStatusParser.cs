@@ -102,7 +102,7 @@ public static class AtaSanitizeStatusParser
         => registers.Aborted
             ? registers.LbaLow == REASON_FROZEN
                 ? SanitizeResult.Frozen
-                : SanitizeResult.Success
+                : SanitizeResult.Failed
             : SanitizeResult.Success;
 
     /// <summary>
