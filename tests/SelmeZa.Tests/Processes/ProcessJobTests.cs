@@ -71,8 +71,9 @@ public class ProcessJobTests : IDisposable
     {
         var clone = Process(ProcessType.Clone, Builder().WithSourceTarget(Drive("e1"), Drive("e8")).WithHashSettings(DigestType.None)
                                                         .WithMountTargetSettings(false).BuildCloneSettings());
+        var size = Content(Drive("e1")).Length;
         var run = clone.Run();
-        while (clone.Statistics.ProcessedBytes < Content(Drive("e1")).Length && !run.IsCompleted)
+        while (clone.Statistics.ProcessedBytes < size && !run.IsCompleted)
             await Task.Delay(10);
         clone.Stop();
         Assert.Equal(ProcessStatus.Success, (await run).Status);
